@@ -1,0 +1,121 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Windows.Forms;
+using Prinotix.Fusion.WinApi;
+
+namespace Prinotix.Fusion
+{
+    /// <summary>
+    /// Serves both the non-generic IComparer that ListView.ListViewItemSorter takes and the generic
+    /// interface, routing each to one ListItemsComparer so both sort the same way.
+    /// </summary>
+    public class ListViewComparer : IComparer,IComparer<ListItemWithControls>
+    {
+        private IComparer<ListItemWithControls> GenericComparer { get; set; }
+
+        public ListViewComparer(ItemCompare column, SortOrder sortOrder)
+        {
+            GenericComparer = new ListItemsComparer(column, sortOrder);
+        }
+
+        public int Compare(object x, object y)
+        {
+            // A hard cast: anything that is not a ListItemWithControls throws InvalidCastException
+            // instead of being ordered.
+            var clistitemX = (ListItemWithControls)x;
+            var clistitemY = (ListItemWithControls)y;
+
+            return GenericComparer.Compare(clistitemX, clistitemY);
+        }
+
+        public int Compare(ListItemWithControls x, ListItemWithControls y)
+        {
+            return GenericComparer.Compare(x, y);
+        }
+    }
+
+    public class ListItemsComparer : IComparer<ListItemWithControls>
+    {
+        private readonly ItemCompare column;
+        private readonly SortOrder sortOrder;
+  
+        public ListItemsComparer(ItemCompare column, SortOrder sortOrder)
+        {
+            this.column = column;
+            this.sortOrder = sortOrder;
+        }
+
+        /// <summary>
+        /// Returns 0 when either item is null; a column outside ItemCompare throws
+        /// ArgumentOutOfRangeException.
+        /// </summary>
+        public int Compare(ListItemWithControls listItemX, ListItemWithControls listItemY)
+        {
+            if (listItemX == null || listItemY == null)
+                return 0;
+            switch (column)
+            {
+                case ItemCompare.Name:
+                    // The cast reads the text shown in the list, which is the name being sorted.
+                    var nameX = ((ListViewItem)listItemX).Text; // get name order
+                    var nameY = ((ListViewItem)listItemY).Text; // get name order
+                    // Equal names return 1 rather than 0, so two items with the same name never
+                    // compare as equal.
+                    if (nameX == nameY)
+                        return 1;
+        
+                    // StrCmpLogicalW orders digit runs by value, so "Model2" comes before
+                    // "Model10".
+                    if (this.sortOrder == SortOrder.Ascending)
+                        return User32.StrCmpLogicalW(nameX, nameY);
+                   
+                    // Descending order swaps the arguments instead of negating the result.
+                    return User32.StrCmpLogicalW(nameY, nameX);
+                case ItemCompare.Width:
+                case ItemCompare.Height:
+                // Width, height and aspect never return 0; equal values fall through to -1 or 1.
+                case ItemCompare.Aspect:
+                    // avoiding nan comparison
+                    if (listItemX.Width == 0 || listItemY.Height == 0)
+                        return 1;
+                    float wxX, hxX;
+                    switch (column)
+                    {
+                        case ItemCompare.Width:
+                            wxX = listItemX.Width;
+                            hxX = listItemY.Width;
+                            break;
+                        case ItemCompare.Height:
+                            wxX = listItemX.Height;
+                            hxX = listItemY.Height;
+                            break;
+                        case ItemCompare.Aspect:
+                            // Aspect is width over height as a float, e.g. 1920x1080 gives about
+                            // 1.78; a zero height gives 0 so the division never runs.
+                            wxX = listItemX.Height == 0 ? 0 : listItemX.Width / (float)listItemX.Height;
+                            hxX = listItemY.Height == 0 ? 0 : listItemY.Width / (float)listItemY.Height;
+                            break;
+                        default:
+                            throw new ArgumentOutOfRangeException();
+                    }
+
+                    // Ascending places the larger value first, since -1 puts x ahead of y.
+                    if (sortOrder == SortOrder.Ascending)
+                    {
+                        if (wxX > hxX)
+                            return -1;
+                    
+                        return 1;
+                    }
+
+                    if (wxX > hxX)
+                        return 1;
+
+                    return -1;
+                default:
+                    throw new ArgumentOutOfRangeException();
+            }
+        }
+    }
+}

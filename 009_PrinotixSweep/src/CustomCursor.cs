@@ -1,0 +1,41 @@
+using System;
+using System.Drawing;
+using System.Runtime.InteropServices;
+using System.Security.Permissions;
+using System.Windows.Forms;
+
+namespace Prinotix.Sweep
+{
+	/// <summary>
+	/// Provides method that is used to create a <see cref="System.Windows.Forms.Cursor"/>
+	/// </summary>
+	public static class CustomCursor
+	{
+		[System.Runtime.InteropServices.DllImport("user32.dll")]
+		private static extern IntPtr CreateIconIndirect(ref Win32Cursor.IconInfo icon);
+
+		/// <summary>
+		/// Creates the cursor.
+		/// </summary>
+		/// <param name="bmp">The BMP.</param>
+		/// <param name="xHotSpot">The x hot spot.</param>
+		/// <param name="yHotSpot">The y hot spot.</param>
+		/// <returns></returns>
+		[EnvironmentPermission(SecurityAction.LinkDemand, Unrestricted = true)]
+		public static Cursor CreateCursor(Bitmap bmp, int xHotSpot, int yHotSpot)
+		{
+			var tmp = new Win32Cursor.IconInfo();
+
+			// The HICON from GetHicon is used only as a source for its bitmaps and is not freed
+			// here. The bitmaps in tmp are not freed either.
+			Win32Cursor.GetIconInfo(bmp.GetHicon(), ref tmp);
+			tmp.xHotspot = xHotSpot;
+			tmp.yHotspot = yHotSpot;
+			// fIcon set to false makes CreateIconIndirect build a cursor, so the hot spot values
+			// apply.
+			tmp.fIcon = false;
+
+			return new Cursor(CreateIconIndirect(ref tmp));
+		}
+	}
+}
