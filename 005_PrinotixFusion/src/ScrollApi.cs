@@ -1,5 +1,5 @@
-using Prinotix.Fusion.WinApi;
-using Prinotix.Fusion.WinApi.Drawing;
+using Prinotix.Sweep.WinApi;
+using Prinotix.Sweep.WinApi.Drawing;
 using System;
 using System.Drawing;
 using System.Linq;

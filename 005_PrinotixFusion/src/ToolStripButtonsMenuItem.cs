@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.ComponentModel;
 using Prinotix.Fusion;
+using Prinotix.Sweep;
 
 namespace Prinotix.Fusion
 {

@@ -3,6 +3,7 @@ using System.Windows.Forms;
 using System.Windows.Forms.Design;
 using System.ComponentModel;
 using System.ComponentModel.Design;
+using Prinotix.Sweep;
 
 
 namespace Prinotix.Fusion

@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using System.Security.Permissions;
+using Prinotix.Sweep;
 
 namespace Prinotix.Fusion
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Forms;
-using Prinotix.Fusion.WinApi;
+using Prinotix.Sweep.WinApi;
 
 namespace Prinotix.Fusion
 {

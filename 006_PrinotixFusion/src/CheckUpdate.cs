@@ -5,6 +5,8 @@ using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
 using Prinotix.Fusion.Settings;
+using Prinotix.Sweep;
+using Prinotix.Sweep.Settings;
 using Microsoft.Win32;
 using BackgroundWorker = System.ComponentModel.BackgroundWorker;
 

@@ -11,15 +11,20 @@ using System.Windows.Forms;
 using System.Xml;
 using Prinotix.Fusion;
 using Prinotix.Fusion.Gallery.Properties;
-using Prinotix.Fusion.IO;
-using Prinotix.Fusion.IO.Shell;
+using Prinotix.Sweep.IO;
+using Prinotix.Sweep.IO.Shell;
 using Prinotix.Fusion.MaxLayers;
-using Prinotix.Fusion.Net;
+using Prinotix.Sweep;
 using Prinotix.Fusion.Settings;
-using Prinotix.Fusion.WinApi;
+using Prinotix.Sweep.Settings;
+using Prinotix.Sweep.WinApi;
 using Prinotix.Fusion.VisualStyles;
 using Prinotix.Forms.Fusion;
-using XmlUpdate;
+using static Prinotix.Fusion.XmlUpdate;
+using Button = Prinotix.Sweep.Button;
+using CheckBox = System.Windows.Forms.CheckBox;
+using Label = System.Windows.Forms.Label;
+using Finder = Prinotix.Sweep.Finder;
 
 #pragma warning disable 168,169,219
 
@@ -583,7 +588,7 @@ namespace Prinotix.Fusion {
                     ImageIndex = imageIndex,
                 };
 
-                var itemControl = new ListItemControl(Resources.star_white, Resources.star_active, ItemControlType.Star, false) {
+                var itemControl = new ListItemControl(Gallery.Properties.Resources.star_white, Gallery.Properties.Resources.star_active, ItemControlType.Star, false) {
                     Checked = GetFavoriteItems().Contains(listItem.Name, StringComparer.OrdinalIgnoreCase)
                 };
                 listItem.ItemControls.Add(itemControl);
@@ -650,7 +655,7 @@ namespace Prinotix.Fusion {
             // The handler is attached only after the combo is filled and its index set, so filling
             // it does not load the list; the single load happens just above.
             this.CategoryToolStripComboBox.SelectedIndexChanged += this.CategoryToolStripComboBox_SelectedIndexChanged;
-            this.HeaderPanel.BackgroundImage = Resources.Header_Logo;
+            this.HeaderPanel.BackgroundImage = Gallery.Properties.Resources.Header_Logo;
 
         }
 
@@ -1119,10 +1124,10 @@ namespace Prinotix.Fusion {
         }
         private void NavigateFavorities() {
             if (this.btnFavorities.Checked) {
-                this.btnFavorities.Image = Resources.star_active;
+                this.btnFavorities.Image = Gallery.Properties.Resources.star_active;
                 this.AddItems(this.GetFavoriteItems());
             } else {
-                this.btnFavorities.Image = Resources.star;
+                this.btnFavorities.Image = Gallery.Properties.Resources.star;
                 this.OnDirChanged();
             }
         }
@@ -1257,10 +1262,10 @@ namespace Prinotix.Fusion {
             this.mergeToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.exploreToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.deleteToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
-            this.AddtoLibraryButton = new Prinotix.Fusion.Button();
-            this.AssignButton = new Prinotix.Fusion.Button();
+            this.AddtoLibraryButton = new Prinotix.Sweep.Button();
+            this.AssignButton = new Prinotix.Sweep.Button();
             this.BottomPanel = new System.Windows.Forms.Panel();
-            this.toolTip1 = new Prinotix.Fusion.ToolTipAdvanced(this.components);
+            this.toolTip1 = new Prinotix.Sweep.ToolTipAdvanced(this.components);
             this.GetInfoThread = new System.ComponentModel.BackgroundWorker();
             this.mainListView = new Prinotix.Forms.Fusion.ListViewEx();
             this.labelVersion = new Label();

@@ -2,7 +2,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using Prinotix.Fusion.WinApi;
+using Prinotix.Sweep;
+using Prinotix.Sweep.WinApi;
 
 namespace Prinotix.Fusion
 {

@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Reflection;
 using System.Text.RegularExpressions;
+using Prinotix.Sweep;
 
 namespace Prinotix.Fusion
 {

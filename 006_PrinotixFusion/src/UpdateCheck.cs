@@ -7,6 +7,8 @@ using System.Security.Authentication;
 using System.Text;
 using System.Xml.Serialization;
 using Prinotix.Fusion.Settings;
+using Prinotix.Sweep;
+using Prinotix.Sweep.Settings;
 
 namespace Prinotix.Fusion
 {

@@ -13,14 +13,18 @@ using System.Threading;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 using System.Collections.Generic;
-using Prinotix.Fusion.IO;
+using Prinotix.Sweep.IO;
 using Prinotix.Fusion.Localization;
 using Prinotix.Fusion.MaxLayers;
 using Prinotix.Fusion.Registration;
 using Prinotix.Fusion.Settings;
+using Prinotix.Sweep.Settings;
 using MaxCustomControls;
 using DriveInfo = System.IO.DriveInfo;
 using MessageBox = System.Windows.Forms.MessageBox;
+using WrapperForm = Prinotix.Sweep.WrapperForm;
+using RegistrationInfo = Prinotix.SweepProfile.Registration.RegistrationInfo;
+using LicenseKeyForm = Prinotix.Manager.SweepProfile.Registration.LicenseKeyForm;
 
 namespace Prinotix.Fusion
 {

@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using Prinotix.Fusion.VisualStyles;
+using Prinotix.Sweep.ScrollControls;
 
 namespace Prinotix.Fusion.ScrollControls
 {

@@ -1,5 +1,8 @@
 using System.Windows.Forms;
-using Prinotix.Fusion.WinApi;
+using Prinotix.Sweep.WinApi;
+using Prinotix.Sweep;
+using Prinotix.Sweep.ScrollControls;
+using ScrollBar = Prinotix.Sweep.ScrollControls.ScrollBar;
 using System.Drawing;
 
 namespace Prinotix.Fusion.ScrollControls

@@ -2,7 +2,8 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Security.Permissions;
 using System.Windows.Forms;
-using Prinotix.Fusion.WinApi;
+using Prinotix.Sweep.WinApi;
+using ScrollBar = Prinotix.Sweep.ScrollControls.ScrollBar;
 
 namespace Prinotix.Fusion.ScrollControls
 {

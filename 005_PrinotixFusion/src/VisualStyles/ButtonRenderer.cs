@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using System.Windows.Forms;
+using static Prinotix.Sweep.EnumExtensions;
 
 namespace Prinotix.Fusion.VisualStyles
 {

@@ -2,9 +2,12 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 
-using Prinotix.Fusion.Drawing;
+using Prinotix.Sweep.Drawing;
 using Prinotix.Fusion.Extensions;
 using Prinotix.Fusion.Resources;
+using Prinotix.Sweep;
+using Prinotix.Sweep.VisualStyles;
+using DataGridView = System.Windows.Forms.DataGridView;
 
 namespace Prinotix.Fusion.VisualStyles
 {
@@ -250,7 +253,7 @@ namespace Prinotix.Fusion.VisualStyles
         /// Returns a grey from the red channel alone plus offset; if that leaves 0..255 the offset
         /// is applied the other way, e.g. R=250 +20 gives 230.
         /// </summary>
-        public static Color GetOffsetColor(Color baseColor, int offset)
+        public static Color GetOffsetColor(this Color baseColor, int offset)
         {
             if (offset == 0)
                 return baseColor;
@@ -294,7 +297,7 @@ namespace Prinotix.Fusion.VisualStyles
             return GetOffsetColor(backColor, 60);
         }
 
-        public static Color GetDisabledColor(Color foreColor, Color backColor)
+        public static Color GetDisabledColor(this Color foreColor, Color backColor)
         {
             // 60% of the way from foreground to background, e.g. white on 50 grey gives R =
             // 255*0.4 + 50*0.6 = 132.

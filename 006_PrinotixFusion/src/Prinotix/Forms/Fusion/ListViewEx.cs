@@ -8,7 +8,8 @@ using System.Threading;
 using System.Windows.Forms;
 using Prinotix.Fusion;
 using Prinotix.Fusion.ScrollControls;
-using Prinotix.Fusion.WinApi;
+using Prinotix.Sweep;
+using Prinotix.Sweep.WinApi;
 using Message = System.Windows.Forms.Message;
 
 namespace Prinotix.Forms.Fusion

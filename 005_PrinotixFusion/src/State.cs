@@ -1,0 +1,11 @@
+namespace Prinotix.Fusion
+{
+	/// <summary>
+	/// Panel state reported by SplitContainerAdvanced.ChangeState.
+	/// </summary>
+	public enum State
+	{
+		Open,
+		Close
+	}
+}
