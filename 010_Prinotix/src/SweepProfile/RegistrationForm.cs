@@ -16,6 +16,7 @@ using Prinotix.Manager.SweepProfile.Registration;
 using Prinotix.Sweep.Localization.Properties;
 using Prinotix.Sweep.Settings;
 using Prinotix.SweepProfile.Registration;
+using Prinotix.Fusion.Registration;
 
 namespace Prinotix.SweepProfile
 {

@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using NPOIX.HPSF;
+using NPOI.HPSF;
 using OpenMcdfX;
 
 namespace Prinotix.Sweep.IO
@@ -154,7 +154,7 @@ namespace Prinotix.Sweep.IO
 
                         summaryInformation.Comments = comment;
 
-                        Stream stream = summaryInformation.GetStream();
+                        Stream stream = summaryInformation.ToInputStream();
                        
                         summaryStream.SetData(ReadAllBytes(stream));
 
@@ -177,7 +177,7 @@ namespace Prinotix.Sweep.IO
             // Only top-level entries are visited; if several match, the last one wins.
             storage.VisitEntries(cfStream =>
             {
-                if (cfStream.Name != NPOIX.HPSF.SummaryInformation.DEFAULT_STREAM_NAME)
+                if (cfStream.Name != NPOI.HPSF.SummaryInformation.DEFAULT_STREAM_NAME)
                     return;
 
                 summaryStream = (CFStream)cfStream;

@@ -1,6 +1,5 @@
 using Prinotix.Sweep;
 using Prinotix.Sweep.Localization;
-using Manager = ManagedServices.Manager;
 
 namespace SweepProfile.MaxBindings {
     public class MaxConnecter {
