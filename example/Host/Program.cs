@@ -1,0 +1,44 @@
+// Stand-in for the 3ds Max side of the plug-ins: it opens their windows the way the host does and
+// answers their events, and nothing more. With no argument (or an ini path and a version) it opens
+// the Fusion gallery.
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Prinotix.Fusion;
+using Prinotix.Sweep.Settings;
+
+namespace Prinotix.Host
+{
+    public static class Program
+    {
+        const string DefaultVersion = "1.00.00";
+
+        [STAThread]
+        public static void Main(string[] args)
+        {
+            // The vendor's web server is reached through http_proxy, which carries no https.
+            if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("http_proxy")))
+                WebInfo.Protocol = "http";
+            string ini = args.ElementAtOrDefault(0) ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Prinotix", "Fusion.ini");
+            Application.Run(OpenGallery(ini, args.ElementAtOrDefault(1) ?? DefaultVersion));
+        }
+
+        /// <summary>Creates the gallery and joins its events as the host does.</summary>
+        public static FusionForm OpenGallery(string iniFile, string version)
+        {
+            var form = new FusionForm(iniFile, version);
+            form.FusionClick += (sender, e) => Console.WriteLine("FusionClick: " + e.Path);
+            form.AddtoLibrary += (sender, e) =>
+            {
+                if (e.UpdatePreview) return;
+                // The host saves the selected objects as a new .max file in the library folder.
+                string file = Path.Combine(e.Path, "Object_" + DateTime.Now.ToString("yyyyMMdd_HHmmss_fff") + ".max");
+                File.WriteAllBytes(file, new byte[0]);
+                e.Files.Add(file);
+                Console.WriteLine("AddtoLibrary: " + file);
+            };
+            return form;
+        }
+    }
+}
