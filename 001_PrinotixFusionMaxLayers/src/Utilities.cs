@@ -8,7 +8,7 @@ namespace Prinotix.Fusion.MaxLayers
     {
         public static int GetCursorOverViewport()
         {
-            return ExplorerUtilities.GetCursorOverViewport();
+            return ExplorerUtilities.GetCursorOverViewport() ? 1 : -2;
         }
 
         /// <summary>

@@ -258,7 +258,7 @@ namespace Prinotix.Sweep.Resources
             }
         }
         
-        private static unsafe void Invert(Bitmap bm)
+        internal static unsafe void Invert(Bitmap bm)
         {
             if (bm == null) return;
             BitmapData bitmapData = bm.LockBits(new Rectangle(0, 0, bm.Width, bm.Height), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb);

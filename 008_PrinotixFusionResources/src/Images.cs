@@ -107,7 +107,7 @@ public static partial class Images
                     // Keys in _excludeInvert are never inverted.
                     foreach (var item in ImageList)
                         if (!_excludeInvert.Contains(item.Key))
-                            Invert(item.Value);
+                            Prinotix.Sweep.Drawing.ImageUtils.Invert(item.Value);
                 }
             }
         }

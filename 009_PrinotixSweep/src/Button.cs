@@ -58,7 +58,7 @@ namespace Prinotix.Sweep
                 return;
             }
 
-            ButtonRenderer.ButtonPaint(this, mouseOver, e, false);
+            VisualStyles.ButtonRenderer.ButtonPaint(this, mouseOver, e, false);
         }
 
         protected override void OnLocationChanged(System.EventArgs e)

@@ -61,7 +61,7 @@ namespace Prinotix.Sweep
                 return;
             }
 
-            ButtonRenderer.CheckBoxButtonPaint(this, mouseOver, e);
+            VisualStyles.ButtonRenderer.CheckBoxButtonPaint(this, mouseOver, e);
         }
 
         protected override void OnMouseEnter(System.EventArgs e)

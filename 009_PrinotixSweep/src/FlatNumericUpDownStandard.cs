@@ -10,7 +10,6 @@ using System.Windows.Forms.VisualStyles;
 using CSharpUtilities;
 using Prinotix.Sweep.VisualStyles;
 using MaxCustomControls;
-using MaxCustomControls.S3UI;
 
 namespace Prinotix.Sweep
 {

@@ -40,8 +40,8 @@ namespace Prinotix.Sweep
         string checkBoxText;
 
         IContainer components;
-        CheckBox checkBox;
-        Label label;
+        System.Windows.Forms.CheckBox checkBox;
+        System.Windows.Forms.Label label;
 
         #region Constructors
         public MessageBoxEx()

@@ -6,7 +6,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Security.Permissions;
 using System.Windows.Forms;
-using Prinotix.Sweep.Annotations;
+using JetBrains.Annotations;
 using Prinotix.Sweep.Resources;
 using Prinotix.Sweep.VisualStyles;
 using Prinotix.Sweep.WinApi;

@@ -83,7 +83,7 @@ namespace Prinotix.Sweep
         protected override void OnPaint(PaintEventArgs e)
         {
             // Base painting is skipped, so everything visible comes from ButtonRenderer.
-            ButtonRenderer.RadioButtonPaint(this, mouseOver, e);
+            VisualStyles.ButtonRenderer.RadioButtonPaint(this, mouseOver, e);
         }
         #endregion
 

@@ -81,7 +81,7 @@ namespace Prinotix.Sweep.IO
             if (!AssetPath.IsLegalPath(parentDirectory))
                 return string.Empty;
 
-            var newFolderName = Resources.NewFolder;
+            var newFolderName = Properties.Resources.NewFolder;
             var newPath = AssetPath.Combine(parentDirectory, newFolderName);
             var unique = string.Empty;
 
@@ -110,13 +110,13 @@ namespace Prinotix.Sweep.IO
                     Directory.CreateDirectory(newPath);
                     return newPath;
                 }
-                MessageBox.Show(Resources.CouldNotCreateFolder + " " + newPath,
-                                Resources._Error,
+                MessageBox.Show(Properties.Resources.CouldNotCreateFolder + " " + newPath,
+                                Properties.Resources._Error,
                                 MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             catch (Exception ex)
             {
-                MessageBox.Show(ex.Message, Resources._Error,
+                MessageBox.Show(ex.Message, Properties.Resources._Error,
                                 MessageBoxButtons.OK,
                                 MessageBoxIcon.Error);
             }

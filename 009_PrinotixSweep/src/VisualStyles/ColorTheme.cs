@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
 using Prinotix.Sweep.Drawing;
-using Prinotix.Sweep.Extensions;
+using Prinotix.Fusion.Extensions;
 using Prinotix.Sweep.Resources;
 using System.Drawing;
 

@@ -1,0 +1,9 @@
+namespace Prinotix.Sweep.ScrollControls
+{
+    public enum ScrollDirection
+    {
+        Horizontal,
+        Vertical,
+        Both
+    }
+}
