@@ -20,8 +20,14 @@ namespace Prinotix.Host
             // The vendor's web server is reached through http_proxy, which carries no https.
             if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("http_proxy")))
                 WebInfo.Protocol = "http";
-            string ini = args.ElementAtOrDefault(0) ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Prinotix", "Fusion.ini");
-            Application.Run(OpenGallery(ini, args.ElementAtOrDefault(1) ?? DefaultVersion));
+            switch (args.ElementAtOrDefault(0))
+            {
+                // One case per host entry; with no entry named the arguments are [ini file] [version].
+                default:
+                    string ini = args.ElementAtOrDefault(0) ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Prinotix", "Fusion.ini");
+                    Application.Run(OpenGallery(ini, args.ElementAtOrDefault(1) ?? DefaultVersion));
+                    break;
+            }
         }
 
         /// <summary>Creates the gallery and joins its events as the host does.</summary>
