@@ -51,7 +51,7 @@ namespace Prinotix.Sweep.IO.WinApi
 		/// Sizes the 8.3 alternate name buffer in characters.
 		/// </summary>
 		private const int MAX_ALTERNATE = 14;
-		private const long INVALID_HANDLE_VALUE = 0xffffffff;
+		private const long INVALID_HANDLE_VALUE = -1;
 
 		#endregion
 
