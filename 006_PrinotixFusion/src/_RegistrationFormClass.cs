@@ -199,7 +199,7 @@ namespace Prinotix.Fusion
 			{
 				// A false return here means no code was obtained, so nothing is logged for this
 				// key. Errors writing the key file are logged inside ApplyLicense.
-				if (!ApplyLicense(out int licenseResult, license, filePath)) continue;
+				if (!ApplyLicense(out int licenseResult, deleteFromFile ? license : File.ReadAllText(license).Trim(), filePath)) continue;
 
 				bool success = false;
 				string outputMessage = string.Empty;

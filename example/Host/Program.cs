@@ -1,9 +1,11 @@
 // Stand-in for the 3ds Max side of the plug-ins: it opens their windows the way the host does and
 // answers their events, and nothing more. With no argument (or an ini path and a version) it opens
-// the Fusion gallery.
+// the Fusion gallery; --register, --register-args ARGS..., --sweep-register, --check-update and
+// --check-update-manual open the registration and update-check entries of the host's menus.
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using Prinotix.Fusion;
 using Prinotix.Sweep.Settings;
@@ -13,6 +15,8 @@ namespace Prinotix.Host
     public static class Program
     {
         const string DefaultVersion = "1.00.00";
+        // The host passes the plug-in folder, which holds the licence library.
+        static readonly string RootPath = Path.GetDirectoryName(typeof(FusionForm).Assembly.Location);
 
         [STAThread]
         public static void Main(string[] args)
@@ -23,6 +27,19 @@ namespace Prinotix.Host
             switch (args.ElementAtOrDefault(0))
             {
                 // One case per host entry; with no entry named the arguments are [ini file] [version].
+                case "--register":
+                    new RegistrationForm(89, DefaultVersion, RootPath).ShowDialog();
+                    break;
+                case "--register-args":
+                    new RegistrationForm(89, DefaultVersion, RootPath, args.Skip(1).ToArray()).ShowDialog();
+                    break;
+                case "--sweep-register":
+                    new SweepProfile.RegistrationForm((int)SweepProfile.Product.Plugin.SweepProfile, DefaultVersion, RootPath).ShowDialog();
+                    break;
+                case "--check-update":
+                case "--check-update-manual":
+                    CheckForUpdates(args[0] == "--check-update-manual");
+                    break;
                 default:
                     string ini = args.ElementAtOrDefault(0) ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Prinotix", "Fusion.ini");
                     Application.Run(OpenGallery(ini, args.ElementAtOrDefault(1) ?? DefaultVersion));
@@ -45,6 +62,24 @@ namespace Prinotix.Host
                 Console.WriteLine("AddtoLibrary: " + file);
             };
             return form;
+        }
+
+        /// <summary>Runs the update check from the UI thread as the host does, until its worker has finished.</summary>
+        public static void CheckForUpdates(bool manual)
+        {
+            var loop = new WorkerLoop();
+            SynchronizationContext.SetSynchronizationContext(loop);
+            CheckUpdate.GetUpdateInfo(manualCheckUpdate: manual);
+            if (loop.Started) Application.Run();
+        }
+
+        // Ends the message loop once the worker's completion (the only post) has run.
+        sealed class WorkerLoop : SynchronizationContext
+        {
+            readonly SynchronizationContext ui = new WindowsFormsSynchronizationContext();
+            public bool Started;
+            public override void OperationStarted() => Started = true;
+            public override void Post(SendOrPostCallback d, object state) => ui.Post(s => { try { d(s); } finally { Application.ExitThread(); } }, state);
         }
     }
 }

@@ -110,7 +110,6 @@ namespace Prinotix.Manager.SweepProfile.Registration {
             // 
             // buttonLicenseFile
             // 
-            this.buttonLicenseFile.DialogResult = DialogResult.Cancel;
             this.buttonLicenseFile.Dock = DockStyle.Right;
             this.buttonLicenseFile.FlatAppearance.BorderColor = Color.Gray;
             this.buttonLicenseFile.Location = new Point(375, 0);
