@@ -47,7 +47,7 @@ public class DotnetMaxSpinner : FlatNumericUpDown
 
         // Looks up the private field "upDownEdit" by reflection. The overlay text box is added
         // inside that control, so the spinner arrows stay outside it.
-        FieldInfo? textBoxField = GetType().GetField("upDownEdit", BindingFlags.Instance | BindingFlags.NonPublic);
+        FieldInfo? textBoxField = typeof(UpDownBase).GetField("upDownEdit", BindingFlags.Instance | BindingFlags.NonPublic);
         if (textBoxField != null)
         {
             TextBox? textBox = (TextBox)textBoxField.GetValue(this);

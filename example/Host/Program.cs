@@ -23,6 +23,11 @@ namespace Prinotix.Host
             switch (args.ElementAtOrDefault(0))
             {
                 // One case per host entry; with no entry named the arguments are [ini file] [version].
+                case "--controls":
+                    // As the host does, an error inside a control is reported and the window stays open.
+                    Application.ThreadException += (s, e) => Console.Error.WriteLine(e.Exception.Message);
+                    Application.Run(ControlsExample.Build(args.ElementAtOrDefault(1) ?? Environment.CurrentDirectory));
+                    break;
                 default:
                     string ini = args.ElementAtOrDefault(0) ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Prinotix", "Fusion.ini");
                     Application.Run(OpenGallery(ini, args.ElementAtOrDefault(1) ?? DefaultVersion));

@@ -1,0 +1,206 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Ionic.Zip;
+using Microsoft.Win32;
+using Prinotix.Fusion;
+using Prinotix.Host;
+using Prinotix.Sweep;
+using Prinotix.Sweep.IO;
+using Xunit;
+using ToolStripCombo = Prinotix.Sweep.ToolStripCombo;
+using ToolStripTrackBar = Prinotix.Sweep.ToolStripTrackBar;
+
+namespace Prinotix.Tests
+{
+    public class ControlsTests : IDisposable
+    {
+        readonly string _dir = Path.Combine(Path.GetTempPath(), "prx-controls-" + Guid.NewGuid().ToString("N"));
+
+        public ControlsTests() => Directory.CreateDirectory(_dir);
+
+        public void Dispose() => Directory.Delete(_dir, true);
+
+        static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(k => new[] { k }.Concat(All(k)));
+
+        [Fact]
+        public void ExampleFormBuildsShowsItsControlsAndCloses()
+        {
+            var form = ControlsExample.Build(_dir);
+            form.Show();
+            Application.DoEvents();
+            // MetroForm switches the shared icon set; other tests expect the light one.
+            Prinotix.Sweep.Resources.Images.UseDarkIcons = false;
+            Assert.IsAssignableFrom<MetroForm>(form);
+            Assert.Equal(3, All(form).OfType<FlatTabControl>().Single().TabPages.Count);
+            Assert.Single(All(form).OfType<SplitContainerAdvanced>());
+            Assert.Single(All(form).OfType<PanZoomPictureBox>());
+            Assert.Equal(3, All(form).OfType<ToolStrip>().First().Items.Count);
+            form.Close();
+            Assert.True(form.IsDisposed);
+        }
+
+        sealed class Split : SplitContainerAdvanced
+        {
+            // Comes in from outside onto the arrow (the hover sets the hit flag), then clicks it.
+            public void ClickArrow()
+            {
+                var r = SplitterRectangle;
+                OnMouseLeave(EventArgs.Empty);
+                var e = new MouseEventArgs(MouseButtons.Left, 1, r.Right - 9, r.Top + r.Height / 2, 0);
+                OnMouseMove(new MouseEventArgs(MouseButtons.None, 0, e.X, e.Y, 0));
+                OnMouseClick(e);
+                Refresh();
+            }
+        }
+
+        [Fact]
+        public void SplitContainerArrowClosesTheFixedPanelAndReopensItWhereItWas()
+        {
+            var split = new Split { Orientation = Orientation.Horizontal, Size = new Size(400, 300), SplitterDistance = 200, FixedPanel = FixedPanel.Panel2, ButtonsStyle = SplitContainerAdvanced.SplitStyle.Panel1Button };
+            var states = new List<State>();
+            split.ChangeState += (s, e) => states.Add(e.State);
+            using (var form = new Form { ClientSize = new Size(400, 300) })
+            {
+                form.Controls.Add(split);
+                form.Show();
+                split.Refresh();
+                split.ClickArrow();
+                Assert.True(split.Panel2Closed);
+                split.ClickArrow();
+                Assert.False(split.Panel2Closed);
+                Assert.Equal(200, split.SplitterDistance);
+                Assert.Equal("Close Open", string.Join(" ", states));
+            }
+        }
+
+        sealed class Box : PanZoomPictureBox
+        {
+            public void Wheel(int delta) => OnMouseWheel(new MouseEventArgs(MouseButtons.None, 0, 0, 0, delta));
+        }
+
+        [Fact]
+        public void PanZoomWheelStepsTheZoomFinerBelowOneAndNeverBelowZero()
+        {
+            var box = new Box { Size = new Size(200, 100), Image = new Bitmap(20, 20) };
+            var zooms = new List<double>();
+            box.ZoomChanged += (s, e) => zooms.Add(Math.Round(e.Zoom, 3));
+            using (var form = new Form())
+            {
+                form.Controls.Add(box);
+                form.Show();
+                box.Wheel(120);
+                box.UpdateZoom(1);
+                box.Wheel(-120);
+                box.Wheel(-120);
+                box.Wheel(120);
+                // Twice the height the handle was made with doubles the step.
+                box.Height = 200;
+                box.Wheel(120);
+                box.UpdateZoom(0.01);
+                box.Wheel(-120);
+            }
+            Assert.Equal(new[] { 1.15, 0.85, 0.825, 0.85, 0.9, 0 }, zooms);
+        }
+
+        [Fact]
+        public void ZipPacksTheFolderWithItsSubfoldersShowingProgressAndLeavesOutExcludedFiles()
+        {
+            string src = Path.Combine(_dir, "src"), zipFile = Path.Combine(_dir, "out.zip");
+            Directory.CreateDirectory(Path.Combine(src, "sub"));
+            File.WriteAllText(Path.Combine(src, "a.txt"), "a");
+            File.WriteAllText(Path.Combine(src, "sub", "b.txt"), "b");
+            File.WriteAllText(Path.Combine(src, "c.tmp"), "c");
+            var zip = new Zip(zipFile, true);
+            int reports = 0;
+            zip.ReportProgress += (s, e) => reports++;
+            zip.CompressFolder(src, false, @"\.tmp$");
+            Assert.Equal(DialogResult.OK, zip.Result);
+            Assert.True(reports > 0);
+            Assert.Empty(Application.OpenForms.OfType<ZipProgressForm>());
+            using (var archive = ZipFile.Read(zipFile))
+                Assert.Equal(new[] { "a.txt", "sub/b.txt" }, archive.EntryFileNames.OrderBy(n => n));
+
+            // An empty (or wholly excluded) folder and a missing one make no archive.
+            var empty = new Zip(zipFile);
+            empty.CompressFolder(src, false, ".");
+            Assert.Equal(DialogResult.Abort, empty.Result);
+            Assert.False(File.Exists(zipFile));
+        }
+
+        [Fact]
+        public void MakeNewFolderTakesTheNextFreeName()
+        {
+            Assert.Equal(Path.Combine(_dir, "New folder"), DirectoryEx.MakeNewFolder(_dir));
+            Assert.Equal(Path.Combine(_dir, "New folder(1)"), DirectoryEx.MakeNewFolder(_dir));
+            Assert.True(Directory.Exists(Path.Combine(_dir, "New folder(1)")));
+        }
+
+        [Fact]
+        public void MessageBoxTimeoutTextTakesAOneArgumentFormatAndKeepsTheOldOneOnABadFormat()
+        {
+            using (var box = new MessageBoxEx(MessageBoxButtons.OKCancel, 5))
+            {
+                box.TimeoutTextFormat = "Closes in {0} s.";
+                Assert.Throws<FormatException>(() => box.TimeoutTextFormat = "{0} of {1}");
+                Assert.Equal("Closes in {0} s.", box.TimeoutTextFormat);
+                Assert.Throws<ArgumentOutOfRangeException>(() => box.Timeout = -1);
+            }
+        }
+
+        [Fact]
+        public void AssociatedProgramIsReadFromTheRegistryWithoutItsArguments()
+        {
+            string ext = ".prx" + Guid.NewGuid().ToString("N").Substring(0, 6), progId = "Prinotix.Test" + ext;
+            Registry.ClassesRoot.CreateSubKey(ext).SetValue("", progId);
+            var command = Registry.ClassesRoot.CreateSubKey(progId + @"\shell\open\command");
+            try
+            {
+                command.SetValue("", "\"/opt/Prinotix/app.exe\" \"%1\"");
+                Assert.Equal("/opt/Prinotix/app.exe", ApplicationInfo.GetAssociated("scene" + ext));
+                command.SetValue("", "/opt/Prinotix/app.exe %1");
+                Assert.Equal("/opt/Prinotix/app.exe", ApplicationInfo.GetAssociated(ext));
+                Assert.Equal(string.Empty, ApplicationInfo.GetAssociated("scene.prxnone"));
+                Assert.Equal(string.Empty, ApplicationInfo.GetAssociated("scene"));
+            }
+            finally
+            {
+                command.Close();
+                Registry.ClassesRoot.DeleteSubKeyTree(ext);
+                Registry.ClassesRoot.DeleteSubKeyTree(progId);
+            }
+        }
+
+        [Fact]
+        public void ToolStripItemsClampAndPassOnTheirControlsEventsAndTheTooltipFollowsItsItems()
+        {
+            var track = new ToolStripTrackBar { Minimum = 0, Maximum = 10 };
+            var combo = new ToolStripCombo();
+            combo.Items.AddRange(new object[] { "a", "b" });
+            object sender = null;
+            int changes = 0;
+            track.ValueChanged += (s, e) => changes++;
+            combo.SelectedIndexChanged += (s, e) => sender = s;
+            track.Value = 15;
+            Assert.Equal(10, track.Value);
+            track.Value = -3;
+            Assert.Equal(0, track.Value);
+            Assert.Equal(2, changes);
+            combo.SelectedIndex = 1;
+            Assert.Same(combo.Control, sender);
+
+            using (var tip = new ToolTipAdvanced())
+            {
+                var item = new ToolStripButton("Open") { ToolTipText = "Open a file" };
+                tip.SetToolTip(item);
+                Assert.Equal("Open a file", tip.GetToolTip(item));
+                Assert.False(item.AutoToolTip);
+                tip.SetToolTip(item, " ");
+                Assert.Equal(string.Empty, tip.GetToolTip(item));
+            }
+        }
+    }
+}
