@@ -1,6 +1,6 @@
 // Stand-in for the 3ds Max side of the plug-ins: it opens their windows the way the host does and
 // answers their events, and nothing more. With no argument (or an ini path and a version) it opens
-// the Fusion gallery; --register, --register-args ARGS..., --sweep-register, --check-update and
+// the Fusion gallery; --controls [folder] opens the controls library's example; --register, --register-args ARGS..., --sweep-register, --check-update and
 // --check-update-manual open the registration and update-check entries of the host's menus.
 using System;
 using System.IO;
@@ -39,6 +39,11 @@ namespace Prinotix.Host
                 case "--check-update":
                 case "--check-update-manual":
                     CheckForUpdates(args[0] == "--check-update-manual");
+                    break;
+                case "--controls":
+                    // As the host does, an error inside a control is reported and the window stays open.
+                    Application.ThreadException += (s, e) => Console.Error.WriteLine(e.Exception.Message);
+                    Application.Run(ControlsExample.Build(args.ElementAtOrDefault(1) ?? Environment.CurrentDirectory));
                     break;
                 default:
                     string ini = args.ElementAtOrDefault(0) ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Prinotix", "Fusion.ini");
