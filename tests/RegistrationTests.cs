@@ -5,11 +5,9 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Threading;
 using System.Windows.Forms;
 using ManagedServices;
 using Prinotix.Fusion;
@@ -111,8 +109,9 @@ namespace Prinotix.Tests
         [Fact]
         public void UploadReachesTheRegistrationServerAndReturnsItsRefusal()
         {
-            using (var web = new Web(dir))
+            using (var web = WebStandIn.Start(dir))
             {
+                WebInfo.Protocol = "http";
                 string id = Path.Combine(dir, "machine.id");
                 File.WriteAllText(id, "id");
                 byte[] reply = Upload.UploadFiles(WebInfo.Registration, new NameValueCollection { { "product", "89" } }, id);
@@ -154,8 +153,9 @@ namespace Prinotix.Tests
         {
             string ini = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(typeof(CheckUpdate).Assembly.Location)), "Update.ini");
             string xml = Path.Combine(dir, "Fusion.xml"), offer = null, latest = null;
-            using (var web = new Web(dir))
+            using (var web = WebStandIn.Start(dir))
             {
+                WebInfo.Protocol = "http";
                 // Automatic checks stop at Update=false in Update.ini beside the plug-in folder.
                 File.WriteAllText(ini, "[Update]\nUpdate=false\n");
                 try { Program.CheckForUpdates(false); }
@@ -173,38 +173,6 @@ namespace Prinotix.Tests
                 Assert.Equal("You already have the latest version (1.0.0.0) installed", latest);
             }
             Assert.False(File.Exists(ini));
-        }
-
-        /// <summary>The web stand-in on a free port, serving the update files of a folder, as every request's proxy.</summary>
-        sealed class Web : IDisposable
-        {
-            readonly Process server;
-            readonly IWebProxy proxy = WebRequest.DefaultWebProxy;
-            public readonly List<string> Lines = new List<string>();
-
-            public Web(string updates)
-            {
-                var free = new TcpListener(IPAddress.Loopback, 0);
-                free.Start();
-                int port = ((IPEndPoint)free.LocalEndpoint).Port;
-                free.Stop();
-                server = Process.Start(new ProcessStartInfo("mono", $"\"{Repo("stubs/WebServer/bin/Debug/net48/WebServer.exe")}\" {port} \"{updates}\"")
-                    { UseShellExecute = false, RedirectStandardOutput = true });
-                var ready = new ManualResetEventSlim();
-                server.OutputDataReceived += (s, e) => { if (e.Data == null) return; lock (Lines) Lines.Add(e.Data); ready.Set(); };
-                server.BeginOutputReadLine();
-                Assert.True(ready.Wait(20000));
-                WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port);
-                WebInfo.Protocol = "http";
-            }
-
-            public void Dispose()
-            {
-                WebRequest.DefaultWebProxy = proxy;
-                WebInfo.Protocol = "https";
-                server.Kill();
-                server.Dispose();
-            }
         }
     }
 }

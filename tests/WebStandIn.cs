@@ -17,6 +17,8 @@ namespace Prinotix.Tests
         readonly IWebProxy _oldProxy = WebRequest.DefaultWebProxy;
 
         public int Port { get; }
+        /// <summary>What the server printed: its start line, then one line per request.</summary>
+        public readonly System.Collections.Generic.List<string> Lines = new System.Collections.Generic.List<string>();
 
         WebStandIn(string updatesFolder)
         {
@@ -30,7 +32,7 @@ namespace Prinotix.Tests
             _server = Process.Start(new ProcessStartInfo("mono", $"\"{Path.GetFullPath(exe)}\" {Port} \"{updatesFolder}\"")
                 { UseShellExecute = false, RedirectStandardOutput = true });
             var listening = new System.Threading.ManualResetEventSlim();
-            _server.OutputDataReceived += (s, e) => listening.Set();
+            _server.OutputDataReceived += (s, e) => { if (e.Data == null) return; lock (Lines) Lines.Add(e.Data); listening.Set(); };
             _server.BeginOutputReadLine();
             listening.Wait(20000);
             WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + Port);
