@@ -169,7 +169,7 @@ namespace Prinotix.Fusion {
                 MatName = GetChildData(xmlDocument, xPath, "name");
                 var matexclusion = GetChildData(xmlDocument, xPath, "ignore");
                 if (!string.IsNullOrEmpty(matexclusion)) {
-                    MatExclusion = matexclusion.Split(new[] { ',', ' ' });
+                    MatExclusion = matexclusion.Split(new[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
                 } else {
                     MatExclusion = new string[0];
                 }
@@ -307,7 +307,7 @@ namespace Prinotix.Fusion {
             foreach (ToolStripItem item in this.Top_toolStrip.Items)
             {
                 if (item == CategoryToolStripComboBox) continue;
-                comboBoxWidth += item.Width + item.Padding.Left + item.Padding.Right + item.Margin.Left + item.Margin.Right;
+                comboBoxWidth += item.Bounds.Width + item.Padding.Left + item.Padding.Right + item.Margin.Left + item.Margin.Right;
             }
             this.CategoryToolStripComboBox.Width = this.Top_toolStrip.Width - comboBoxWidth;
         }
@@ -639,7 +639,7 @@ namespace Prinotix.Fusion {
             int index = 0;
             for (var i = 0; i < categoryDirs.Count; i++) {
                 var item = categoryDirs[i];
-                var data = this.GetFusionData(item);
+                var data = this.GetFusionData(item.TrimEnd('\\') + "\\"); // the folder itself, as btnAddDirectory_Click reads it
                 var displayText = data.DisplayName;
                 this.CategoryToolStripComboBox.Items.Add(new FusionDir(item, displayText));
                 // Paths are compared case-insensitively; if none matches, the first entry (index
@@ -660,6 +660,7 @@ namespace Prinotix.Fusion {
         }
 
         private void FusionForm_Load(object sender, EventArgs e) {
+            this.GetInfoThread.RunWorkerAsync();
         }
 
         private void FusionFormLoad() {
@@ -1652,6 +1653,8 @@ namespace Prinotix.Fusion {
             // GetInfoThread
             // 
             this.GetInfoThread.WorkerSupportsCancellation = true;
+            this.GetInfoThread.DoWork += this.GetInfoThread_DoWork;
+            this.GetInfoThread.RunWorkerCompleted += this.GetInfoThread_RunWorkerCompleted;
             // 
             // mainListView
             // 

@@ -127,6 +127,7 @@ namespace Prinotix.Sweep.VisualStyles
 		/// <param name="e">The <see cref="T:System.Windows.Forms.ToolStripRenderEventArgs" /> instance containing the event data.</param>
 		protected override void OnRenderToolStripBorder(ToolStripRenderEventArgs e)
 		{
+			e.Graphics.ResetClip(); // drops the last item's clip (OnRenderItemBackground)
 			// Strips of type ToolStripEx skip the base border so that only the flat lines below
 			// are drawn.
 			if ( !( e.ToolStrip is ToolStripEx ) )
@@ -290,6 +291,8 @@ namespace Prinotix.Sweep.VisualStyles
 		{
 			if ( e.Item != null )
 			{
+				// Mono paints each item first here, unclipped, on the whole strip: clip menu and status items.
+				if ( e.Item.IsOnDropDown || e.ToolStrip is StatusStrip ) e.Graphics.SetClip( new Rectangle( Point.Empty, e.Item.Size ) );
 				e.Graphics.Clear( e.Item.BackColor );
 				return;
 			}

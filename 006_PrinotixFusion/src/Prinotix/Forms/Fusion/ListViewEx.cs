@@ -169,6 +169,8 @@ namespace Prinotix.Forms.Fusion
                 {
                     using (Graphics gfs = g.Graphics)
                     {
+                        // Mono's buffer, unlike .NET's, is not offset to the rectangle.
+                        if (gfs.Transform.IsIdentity) gfs.TranslateTransform(-rectBackground.X, -rectBackground.Y);
                         gfs.PixelOffsetMode = PixelOffsetMode.None;
                         gfs.InterpolationMode = InterpolationMode.HighQualityBicubic;
 
