@@ -5,8 +5,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading;
@@ -318,53 +316,26 @@ namespace Prinotix.Tests
         public void OnLoadTheUpdateWorkerShowsANewVersionAndNewProfilesFromTheServer()
         {
             WriteIni("Chairs");
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            string request = null;
-            var server = new Thread(() => { try { request = Serve(listener, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/WebServer/updates/Fusion.xml")); } catch (SocketException) { } }) { IsBackground = true };
-            server.Start();
-            var proxy = WebRequest.DefaultWebProxy;
             string protocol = WebInfo.Protocol;
+            using (var web = WebStandIn.Start(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/WebServer/updates")))
             try
             {
                 WebInfo.Protocol = "http";
-                WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
                 NewVersion = null;
                 Open();
                 Pump(20000, () => !F<BackgroundWorker>("GetInfoThread").IsBusy && F<ToolStripItem>("toolStripNewVersion").Visible);
+                Assert.Contains(web.Lines, line => line.StartsWith("POST http://vendor.example/content/plugins/download/check-updates-2021.php"));
             }
             finally
             {
                 WebInfo.Protocol = protocol;
-                WebRequest.DefaultWebProxy = proxy;
-                listener.Stop();
             }
-            Assert.Contains("product_name=Fusion", request);
             var version = F<ToolStripItem>("toolStripNewVersion");
             var volume = F<ToolStripItem>("toolStripNewFusionVolume");
             Assert.True(version.Visible && volume.Visible);
             Assert.Equal("http://vendor.example/content/product-info.php?product=89", version.Tag);
             Assert.Equal("Get new profiles", volume.Text);
             Assert.Equal("http://vendor.example/content/product-info.php?product=FusionProfileShapes&volume=2", volume.Tag);
-        }
-
-        // Answers one request with the file, as the web stand-in does; gives the request.
-        static string Serve(TcpListener listener, string file)
-        {
-            using (var client = listener.AcceptTcpClient())
-            {
-                var stream = client.GetStream();
-                var text = new StringBuilder();
-                while (!text.ToString().EndsWith("\r\n\r\n")) text.Append((char)stream.ReadByte());
-                if (text.ToString().ToLowerInvariant().Contains("expect: 100")) stream.Write(Encoding.ASCII.GetBytes("HTTP/1.1 100 Continue\r\n\r\n"), 0, 25);
-                int length = int.Parse(text.ToString().Split('\n').First(l => l.ToLowerInvariant().StartsWith("content-length")).Split(':')[1]);
-                for (int i = 0; i < length; i++) text.Append((char)stream.ReadByte());
-                var body = File.ReadAllBytes(file);
-                var head = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: text/xml\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n");
-                stream.Write(head, 0, head.Length);
-                stream.Write(body, 0, body.Length);
-                return text.ToString();
-            }
         }
 
         [Fact]

@@ -53,13 +53,16 @@ namespace Prinotix.Tests
             Assert.IsType<Icon>(Prinotix.Fusion.Resources.Properties.Resources.logo_24x24_blue);
         }
 
+        // The placeholder art is transparent, so an opaque pixel is painted in to see the inversion.
         static Color Pixel(Bitmap bitmap) => bitmap.GetPixel(0, 0);
+        static Bitmap Painted(Bitmap bitmap) { bitmap.SetPixel(0, 0, Color.FromArgb(255, 10, 20, 30)); return bitmap; }
 
         [Fact]
         public void SweepImagesServeTheCurrentDpiSetAndInvertForDarkIconsExceptExemptOnes()
         {
-            var checkMark = Prinotix.Sweep.Resources.Properties.Resources.check_mark;
-            var highlight = Prinotix.Sweep.Resources.Properties.Resources.check_mark_hightlight;
+            Prinotix.Sweep.Resources.Images.UseDarkIcons = false; // every MetroForm turns it on
+            var checkMark = Painted(Prinotix.Sweep.Resources.Properties.Resources.check_mark);
+            var highlight = Painted(Prinotix.Sweep.Resources.Properties.Resources.check_mark_hightlight);
             Assert.NotNull(Prinotix.Sweep.Resources.Properties.Resources.checkbox);
             Color markBefore = Pixel(checkMark), highlightBefore = Pixel(highlight);
             Prinotix.Sweep.Resources.Images.UseDarkIcons = true;
@@ -78,8 +81,9 @@ namespace Prinotix.Tests
         [Fact]
         public void FusionImagesServeTheCurrentDpiSetAndInvertForDarkIconsExceptExemptOnes()
         {
-            var checkbox = Prinotix.Fusion.Resources.Properties.Resources.checkbox;
-            var highlight = Prinotix.Fusion.Resources.Properties.Resources.check_mark_hightlight;
+            Prinotix.Fusion.Resources.Images.UseDarkIcons = false;
+            var checkbox = Painted(Prinotix.Fusion.Resources.Properties.Resources.checkbox);
+            var highlight = Painted(Prinotix.Fusion.Resources.Properties.Resources.check_mark_hightlight);
             Assert.NotNull(Prinotix.Fusion.Resources.Properties.Resources.check_mark);
             Color before = Pixel(checkbox), highlightBefore = Pixel(highlight);
             Prinotix.Fusion.Resources.Images.UseDarkIcons = true;

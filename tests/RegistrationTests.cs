@@ -165,9 +165,9 @@ namespace Prinotix.Tests
                 File.Copy(Repo("stubs/WebServer/updates/Fusion.xml"), xml);
                 Answer(("Fusion new version", f => { offer = Message(f); Click(f, "No"); }));
                 Program.CheckForUpdates(true);
-                Assert.StartsWith("The new version of Fusion is available\nCurrent version: 1.0.0.0\nNew version: 1.1.0\n", offer);
+                Assert.StartsWith("The new version of Fusion is available\nCurrent version: 1.0.0.0\nNew version: 1.01.00\n", offer);
 
-                File.WriteAllText(xml, File.ReadAllText(xml).Replace("1.1.0", "1.0.0"));
+                File.WriteAllText(xml, File.ReadAllText(xml).Replace("1.01.00", "1.00.00"));
                 Answer(("Check for Updates", f => { latest = Message(f); f.Close(); }));
                 Program.CheckForUpdates(true);
                 Assert.Equal("You already have the latest version (1.0.0.0) installed", latest);
