@@ -24,7 +24,6 @@ namespace Prinotix.Tests
 
         public void Dispose() => Directory.Delete(_dir, true);
 
-        static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(k => new[] { k }.Concat(All(k)));
 
         [Fact]
         public void ExampleFormBuildsShowsItsControlsAndCloses()
@@ -35,10 +34,10 @@ namespace Prinotix.Tests
             // MetroForm switches the shared icon set; other tests expect the light one.
             Prinotix.Sweep.Resources.Images.UseDarkIcons = false;
             Assert.IsAssignableFrom<MetroForm>(form);
-            Assert.Equal(3, All(form).OfType<FlatTabControl>().Single().TabPages.Count);
-            Assert.Single(All(form).OfType<SplitContainerAdvanced>());
-            Assert.Single(All(form).OfType<PanZoomPictureBox>());
-            Assert.Equal(3, All(form).OfType<ToolStrip>().First().Items.Count);
+            Assert.Equal(3, form.All().OfType<FlatTabControl>().Single().TabPages.Count);
+            Assert.Single(form.All().OfType<SplitContainerAdvanced>());
+            Assert.Single(form.All().OfType<PanZoomPictureBox>());
+            Assert.Equal(3, form.All().OfType<ToolStrip>().First().Items.Count);
             form.Close();
             Assert.True(form.IsDisposed);
         }

@@ -45,6 +45,10 @@ namespace Prinotix.Tests
         public static string MessageText(Form box) =>
             (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
 
+        /// <summary>Every control inside the given one, each before its own children.</summary>
+        public static System.Collections.Generic.IEnumerable<Control> All(this Control control) =>
+            control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(c.All()));
+
         public static T Find<T>(this Control form, string name) where T : Control => (T)form.Controls.Find(name, true)[0];
 
         /// <summary>Scratch folders live under one temp folder, emptied when a run starts.</summary>

@@ -114,7 +114,7 @@ namespace Prinotix.Tests
                     var dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != form && f.Visible);
                     if (dialog == null) return;
                     captions.Add(dialog.Text);
-                    var ok = All(dialog).OfType<System.Windows.Forms.Button>().FirstOrDefault(b => b.Text == button);
+                    var ok = dialog.All().OfType<System.Windows.Forms.Button>().FirstOrDefault(b => b.Text == button);
                     if (ok != null) ok.PerformClick(); else dialog.Close();
                 };
                 timer.Start();
@@ -122,8 +122,6 @@ namespace Prinotix.Tests
             }
             return captions;
         }
-
-        static IEnumerable<Control> All(Control control) => control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
 
         // The item as the list draws it: the colour at the middle of its thumbnail.
         Color Thumbnail(string text)

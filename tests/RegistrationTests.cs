@@ -41,11 +41,8 @@ namespace Prinotix.Tests
         }
 
         static string Repo(string path) => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(RegistrationTests).Assembly.Location), "../../../..", path));
-        static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(x => All(x).Prepend(x));
-        static void Click(Form form, string text) => All(form).OfType<Button>().First(b => b.Text == text).PerformClick();
-        static void TypeKey(Form form, string key) { All(form).First(c => c.Name == "licenseTextBox").Text = key; Click(form, "Apply"); }
-        // The text of a message box (Mono's MessageBox is a form that keeps it in this field).
-        static string Message(Form box) => (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
+        static void Click(Form form, string text) => form.All().OfType<Button>().First(b => b.Text == text).PerformClick();
+        static void TypeKey(Form form, string key) { form.All().First(c => c.Name == "licenseTextBox").Text = key; Click(form, "Apply"); }
 
         /// <summary>Answers the dialogs a job opens: each step waits for a shown form with its title and runs from its message loop.</summary>
         static void Answer(params (string title, Action<Form> act)[] steps)
@@ -69,7 +66,7 @@ namespace Prinotix.Tests
             string shown = null;
             Answer((Fusion, f => Click(f, "Apply License")),
                 ("Select file", f => TypeKey(f, "TYPED-KEY-1")),
-                ("Fusion registration", f => { shown = Message(f); f.Close(); }));
+                ("Fusion registration", f => { shown = Dialogs.MessageText(f); f.Close(); }));
             Program.Main(new[] { "--register" });
             Assert.Equal("TYPED-KEY-1", File.ReadAllText(KeyFile));
             Assert.Equal("The license is invalid.", shown);
@@ -88,11 +85,11 @@ namespace Prinotix.Tests
             Program.Main(new[] { "--register" });
             Answer((Fusion, f => Click(f, "Move License")),
                 ("Select the current license for Deactivation", f => TypeKey(f, "OLD-KEY")),
-                ("Fusion registration", f => { fusionMove = Message(f); f.Close(); }));
+                ("Fusion registration", f => { fusionMove = Dialogs.MessageText(f); f.Close(); }));
             Program.Main(new[] { "--register" });
             Answer(("Sweep Profile Registration 3.1.0", f => Click(f, "Move License")),
                 ("Select license for deactivation", f => TypeKey(f, "OLD-KEY")),
-                ("Sweep Profile registration", f => { sweepMove = Message(f); f.Close(); }));
+                ("Sweep Profile registration", f => { sweepMove = Dialogs.MessageText(f); f.Close(); }));
             Program.Main(new[] { "--sweep-register" });
 
             foreach (var e in new[] { generate, firstKey })
@@ -143,7 +140,7 @@ namespace Prinotix.Tests
 
             // The identification mode with no target folder says so.
             string shown = null;
-            Answer(("", f => { shown = Message(f); f.Close(); }));
+            Answer(("", f => { shown = Dialogs.MessageText(f); f.Close(); }));
             Program.Main(new[] { "--register-args", "openDirectory:true" });
             Assert.Equal("Please specify a valid directory", shown);
         }
@@ -163,12 +160,12 @@ namespace Prinotix.Tests
                 Assert.DoesNotContain(web.Lines, l => l.StartsWith("POST"));
 
                 File.Copy(Repo("stubs/WebServer/updates/Fusion.xml"), xml);
-                Answer(("Fusion new version", f => { offer = Message(f); Click(f, "No"); }));
+                Answer(("Fusion new version", f => { offer = Dialogs.MessageText(f); Click(f, "No"); }));
                 Program.CheckForUpdates(true);
                 Assert.StartsWith("The new version of Fusion is available\nCurrent version: 1.0.0.0\nNew version: 1.01.00\n", offer);
 
                 File.WriteAllText(xml, File.ReadAllText(xml).Replace("1.01.00", "1.00.00"));
-                Answer(("Check for Updates", f => { latest = Message(f); f.Close(); }));
+                Answer(("Check for Updates", f => { latest = Dialogs.MessageText(f); f.Close(); }));
                 Program.CheckForUpdates(true);
                 Assert.Equal("You already have the latest version (1.0.0.0) installed", latest);
             }
