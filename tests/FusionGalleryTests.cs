@@ -238,14 +238,26 @@ namespace Prinotix.Tests
             Assert.Equal(192, IniSettings.GetIniSettingType(Ini, "Preferences", "ImageSize", 0));
         }
 
+        // Renames as the user does: the list's edit box (inside Mono's item area), the typed label, Enter.
+        void Rename(string text, string label)
+        {
+            Item(text).BeginEdit();
+            var items = (Control)typeof(ListView).GetField("item_control", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(List);
+            var box = items.Controls.OfType<TextBox>().Single(b => b.Visible);
+            box.Text = label;
+            typeof(Control).GetMethod("OnKeyDown", Any).Invoke(box, new object[] { new KeyEventArgs(Keys.Enter) });
+        }
+
         [Fact]
         public void RenameCutPasteAndDeleteWorkOnTheFilesTheirThumbnailsAndFavourites()
         {
             WriteIni("Chairs");
             Open();
-            Call("MainListView_AfterLabelEdit", List, new LabelEditEventArgs(Item("a").Index, "seat"));
+            Rename("a", "seat");
             Assert.True(File.Exists(Lib("Chairs/seat.max")) && File.Exists(Lib("Chairs/seat.jpg")));
             Assert.False(File.Exists(Lib("Chairs/a.max")) || File.Exists(Lib("Chairs/a.jpg")));
+            Rename("b2", "  ");
+            Assert.Equal(new[] { "b10", "b2", "seat" }, Names.OrderBy(n => n));
 
             Select("b2");
             Menu("cutToolStripMenuItem");
@@ -261,6 +273,11 @@ namespace Prinotix.Tests
             Assert.Equal(new[] { "t1" }, Names);
             Assert.False(File.Exists(Lib("Tables/b2.max")) || File.Exists(Lib("Tables/thumbs/b2.png")));
             Assert.Empty(Favorites);
+
+            // Tables keeps its thumbnails in thumbs/ (Fusion.xml): the renamed model's picture stays there.
+            Rename("t1", "desk");
+            Assert.True(File.Exists(Lib("Tables/thumbs/desk.png")) && !File.Exists(Lib("Tables/desk.png")));
+            Assert.True(Thumbnail("desk").G > 200);
         }
 
         [Fact]

@@ -142,11 +142,12 @@ namespace Prinotix.Tests
             Directory.CreateDirectory(Path.Combine(root, "Chairs"));
             var form = new NewDirectoryForm(root);
             string refusal = null;
-            bool openAfterRefusal = false;
+            bool openAfterRefusal = false, nameBoxActive = false;
             DialogResult result = DialogResult.None;
 
             Dialogs.Answer(() => result = form.ShowDialog(), f =>
             {
+                nameBoxActive = f.ActiveControl == f.Find<TextBox>("textBoxCatalog");
                 f.Find<TextBox>("textBoxCatalog").Text = "Chairs";
                 f.Find<Button>("buttonOk").PerformClick();
                 openAfterRefusal = f.Visible;
@@ -156,6 +157,7 @@ namespace Prinotix.Tests
 
             Assert.Equal("The directory is exist", refusal);
             Assert.True(openAfterRefusal);
+            Assert.True(nameBoxActive);
             Assert.Equal(DialogResult.OK, result);
             Assert.Equal(Path.Combine(root, "Tables"), form.NewPath);
             Assert.True(Directory.Exists(form.NewPath));

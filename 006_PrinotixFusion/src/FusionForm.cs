@@ -264,7 +264,6 @@ namespace Prinotix.Fusion {
             // ToolStrip Labels
             ToolStripStatusInfo.Text = WebInfo.Site;
 
-            ToolStripStatusInfo.Click += this.LinkLabel_Click;
             this.AddtoLibraryButton.Click += this.OnClick;
             this.AssignButton.Click += this.OnClick;
 
@@ -746,7 +745,7 @@ namespace Prinotix.Fusion {
                 e.CancelEdit = true;
         }
         private void MainListView_AfterLabelEdit(object sender, LabelEditEventArgs e) {
-            if (e.CancelEdit || string.IsNullOrWhiteSpace(e.Label)) return;
+            if (e.CancelEdit || string.IsNullOrWhiteSpace(e.Label)) { e.CancelEdit = true; return; }
             var newName = e.Label.Trim();
             var listItem = this.mainListView.Items[e.Item];
             // The original extension is added unless the user typed ".max". For example, "chair"
@@ -758,10 +757,9 @@ namespace Prinotix.Fusion {
             var nameMappingMax = new NameMapping(listItem.Name, name);
 
             var icon = GetImageFileName(listItem.Name);
-            var extension = Path.GetExtension(icon);
-            // The new icon name is the new .max path with the icon's extension. It is renamed only
-            // if the icon file exists.
-            var iconName = Path.ChangeExtension(name, extension);
+            // The new icon name is the one GetImageFileName gives for the new .max path. It is
+            // renamed only if the icon file exists.
+            var iconName = GetImageFileName(name);
             var nameMappingIcon = new NameMapping(icon, iconName);
 
             // do operations

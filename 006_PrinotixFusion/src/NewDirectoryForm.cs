@@ -33,7 +33,7 @@ namespace Prinotix.Fusion
             // Starts as Cancel so closing the dialog any way other than a successful create
             // reports Cancel.
             DialogResult = DialogResult.Cancel;
-            textBoxCatalog.Focus();
+            ActiveControl = textBoxCatalog;
         }
 
         #region *** Control Events 控制按钮事件 ***

@@ -23,7 +23,7 @@ namespace Prinotix.Host
     {
         sealed class ExampleForm : MetroForm { }
 
-        // The folder the Zip and New folder buttons work on (the text box beside them).
+        // The folder the Zip, New folder and New directory buttons work on (the text box beside them).
         public static Form Build(string folder)
         {
             var form = new ExampleForm { Text = "Prinotix controls", ClientSize = new Size(900, 640), StartPosition = FormStartPosition.CenterScreen };
@@ -92,13 +92,19 @@ namespace Prinotix.Host
             };
             var newFolder = new Button { Text = "New folder", AutoSize = true };
             newFolder.Click += (s, e) => status.Text = "Made: " + DirectoryEx.MakeNewFolder(folderBox.Text);
+            var newDirectory = new Button { Text = "New directory…", AutoSize = true };
+            newDirectory.Click += (s, e) =>
+            {
+                using (var dialog = new Prinotix.SweepProfile.NewDirectoryForm(folderBox.Text))
+                    if (dialog.ShowDialog(table.FindForm()) == DialogResult.OK) status.Text = "Made: " + dialog.NewPath;
+            };
             var message = new Button { Text = "Message", AutoSize = true };
             message.Click += (s, e) =>
             {
                 using (var box = new MessageBoxEx(MessageBoxButtons.OKCancel, MessageBoxIcon.Information, 10) { Message = "Keep these settings?", TimeoutTextFormat = "Closes in {0} s." })
                     status.Text = "Answer: " + box.ShowDialog(table.FindForm());
             };
-            buttons.Controls.AddRange(new Control[] { zip, newFolder, message });
+            buttons.Controls.AddRange(new Control[] { zip, newFolder, newDirectory, message });
             tip.SetToolTip(zip, "Packs the folder into a .zip beside it");
             Row("Files", buttons);
 

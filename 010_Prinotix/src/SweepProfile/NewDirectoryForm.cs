@@ -26,7 +26,7 @@ namespace Prinotix.SweepProfile {
             this._rootPath = rootPath;
             InitializeComponent();
             DialogResult = DialogResult.Cancel;
-            textBoxCatalog.Focus();
+            ActiveControl = textBoxCatalog;
         }
 
         #endregion Public Constructors
