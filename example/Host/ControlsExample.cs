@@ -121,8 +121,8 @@ namespace Prinotix.Host
             Row("Track bar", track);
             var flat = new FlatNumericUpDown { Minimum = 0, Maximum = 100, Value = 12 };
             Row("Flat numeric", flat);
-            Row("Max spinner", Make(() => new DotnetMaxSpinner { Value = 25 }));
-            Row("Spinner, units", Make(() => new DotnetMaxSpinnerExtended { UseWorldUnits = true, FloatValue = 2.5f }));
+            Row("Max spinner", new DotnetMaxSpinner { Value = 25 });
+            Row("Spinner, units", new DotnetMaxSpinnerExtended { UseWorldUnits = true, FloatValue = 2.5f });
             Row("Application", new Label { Text = "3ds Max: " + string.Join("; ", ApplicationInfo.Get3DsMaxLocations().DefaultIfEmpty("not found")), Height = 30 });
             Row("Status", status);
             for (int i = 0; i < table.Controls.Count / 2; i++)
@@ -130,14 +130,6 @@ namespace Prinotix.Host
             var page = new TabPage("Controls");
             page.Controls.Add(table);
             return page;
-        }
-
-        // A control that cannot be made here (Mono's Windows Forms lacks a private field it reads)
-        // is shown as the message it throws.
-        static Control Make(Func<Control> make)
-        {
-            try { return make(); }
-            catch (Exception e) { return new Label { Text = e.GetType().Name + ": " + e.Message }; }
         }
 
         static TabPage PicturePage(Label status)
