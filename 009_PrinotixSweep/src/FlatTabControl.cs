@@ -315,8 +315,8 @@ namespace Prinotix.Sweep
 			if (this.TabPages.Count < 1)
 				return;
 
-			// Sending TCM_SETITEMSIZE can resize the control again, and this flag stops that from
-			// starting a second pass.
+			// Setting ItemSize (TCM_SETITEMSIZE) can resize the control again, and this flag stops
+			// that from starting a second pass.
 			if (this._sizeChanging)
 				return;
 
@@ -337,8 +337,7 @@ namespace Prinotix.Sweep
 					// Only the width is pushed. The height set in the constructor is kept.
 					this.itemSize.Width = headerSize.Width;
 
-					int lp = (int)FlatTabControl.MAKELPARAM(this.itemSize.Width, this.itemSize.Height);
-					User32.SendMessage(this.Handle, TCM_SETITEMSIZE, 0, lp);
+					this.ItemSize = this.itemSize;
 				}
 			}
 
