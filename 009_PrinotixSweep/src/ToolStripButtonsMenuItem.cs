@@ -19,6 +19,7 @@ namespace Prinotix.Sweep
         private Rectangle RemoveButtonRectangle;
         private Rectangle EditButtonRectangle;
         private ToolStrip _owner;
+        private int _ownerWidth;
         private Timer clickTimer;
 
         public event EventHandler EditClick;
@@ -66,7 +67,8 @@ namespace Prinotix.Sweep
         /// <summary>
         /// Reports the base bounds widened by one button width. As a side effect it grows the owner
         /// to at least that width and stretches every separator to match, so separators span the
-        /// added button area.
+        /// added button area. An owner whose layout puts it back to the width it had before it was
+        /// grown keeps that width.
         /// </summary>
         public override Rectangle Bounds
         {
@@ -79,8 +81,9 @@ namespace Prinotix.Sweep
                 if (Owner != null)
                 {
                     size.Width = Math.Max(size.Width, Owner.Width);
-                    if (Owner.Width != size.Width)
+                    if (Owner.Width != size.Width && Owner.Width != _ownerWidth)
                     {
+                        _ownerWidth = Owner.Width;
                         Owner.Width = size.Width;
                         foreach (ToolStripItem item in Owner.Items)
                         {
