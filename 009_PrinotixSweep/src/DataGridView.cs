@@ -74,7 +74,7 @@ namespace Prinotix.Sweep
 
             // Draws column lines from the last row down to the client bottom, so the empty area
             // looks like a continued grid.
-            int rowIndex = Rows.GetLastRow(DataGridViewElementStates.None);
+            int rowIndex = Rows.Count - 1;
 
             if (Rows[rowIndex].Visible)
             {
