@@ -78,9 +78,9 @@ namespace Prinotix.Sweep.ScrollControls
             var baseWnd = true;
             switch (message.Msg)
             {
-                // Non-client painting is suppressed: base is skipped, so the default frame is not
-                // drawn.
-                case (int)WinMessages.WM_NCPAINT:
+                // Non-client painting is suppressed on Windows: base is skipped, so the default
+                // frame is not drawn. Mono's X11 driver needs it, or scrolled rows are left stale.
+                case (int)WinMessages.WM_NCPAINT when Environment.OSVersion.Platform == PlatformID.Win32NT:
                     message.Result = (IntPtr)1;
                     baseWnd = false;
                     break;
