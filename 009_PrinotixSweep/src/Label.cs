@@ -249,7 +249,7 @@ public class Label : System.Windows.Forms.Label
     private TextFormatFlags GetFormatFlags()
     {
         // The alignment is mirrored for right-to-left layouts before it is turned into GDI flags.
-        TextFormatFlags textFormatFlags = TextFormatFlagsForAlignmentGDI(RtlTranslateContent(TextAlign)) | TextFormatFlags.WordBreak | TextFormatFlags.TextBoxControl;
+        TextFormatFlags textFormatFlags = TextFormatFlagsForAlignmentGDI(RightToLeft == RightToLeft.Yes ? RtlTranslateContent(TextAlign) : TextAlign) | TextFormatFlags.WordBreak | TextFormatFlags.TextBoxControl;
         if (AutoEllipsis)
         {
             textFormatFlags |= TextFormatFlags.EndEllipsis;
