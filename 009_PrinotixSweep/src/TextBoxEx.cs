@@ -163,6 +163,9 @@ namespace Prinotix.Sweep
 
             base.WndProc(ref m);
 
+            // The placeholder is drawn only while unfocused, so losing focus repaints.
+            if (m.Msg == 0x8) this.Invalidate(); //WM_KILLFOCUS
+
             // After the native paint, disabled text is drawn over it, since the native disabled
             // look ignores the theme colors.
             if (m.Msg == 15)
