@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using Ionic.Zip;
 using Microsoft.Win32;
@@ -40,6 +42,69 @@ namespace Prinotix.Tests
             Assert.Equal(3, form.All().OfType<ToolStrip>().First().Items.Count);
             form.Close();
             Assert.True(form.IsDisposed);
+        }
+
+        // A left click as the window system sends it: the pointer moves there, the button goes down and up.
+        static void Click(Control control, Point point)
+        {
+            Cursor.Position = control.PointToScreen(point);
+            Application.DoEvents();
+            var wndProc = typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance);
+            foreach (int msg in new[] { 0x201, 0x202 })
+                wndProc.Invoke(control, new object[] { Message.Create(control.Handle, msg, (IntPtr)(msg == 0x201 ? 1 : 0), (IntPtr)(point.Y << 16 | point.X)) });
+        }
+
+        static void Pump(int milliseconds)
+        {
+            for (var end = DateTime.Now.AddMilliseconds(milliseconds); DateTime.Now < end; Thread.Sleep(10))
+                Application.DoEvents();
+        }
+
+        // The example's controls that Mono's Windows Forms tripped up: each is used once as a user would.
+        [Fact]
+        public void ExampleSpinnerStepsTrackBarAndTabsTakeClicksGridPaintsAndPresetsKeepTheirWidth()
+        {
+            var errors = new List<Exception>();
+            ThreadExceptionEventHandler onError = (s, e) => errors.Add(e.Exception);
+            Application.ThreadException += onError;
+            var form = ControlsExample.Build(_dir);
+            try
+            {
+                form.Show();
+                Application.DoEvents();
+                Prinotix.Sweep.Resources.Images.UseDarkIcons = false;
+                var spinner = form.All().OfType<DotnetMaxSpinner>().First();
+                spinner.UpButton();
+                Assert.Equal(26, spinner.Value);
+
+                var track = form.All().OfType<Prinotix.Sweep.TrackBar>().Single(t => t.Maximum == 100);
+                int changed = -1;
+                track.ValueChanged += (s, e) => changed = track.Value;
+                Click(track, new Point(8 + (track.Width - 16) * 8 / 10, track.Height / 2));
+                Assert.InRange(track.Value, 78, 82);
+                Assert.Equal(track.Value, changed);
+
+                var tabs = form.All().OfType<FlatTabControl>().Single();
+                Click(tabs, new Point(tabs.Width * 5 / 6, 5));
+                Assert.Equal(2, tabs.SelectedIndex);
+                form.All().OfType<Prinotix.Sweep.ScrollControls.ScrollDataGridView>().Single().Refresh();
+                Pump(100);
+
+                var presets = form.All().OfType<ToolStrip>().First().Items.OfType<Prinotix.Sweep.ToolStripSplitButtonEx>().Single();
+                int resizes = 0;
+                // A width that never settles is stopped by closing the drop-down; else the pump never ends.
+                presets.DropDown.SizeChanged += (s, e) => { if (++resizes == 100) presets.DropDown.Close(); };
+                presets.PerformClick();
+                Pump(300);
+                Assert.True(presets.DropDown.Visible);
+                Assert.InRange(resizes, 0, 10);
+                Assert.Empty(errors);
+            }
+            finally
+            {
+                Application.ThreadException -= onError;
+                form.Close();
+            }
         }
 
         sealed class Split : SplitContainerAdvanced
