@@ -47,7 +47,8 @@ public class DotnetMaxSpinner : FlatNumericUpDown
 
         // Looks up the private field "upDownEdit" (Mono's "txtView") by reflection. The overlay text
         // box is added inside that control, so the spinner arrows stay outside it.
-        FieldInfo? textBoxField = typeof(UpDownBase).GetField("upDownEdit", BindingFlags.Instance | BindingFlags.NonPublic) ?? typeof(UpDownBase).GetField("txtView", BindingFlags.Instance | BindingFlags.NonPublic);
+        FieldInfo? textBoxField = typeof(UpDownBase).GetField("upDownEdit", BindingFlags.Instance | BindingFlags.NonPublic)
+            ?? typeof(UpDownBase).GetField("txtView", BindingFlags.Instance | BindingFlags.NonPublic);
         if (textBoxField != null)
         {
             TextBox? textBox = (TextBox)textBoxField.GetValue(this);

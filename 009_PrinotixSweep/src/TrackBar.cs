@@ -264,7 +264,9 @@ namespace Prinotix.Sweep {
         private RectangleF GetSliderRect() {
             var r = new RECT();
             SendMessageRect(Handle, TBM_GETTHUMBRECT, IntPtr.Zero, ref r);
-            if (r.Size.IsEmpty) { var channel = GetChannelRect(); return new RectangleF(channel.Left + channel.Width * (Value - Minimum) / (Maximum - Minimum) - 5.5f, channel.Top - 6, 11, channel.Height + 12); }
+            if (r.Size.IsEmpty) { var channel = GetChannelRect();
+                var x = channel.Left + channel.Width * (Value - Minimum) / (Maximum - Minimum);
+                return new RectangleF(x - 5.5f, channel.Top - 6, 11, channel.Height + 12); }
             return new RectangleF(r.Left, r.Top, r.Right - r.Left, r.Bottom - r.Top);
         }
         private RectangleF GetChannelRect() {
