@@ -54,12 +54,6 @@ namespace Prinotix.Tests
                 wndProc.Invoke(control, new object[] { Message.Create(control.Handle, msg, (IntPtr)(msg == 0x201 ? 1 : 0), (IntPtr)(point.Y << 16 | point.X)) });
         }
 
-        static void Pump(int milliseconds)
-        {
-            for (var end = DateTime.Now.AddMilliseconds(milliseconds); DateTime.Now < end; Thread.Sleep(10))
-                Application.DoEvents();
-        }
-
         // The example's controls that Mono's Windows Forms tripped up: each is used once as a user would.
         [Fact]
         public void ExampleSpinnerStepsTrackBarAndTabsTakeClicksGridPaintsAndPresetsKeepTheirWidth()
@@ -88,14 +82,14 @@ namespace Prinotix.Tests
                 Click(tabs, new Point(tabs.Width * 5 / 6, 5));
                 Assert.Equal(2, tabs.SelectedIndex);
                 form.All().OfType<Prinotix.Sweep.ScrollControls.ScrollDataGridView>().Single().Refresh();
-                Pump(100);
+                Dialogs.Pump(100);
 
                 var presets = form.All().OfType<ToolStrip>().First().Items.OfType<Prinotix.Sweep.ToolStripSplitButtonEx>().Single();
                 int resizes = 0;
                 // A width that never settles is stopped by closing the drop-down; else the pump never ends.
                 presets.DropDown.SizeChanged += (s, e) => { if (++resizes == 100) presets.DropDown.Close(); };
                 presets.PerformClick();
-                Pump(300);
+                Dialogs.Pump(300);
                 Assert.True(presets.DropDown.Visible);
                 Assert.InRange(resizes, 0, 10);
                 Assert.Empty(errors);

@@ -49,6 +49,12 @@ namespace Prinotix.Tests
         public static System.Collections.Generic.IEnumerable<Control> All(this Control control) =>
             control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(c.All()));
 
+        /// <summary>Handles the message queue for ms milliseconds, or until done says so.</summary>
+        public static void Pump(int ms, Func<bool> done = null)
+        {
+            for (var end = DateTime.Now.AddMilliseconds(ms); DateTime.Now < end && !(done?.Invoke() ?? false); System.Threading.Thread.Sleep(5)) Application.DoEvents();
+        }
+
         public static T Find<T>(this Control form, string name) where T : Control => (T)form.Controls.Find(name, true)[0];
 
         /// <summary>Scratch folders live under one temp folder, emptied when a run starts.</summary>

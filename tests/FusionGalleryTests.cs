@@ -53,7 +53,7 @@ namespace Prinotix.Tests
         {
             if (form != null && !form.IsDisposed) form.Close();
             form?.Dispose();
-            Pump(50);
+            Dialogs.Pump(50);
             Prinotix.Sweep.Resources.Images.UseDarkIcons = darkIcons;
             Directory.Delete(root, true);
         }
@@ -79,12 +79,7 @@ namespace Prinotix.Tests
         {
             form = Prinotix.Host.Program.OpenGallery(Ini, "1.00.00");
             form.Show();
-            Pump(300);
-        }
-
-        static void Pump(int ms, Func<bool> done = null)
-        {
-            for (var end = DateTime.Now.AddMilliseconds(ms); DateTime.Now < end && !(done?.Invoke() ?? false); Thread.Sleep(5)) Application.DoEvents();
+            Dialogs.Pump(300);
         }
 
         static XmlUpdate.UpdateVersion NewVersion
@@ -338,7 +333,7 @@ namespace Prinotix.Tests
                 WebInfo.Protocol = "http";
                 NewVersion = null;
                 Open();
-                Pump(20000, () => !F<BackgroundWorker>("GetInfoThread").IsBusy && F<ToolStripItem>("toolStripNewVersion").Visible);
+                Dialogs.Pump(20000, () => !F<BackgroundWorker>("GetInfoThread").IsBusy && F<ToolStripItem>("toolStripNewVersion").Visible);
                 Assert.Contains(web.Lines, line => line.StartsWith("POST http://vendor.example/content/plugins/download/check-updates-2021.php"));
             }
             finally

@@ -615,9 +615,6 @@ namespace Prinotix.Fusion {
             this.AddItems(files);
         }
 
-        private void LinkLabel_Click(object sender, EventArgs e) {
-            this.Start(WebInfo.Site);
-        }
         private void CategoryToolStripComboBox_SelectedIndexChanged(object sender, EventArgs e) {
             this.CategoryToolStripComboBox.ToolTipText = CurrentDir?.Path;
             if (btnFavorities.Checked) {
