@@ -163,11 +163,17 @@ namespace Prinotix.Tests
                 Answer(("Fusion new version", f => { offer = Dialogs.MessageText(f); Click(f, "No"); }));
                 Program.CheckForUpdates(true);
                 Assert.StartsWith("The new version of Fusion is available\nCurrent version: 1.0.0.0\nNew version: 1.01.00\n", offer);
+                Assert.Contains(web.Lines, l => l.StartsWith("version=1.0.0.0&product_name=Fusion&"));
 
                 File.WriteAllText(xml, File.ReadAllText(xml).Replace("1.01.00", "1.00.00"));
                 Answer(("Check for Updates", f => { latest = Dialogs.MessageText(f); f.Close(); }));
                 Program.CheckForUpdates(true);
                 Assert.Equal("You already have the latest version (1.0.0.0) installed", latest);
+
+                // An answer without release notes has no notes to list.
+                File.WriteAllText(xml, Regex.Replace(File.ReadAllText(xml), "<whatnew.*</whatnew>", ""));
+                var update = new UpdateCheck(new UpdateCheck.UpdateInfo((IntPtr)(int)Product.Plugin.Fusion, 0, "1.0.0.0", new List<int>(), "", true, false, false)).GetUpdateVersion();
+                Assert.Empty(update.GetWhatNewInfo(0));
             }
             Assert.False(File.Exists(ini));
         }

@@ -71,6 +71,31 @@ namespace Prinotix.Tests
         }
     }
 
+    public class SweepControlsTests
+    {
+        [Fact]
+        public void AnItemAndItemsOfOneNameOrSizeCompareAsEqual()
+        {
+            var same = new[] { new ListItemWithControls { Text = "c", Width = 4, Height = 2 }, new ListItemWithControls { Text = "c", Width = 4, Height = 2 } };
+            var empty = new ListItemWithControls { Text = "d" };
+            foreach (ItemCompare column in Enum.GetValues(typeof(ItemCompare)))
+            {
+                var comparer = new ListViewComparer(column, SortOrder.Descending);
+                Assert.Equal(new[] { 0, 0 }, new[] { comparer.Compare(same[0], same[1]), comparer.Compare(empty, empty) });
+            }
+        }
+
+        [Fact]
+        public void ASpinnerInWorldUnitsKeepsTheSignOfANegativeValue()
+        {
+            using (var spinner = new Prinotix.Sweep.Controls.DotnetMaxSpinnerExtended())
+            {
+                var round = typeof(Prinotix.Sweep.Controls.DotnetMaxSpinnerExtended).GetMethod("Round", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                Assert.Equal(new[] { "-12.35m", "12.35m" }, System.Array.ConvertAll(new[] { "-12.345m", "12.345m" }, v => (string)round.Invoke(spinner, new object[] { v })));
+            }
+        }
+    }
+
     public class SweepUpdateCheckTests
     {
         [Fact]
@@ -84,7 +109,7 @@ namespace Prinotix.Tests
             WebInfo.Protocol = "http";
             try
             {
-                using (WebStandIn.Start(updates))
+                using (var web = WebStandIn.Start(updates))
                 {
                     XmlUpdate.UpdateVersion Check(Product.Plugin plugin, bool beta) => new UpdateCheck(new UpdateCheck.UpdateInfo(
                         (IntPtr)(int)plugin, 0, "1.4.0", new List<int>(), checkFile, true, false, beta)).GetUpdateVersion();
@@ -93,12 +118,18 @@ namespace Prinotix.Tests
                     Assert.Equal("1.4.2", release.VersionString);
                     Assert.Equal(142, release.VersionInteger);
                     Assert.Equal("notes", release.GetWhatNewInfo(0)[0].Description);
+                    Assert.Contains(web.Lines, l => l.StartsWith("version=1.4.0&product_name=SweepProfilePro&"));
 
                     File.WriteAllText(checkFile, "");
                     Assert.Equal("2.0.0", Check(Product.Plugin.SweepProfile, true).VersionString);
                     Assert.Equal("1.5.0", Check(Product.Plugin.SweepProfile, false).VersionString);
 
                     Assert.Null(Check(Product.Plugin.ModelsManager, false));
+
+                    // An answer without release notes has no notes to list.
+                    File.WriteAllText(Path.Combine(updates, "SweepProfilePro.xml"), "<UpdateVersion><versionbeta>2.0.0</versionbeta>" +
+                        "<versionrelease>1.4.2</versionrelease><fullversion>1.5.0</fullversion></UpdateVersion>");
+                    Assert.Empty(Check(Product.Plugin.SweepProfile, false).GetWhatNewInfo(0));
                 }
             }
             finally

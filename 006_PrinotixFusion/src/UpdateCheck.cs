@@ -36,7 +36,7 @@ namespace Prinotix.Fusion
             };
             using (wc)
             {
-                wc.PostParam.Add("version", Crypto.GetMD5HashFromFile(_updateInfo.CurrentVersion));
+                wc.PostParam.Add("version", _updateInfo.CurrentVersion);
                 var productId = (Product.Plugin)(int)_updateInfo.ProductId;
                 var pluginName = productId.ToString();
                 wc.PostParam.Add("product_name", pluginName);

@@ -77,7 +77,7 @@ namespace Prinotix.Fusion
                     return Array.Empty<XmlVersion>();
                 var xmlver = new List<XmlVersion>();
                 var currentver = GetVersion(CurrentVersion);
-                foreach (var version in whatnew)
+                foreach (var version in whatnew ?? Array.Empty<XmlVersion>())
                 {
                     if (maxVersion > 0 && version.maxMinVersion > 0 && version.maxMinVersion > maxVersion) continue;
 

@@ -2,7 +2,7 @@
 // without the network. Start: mono WebServer.exe PORT UPDATE_FOLDER. It listens on 127.0.0.1 as the
 // target of http_proxy (so requests arrive with absolute URIs; plain paths work too), answers the
 // update check with UPDATE_FOLDER/<product_name>.xml, refuses every registration (never a key) and
-// answers 404 to anything else.
+// answers 404 to anything else. It prints each request line, and after an update check's its form.
 using System;
 using System.IO;
 using System.Linq;
@@ -44,6 +44,7 @@ static class WebServer
 
         if (path.StartsWith(UpdatePath))
         {
+            Console.WriteLine(Encoding.UTF8.GetString(body));
             string product = Encoding.UTF8.GetString(body).Split('&').Select(f => f.Split('='))
                 .Where(f => f[0] == "product_name").Select(f => Uri.UnescapeDataString(f[1].Replace('+', ' '))).FirstOrDefault();
             string file = Path.Combine(folder, Path.GetFileName(product ?? "") + ".xml");

@@ -67,10 +67,9 @@ namespace Prinotix.Sweep
                         string x = listItemX.Text;
                         string y = listItemY.Text;
 
-                        // Equal names return 1 rather than 0, so the comparison is not symmetric
-                        // for equal items.
+                        // Equal names compare as equal.
                         if (x == y)
-                            return 1;
+                            return 0;
 
                         // StrCmpLogicalW compares digit runs numerically, so "a2" sorts before
                         // "a10".
@@ -84,10 +83,10 @@ namespace Prinotix.Sweep
                 case ItemCompare.Height:
                 case ItemCompare.Aspect:
                     {
-                        // Checks X's width and Y's height for every numeric column, not only
-                        // Aspect; if either is zero, X sorts after Y.
-                        if (listItemX.Width == 0 || listItemY.Height == 0)
-                            return 1;
+                        // For every numeric column, not only Aspect, an item without a width
+                        // sorts after one with a width.
+                        if ((listItemX.Width == 0) != (listItemY.Width == 0))
+                            return listItemX.Width == 0 ? 1 : -1;
                         
                         float x, y;
                         switch (column)
@@ -109,7 +108,9 @@ namespace Prinotix.Sweep
                                 throw new ArgumentOutOfRangeException();
                         }
 
-                        // Ascending puts larger values first; equal values never return 0.
+                        if (x == y)
+                            return 0;
+                        // Ascending puts larger values first.
                         if (sortOrder == SortOrder.Ascending)
                         {
                             if (x > y)

@@ -57,9 +57,7 @@ namespace Prinotix.Sweep
 
             using (webClient)
             {
-                // The "version" field is an MD5 hash of the file named by CurrentVersion, not a
-                // version string.
-                webClient.PostParam.Add("version", Crypto.GetMD5HashFromFile(_updateInfo.CurrentVersion));
+                webClient.PostParam.Add("version", _updateInfo.CurrentVersion);
                 var pluginType = (Product.Plugin)(int)_updateInfo.ProductId;
                 string productName = pluginType.ToString();
                 if (pluginType == Product.Plugin.SweepProfile)
@@ -244,9 +242,8 @@ namespace Prinotix.Sweep
 
                 var currentVersion = UpdateVersion.GetVersion(CurrentVersion);
 
-                // whatnew is null when the XML has no whatnew elements, which makes this loop
-                // throw.
-                foreach (var ver in whatnew)
+                // whatnew is null when the XML has no whatnew elements.
+                foreach (var ver in whatnew ?? new XmlVersion[0])
                 {
                     // A maxVersion or maxMinVersion of zero or less disables the limit for that
                     // entry.

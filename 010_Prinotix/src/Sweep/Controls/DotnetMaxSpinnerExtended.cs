@@ -122,14 +122,14 @@ namespace Prinotix.Sweep.Controls
             if (string.IsNullOrWhiteSpace(roundFormat))
                 return currentUnitValue;
 
-            // Keeps digits, commas and dots; if nothing was removed there was no unit suffix, so
-            // the input is returned unchanged.
-            string value = Regex.Replace(currentUnitValue, "[^0-9,,.]", string.Empty);
+            // Keeps the sign, digits, commas and dots; if nothing was removed there was no unit
+            // suffix, so the input is returned unchanged.
+            string value = Regex.Replace(currentUnitValue, "[^0-9,,.-]", string.Empty);
 
             if (value == currentUnitValue)
                 return currentUnitValue;
 
-            var style = System.Globalization.NumberStyles.AllowDecimalPoint;
+            var style = System.Globalization.NumberStyles.AllowDecimalPoint | System.Globalization.NumberStyles.AllowLeadingSign;
             var culture = System.Globalization.CultureInfo.CurrentCulture;
             decimal result;
 
@@ -195,7 +195,7 @@ namespace Prinotix.Sweep.Controls
                 ValueType value = UnitsDecodeValue();
 
                 // Echoes the decoded value to the MaxScript listener.
-                Maxscript.ExecuteMaxscriptCommand("print (val:" + value + ")");
+                Maxscript.ExecuteMaxscriptCommand("print (val:" + Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture) + ")");
 
                 Value = Convert.ToDecimal((value));
 
