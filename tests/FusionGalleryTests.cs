@@ -177,6 +177,11 @@ namespace Prinotix.Tests
             Assert.Equal(3, Combo.Items.Count);
             Assert.Equal(new[] { "a", "b10", "b2" }, Names);
             Assert.DoesNotContain(models, IniSettings.GetIniSetting(Ini, "Directories", true));
+
+            // With every folder removed, Add to Library has no folder to add to and does nothing.
+            for (int i = 0; i < 3; i++) Click("btnRemoveDirectory");
+            F<System.Windows.Forms.Button>("AddtoLibraryButton").PerformClick();
+            Assert.Empty(Names);
         }
 
         [Fact]
@@ -226,6 +231,13 @@ namespace Prinotix.Tests
             Assert.Equal(new[] { "b10", "b2", "a" }, Names);
             SortByName();
             Assert.Equal(new[] { "a", "b2", "b10" }, Names);
+            // An item, and items of one name or size, compare as equal in every column.
+            var same = new[] { new ListItemWithControls { Text = "c", Width = 4, Height = 2 }, new ListItemWithControls { Text = "c", Width = 4, Height = 2 } };
+            foreach (Prinotix.Fusion.ItemCompare column in Enum.GetValues(typeof(Prinotix.Fusion.ItemCompare)))
+            {
+                var comparer = new Prinotix.Fusion.ListViewComparer(column, SortOrder.Ascending);
+                Assert.Equal(new[] { 0, 0 }, new[] { comparer.Compare(Item("a"), Item("a")), comparer.Compare(same[0], same[1]) });
+            }
 
             F<ToolStripTrackBar>("trackBarSize").Value = 192;
             Assert.Equal(192, List.ImageSize);
@@ -273,6 +285,15 @@ namespace Prinotix.Tests
             Rename("t1", "desk");
             Assert.True(File.Exists(Lib("Tables/thumbs/desk.png")) && !File.Exists(Lib("Tables/desk.png")));
             Assert.True(Thumbnail("desk").G > 200);
+
+            // A pasted model whose name begins another's ("seat" of "seat2") is listed beside it.
+            Rename("desk", "seat2");
+            Combo.SelectedIndex = 0;
+            Select("seat");
+            Menu("cutToolStripMenuItem");
+            Combo.SelectedIndex = 1;
+            Menu("pasteToolStripMenuItem");
+            Assert.Equal(new[] { "seat", "seat2" }, Names.OrderBy(n => n));
         }
 
         [Fact]
@@ -362,6 +383,8 @@ namespace Prinotix.Tests
             Assert.Equal(Lib("Set/mat/VRay_chair_v2_hi.mat"), form.GetMatlibFile(file, "VRay"));
             Assert.Equal("chair_mtl", form.GetMatName(file));
             Assert.Equal(Lib("Set/maps2"), form.GetMapsPath(file));
+            // Without a material element the .mat beside the model is used.
+            Assert.Equal(Lib("Tables/t1.mat"), form.GetMatlibFile(Lib("Tables/t1.max"), "VRay"));
         }
 
         [Fact]

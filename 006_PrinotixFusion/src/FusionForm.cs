@@ -164,8 +164,9 @@ namespace Prinotix.Fusion {
                 xPath = "fusion/material";
                 // Path.Combine keeps a rooted value and otherwise resolves it against
                 // RootDirectory. The default file stores "matlibs/${renderer}", which
-                // GetMatlibFile fills in later.
-                MatlibFile = System.IO.Path.GetFullPath(System.IO.Path.Combine(RootDirectory, GetChildData(xmlDocument, xPath)));
+                // GetMatlibFile fills in later; without a path it stays empty.
+                var matlibFile = GetChildData(xmlDocument, xPath);
+                MatlibFile = string.IsNullOrWhiteSpace(matlibFile) ? matlibFile : System.IO.Path.GetFullPath(System.IO.Path.Combine(RootDirectory, matlibFile));
                 MatName = GetChildData(xmlDocument, xPath, "name");
                 var matexclusion = GetChildData(xmlDocument, xPath, "ignore");
                 if (!string.IsNullOrEmpty(matexclusion)) {
@@ -572,10 +573,10 @@ namespace Prinotix.Fusion {
 
             int imageIndex = 0;
             foreach (var file in files) {
-                // Existing items are matched by display text, the file name without extension. A
-                // second file with the same name in another folder only refreshes the first item's
-                // image and is not added.
-                var existingListItem = this.mainListView.FindItemWithText(Path.GetFileNameWithoutExtension(file));
+                // Existing items are matched by their whole display text, the file name without
+                // extension. A second file with the same name in another folder only refreshes the
+                // first item's image and is not added.
+                var existingListItem = this.mainListView.Items.Count == 0 ? null : this.mainListView.FindItemWithText(Path.GetFileNameWithoutExtension(file), false, 0, false);
                 if (existingListItem != null) {
                     this.mainListView.UpdateImage(existingListItem);
                     continue;
@@ -727,8 +728,9 @@ namespace Prinotix.Fusion {
             string filename = this.GetImageFileName(e.Item.Name);
             var bitmap = default(Image);
             if (File.Exists(filename)) {
-                using (var fileStream = new FileStream(filename, FileMode.Open, FileAccess.Read)) {
-                    bitmap = new Bitmap(fileStream);
+                using (var fileStream = new FileStream(filename, FileMode.Open, FileAccess.Read))
+                using (var image = new Bitmap(fileStream)) {
+                    bitmap = new Bitmap(image);
                 }
             }
             // Without a thumbnail file the image stays null.
@@ -1047,7 +1049,7 @@ namespace Prinotix.Fusion {
                 return;
             }
             if (sender.Equals(this.AddtoLibraryButton)) {
-                if (this.AddtoLibrary == null) return;
+                if (this.AddtoLibrary == null || this.CurrentDir == null) return;
                 // The handler fills args.Files. Outside favourites view those files are added and
                 // selected without clearing the list.
                 var args = new FusionFileEventArgs(this.CurrentDir.Path);

@@ -61,10 +61,9 @@ namespace Prinotix.Fusion
                     // The cast reads the text shown in the list, which is the name being sorted.
                     var nameX = ((ListViewItem)listItemX).Text; // get name order
                     var nameY = ((ListViewItem)listItemY).Text; // get name order
-                    // Equal names return 1 rather than 0, so two items with the same name never
-                    // compare as equal.
+                    // Equal names compare as equal.
                     if (nameX == nameY)
-                        return 1;
+                        return 0;
         
                     // StrCmpLogicalW orders digit runs by value, so "Model2" comes before
                     // "Model10".
@@ -75,11 +74,10 @@ namespace Prinotix.Fusion
                     return User32.StrCmpLogicalW(nameY, nameX);
                 case ItemCompare.Width:
                 case ItemCompare.Height:
-                // Width, height and aspect never return 0; equal values fall through to -1 or 1.
                 case ItemCompare.Aspect:
-                    // avoiding nan comparison
-                    if (listItemX.Width == 0 || listItemY.Height == 0)
-                        return 1;
+                    // avoiding nan comparison: items without a width sort after the others
+                    if ((listItemX.Width == 0) != (listItemY.Width == 0))
+                        return listItemX.Width == 0 ? 1 : -1;
                     float wxX, hxX;
                     switch (column)
                     {
@@ -101,6 +99,8 @@ namespace Prinotix.Fusion
                             throw new ArgumentOutOfRangeException();
                     }
 
+                    if (wxX == hxX)
+                        return 0;
                     // Ascending places the larger value first, since -1 puts x ahead of y.
                     if (sortOrder == SortOrder.Ascending)
                     {

@@ -259,6 +259,8 @@ namespace Prinotix.Forms.Fusion
 
         private void DrawImage(ListViewItem item, Rectangle bounds, Graphics gfs)
         {
+            // A cached scaled copy comes back from the image list as a new bitmap, disposed here.
+            bool cached = LargeImageList.Images.Keys.Contains(item.Text);
             Image img = GetImage(item);
             if (img == null) return;
             int offset = GetOffSet();
@@ -271,6 +273,7 @@ namespace Prinotix.Forms.Fusion
             float imgY = bounds.Y + ((ImageSize - size.Height) / 2f) + offset;
             RectangleF rectF = new RectangleF(imgX, imgY, size.Width, size.Height);
             gfs.DrawImage(img, rectF);
+            if (cached) img.Dispose();
         }
 
         private Image GetImage(ListViewItem item)
@@ -337,8 +340,9 @@ namespace Prinotix.Forms.Fusion
             if (File.Exists(thumb))
             {
                 using (FileStream fs = new FileStream(thumb, FileMode.Open, FileAccess.Read))
+                using (Image image = new Bitmap(fs))
                 {
-                    outImg = new Bitmap(fs);
+                    outImg = new Bitmap(image);
                 }
             }
 
