@@ -51,6 +51,7 @@ namespace Prinotix.Sweep {
         }
 
         private bool MoveTrackBarToMouseClick;
+        private int _clickDownValue;
         private void MoveTrackBarToMouseClickLocation(Point mousePoint, RectangleF sliderRect) {
             var channelRect = GetChannelRect();
             var channelRectLeft = channelRect.Left;
@@ -65,9 +66,11 @@ namespace Prinotix.Sweep {
             }
             var newValue = (relativeMousePosition / channelRect.Width) * (Maximum - Minimum) + Minimum;
             // The flag is cleared before SetValue, so the final value raises a normal
-            // notification.
+            // notification. A page step that already reached that value is reported here.
             MoveTrackBarToMouseClick = false;
+            var pageValue = Value;
             SetValue(Convert.ToInt32(newValue));
+            if (Value == pageValue && Value != _clickDownValue) { OnValueChanged(EventArgs.Empty); }
         }
 
         protected override void OnValueChanged(EventArgs e) {
@@ -121,7 +124,11 @@ namespace Prinotix.Sweep {
             byWheel = true;
             if (e.Delta > 0) { SetValue(Value + SmallChange); }
             else { SetValue(Value - SmallChange); }
+            // The base takes a wheel step of its own; it is undone, so a notch moves SmallChange
+            // once.
+            var wheelValue = Value;
             base.OnMouseWheel(e);
+            SetValue(wheelValue);
             byWheel = false;
         }
 
@@ -149,6 +156,7 @@ namespace Prinotix.Sweep {
                         // thumb one page toward the click, and OnValueChanged skips that
                         // intermediate change.
                         MoveTrackBarToMouseClick = !sliderRect.Contains(mousePoint);
+                        _clickDownValue = Value;
                         break;
                     }
             }
