@@ -77,6 +77,11 @@ namespace Prinotix.Tests
                 Click(track, new Point(8 + (track.Width - 16) * 8 / 10, track.Height / 2));
                 Assert.InRange(track.Value, 78, 82);
                 Assert.Equal(track.Value, changed);
+                // One wheel notch over the focused track bar moves it one small step.
+                int before = track.Value;
+                track.Focus();
+                typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(track, new object[] { Message.Create(track.Handle, 0x20A, (IntPtr)(120 << 16), IntPtr.Zero) });
+                Assert.Equal(before + track.SmallChange, track.Value);
 
                 var tabs = form.All().OfType<FlatTabControl>().Single();
                 Click(tabs, new Point(tabs.Width * 5 / 6, 5));
@@ -160,8 +165,18 @@ namespace Prinotix.Tests
                 box.Wheel(120);
                 box.UpdateZoom(0.01);
                 box.Wheel(-120);
+
+                // A picture loaded from a file location repaints the box.
+                string file = Path.Combine(_dir, "picture.png");
+                using (var picture = new Bitmap(30, 30)) picture.Save(file);
+                int invalidated = 0;
+                box.Invalidated += (s, e) => invalidated++;
+                box.ImageLocation = new Uri(file).AbsoluteUri;
+                Assert.Equal(1, invalidated);
             }
             Assert.Equal(new[] { 1.15, 0.85, 0.825, 0.85, 0.9, 0 }, zooms);
+            // Closing the form releases the box as well.
+            Assert.True(box.IsDisposed);
         }
 
         [Fact]

@@ -90,21 +90,23 @@ namespace Prinotix.Sweep
                     {
                         using (var sr = new System.IO.StreamReader(uri.LocalPath))
                         {
-                            // Assigning the field directly skips the Dispose and Invalidate done
-                            // by the Image setter, so the previous image stays alive and no
-                            // repaint is requested.
-                            this._image = Image.FromStream(sr.BaseStream);
+                            // The image reads from a copy in memory, which stays open for its
+                            // lifetime as GDI+ needs. The Image setter disposes the previous image
+                            // and requests a repaint.
+                            var ms = new System.IO.MemoryStream();
+                            sr.BaseStream.CopyTo(ms);
+                            Image = Image.FromStream(ms);
                         }
                     }
                     else
                     {
-                        this._image = null;
+                        Image = null;
                         return;
                     }
                 }
                 else
                 {
-                    this._image = null;
+                    Image = null;
                 }
             }
         }
@@ -292,6 +294,7 @@ namespace Prinotix.Sweep
             _image?.Dispose();
 
             _disposed = true;
+            base.Dispose(disposing);
         }
 
         ~PanZoomPictureBox()
