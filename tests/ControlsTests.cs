@@ -248,6 +248,13 @@ namespace Prinotix.Tests
         }
 
         [Fact]
+        public void EnumDescriptionOfACombinedOrUndefinedValueIsItsName()
+        {
+            Assert.Equal("ReadOnly, Hidden", (FileAttributes.ReadOnly | FileAttributes.Hidden).GetDescription());
+            Assert.Equal("64", ((DayOfWeek)64).GetDescription());
+        }
+
+        [Fact]
         public void ToolStripItemsClampAndPassOnTheirControlsEventsAndTheTooltipFollowsItsItems()
         {
             var track = new ToolStripTrackBar { Minimum = 0, Maximum = 10 };
@@ -274,6 +281,30 @@ namespace Prinotix.Tests
                 tip.SetToolTip(item, " ");
                 Assert.Equal(string.Empty, tip.GetToolTip(item));
             }
+        }
+
+        [Fact]
+        public void ComboBoxExGoesBackFromADisabledItemAndLetsGoOfAParentItLeft()
+        {
+            var combo = new ComboBoxEx();
+            combo.Items.AddRange(new object[] { "a", "b", "c" });
+            combo.ItemDisable(1);
+            combo.SelectedIndex = 0;
+            combo.SelectedIndex = 1;
+            Assert.Equal(0, combo.SelectedIndex);
+
+            var errors = new List<Exception>();
+            ThreadExceptionEventHandler onError = (s, e) => errors.Add(e.Exception);
+            Application.ThreadException += onError;
+            using (var form = new Form())
+            {
+                form.Controls.Add(combo);
+                form.Controls.Remove(combo);
+                form.Show();
+            }
+            Application.ThreadException -= onError;
+            combo.Dispose();
+            Assert.Empty(errors);
         }
     }
 }

@@ -214,11 +214,10 @@ namespace Prinotix.Sweep
             int indx = SelectedIndex;
 
             // Choosing a disabled item does not raise SelectedIndexChanged. The selection goes
-            // back to the previous index only when that index is odd, so otherwise the disabled
-            // item stays selected.
+            // back to the previous index when there is one.
             if (_disabledItems.Contains(indx))
             {
-                if (_prevIndex != -1 && ((_prevIndex % 2) != 0))
+                if (_prevIndex != -1)
                 {
                     SelectedIndex = _prevIndex;
                 }            
@@ -259,7 +258,7 @@ namespace Prinotix.Sweep
         }
 
         private void Parent_HandleCreated(object sender, EventArgs e) {
-            Parent.HandleCreated -= Parent_HandleCreated;
+            ((Control)sender).HandleCreated -= Parent_HandleCreated;
             User32.UpdateCompositeFlag(Parent, true);
         }
 

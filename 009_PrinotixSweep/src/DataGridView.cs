@@ -73,7 +73,8 @@ namespace Prinotix.Sweep
             }
 
             // Draws column lines from the last row down to the client bottom, so the empty area
-            // looks like a continued grid.
+            // looks like a continued grid. A last row scrolled out of view has an empty rectangle
+            // and leaves no empty area.
             int rowIndex = Rows.Count - 1;
 
             if (Rows[rowIndex].Visible)
@@ -81,7 +82,7 @@ namespace Prinotix.Sweep
                 int height = ClientSize.Height;
                 Rectangle rectangle = GetCellDisplayRectangle(0, rowIndex, true);
 
-                if (rectangle.Bottom < height)
+                if (!rectangle.IsEmpty && rectangle.Bottom < height)
                 {
                     using (Pen pen = new Pen(ColorTheme.GetOffsetColor(BackColor, 20), 1))
                     {

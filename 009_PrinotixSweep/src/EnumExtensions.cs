@@ -37,7 +37,8 @@ namespace Prinotix.Sweep
             System.Reflection.FieldInfo fi = value.GetType()
                 .GetField(value.ToString());
 
-            return Attribute.GetCustomAttribute(fi, typeof(T)) as T;
+            // A combined flags value or an undefined number names no field and has no attribute.
+            return fi == null ? null : Attribute.GetCustomAttribute(fi, typeof(T)) as T;
         }
 
         public static bool TryParse<TEnum>(string value, out TEnum result)
