@@ -107,7 +107,7 @@ public class FlatNumericUpDownStandard : NumericUpDown
     {
         // Change visual style: Draw button ourselves
 
-        float h = e.ClipRectangle.Height / 2f;
+        float h = GetUpDownButtons().Height / 2f;
         e.Graphics.Clear(Parent.BackColor);
         // With 2 pixels or less of height only the background is cleared and no arrows are drawn.
         if (h <= 1)

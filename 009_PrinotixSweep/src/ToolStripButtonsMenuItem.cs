@@ -256,6 +256,7 @@ namespace Prinotix.Sweep
                         rec.Y = this.Bounds.Location.Y;
                         EditButtonRectangle = rec;
                     }
+                    sf.Dispose();
                 }
             }
         }

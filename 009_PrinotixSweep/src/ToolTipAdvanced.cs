@@ -318,6 +318,7 @@ namespace Prinotix.Sweep
         protected override void Dispose(bool disposing)
         {
             _striptItemsDictionary?.Clear();
+            ColorTheme.ThemeChanged -= ColorTheme_ThemeChanged;
             base.Dispose(disposing);
             _parentWindow = null;
         }

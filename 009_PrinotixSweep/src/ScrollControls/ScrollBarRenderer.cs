@@ -210,7 +210,8 @@ namespace Prinotix.Sweep.ScrollControls
                 if (rect.Width < 1.0f || rect.Height < 1.0f)
                 {
                     // Too small for a visible triangle; callers treat null as "draw nothing". The
-                    // bitmap created above is not returned in this case.
+                    // bitmap created above is disposed in this case.
+                    btnImage.Dispose();
                     return null;
                 }
 

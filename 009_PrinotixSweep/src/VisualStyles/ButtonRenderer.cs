@@ -522,9 +522,9 @@ namespace Prinotix.Sweep.VisualStyles
                 disabledImageAttr.SetColorMatrix(colorMatrix);
             }
 
-            // The source rectangle uses the destination size, so an image scaled by
-            // CalcImageRenderBounds is cropped from its top left rather than resized.
-            graphics.DrawImage(image, rectangle, 0, 0, rectangle.Width, rectangle.Height, GraphicsUnit.Pixel, disabledImageAttr);
+            // The whole image is drawn into the rectangle, so an image scaled by
+            // CalcImageRenderBounds is resized as on the enabled path.
+            graphics.DrawImage(image, rectangle, 0, 0, image.Width, image.Height, GraphicsUnit.Pixel, disabledImageAttr);
         }
     }
 }

@@ -313,7 +313,7 @@ namespace Prinotix.Sweep.VisualStyles
 
         public static Color GetBorderColor(Color backColor)
         {
-            return GetOffsetColor(BackColor, -100);
+            return GetOffsetColor(backColor, -100);
         }
 
         public static Color GetGridLineColor(Color backColor)

@@ -232,9 +232,9 @@ namespace Prinotix.Sweep.VisualStyles
 				if ( e.Item != null && !e.Item.Enabled )
 				{
 					// Building a disabled copy on each paint costs an image per draw; that copy is
-					// not disposed here.
-					var bmp = ( Bitmap )CreateDisabledImage( checkImage );
-					e.Graphics.DrawImage( bmp, e.ImageRectangle.Location );
+					// disposed once drawn.
+					using ( var bmp = ( Bitmap )CreateDisabledImage( checkImage ) )
+						e.Graphics.DrawImage( bmp, e.ImageRectangle.Location );
 				}
 				else
 				{
