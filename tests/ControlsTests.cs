@@ -190,6 +190,25 @@ namespace Prinotix.Tests
         }
 
         [Fact]
+        public void ZipCancelledOnItsProgressFormKeepsTheSourceFolderItWasToDelete()
+        {
+            string src = Path.Combine(_dir, "src"), zipFile = Path.Combine(_dir, "out.zip");
+            Directory.CreateDirectory(src);
+            File.WriteAllText(Path.Combine(src, "a.txt"), "a");
+            File.WriteAllText(Path.Combine(src, "b.txt"), "b");
+            var zip = new Zip(zipFile, true);
+            var form = (Form)typeof(Zip).GetField("zipForm", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(zip);
+            var worker = (System.ComponentModel.BackgroundWorker)typeof(Zip).GetField("ZipWorker", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(zip);
+            // The user presses Cancel while the first file is reported.
+            zip.ReportProgress += (s, e) => { if (e.Complete == 1) form.Invoke((Action)(() => form.Find<System.Windows.Forms.Button>("button1").PerformClick())); };
+            zip.CompressFolder(src, true);
+            Dialogs.Pump(5000, () => !worker.IsBusy);
+            Assert.False(worker.IsBusy);
+            Assert.False(File.Exists(zipFile));
+            Assert.True(File.Exists(Path.Combine(src, "b.txt")));
+        }
+
+        [Fact]
         public void MakeNewFolderTakesTheNextFreeName()
         {
             Assert.Equal(Path.Combine(_dir, "New folder"), DirectoryEx.MakeNewFolder(_dir));

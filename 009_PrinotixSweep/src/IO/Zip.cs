@@ -441,10 +441,8 @@ namespace Prinotix.Sweep.IO
 					{
 						if (FileEx.Exists(_zipFilename))
 							File.Delete(_zipFilename);
-						if(_compressInfo.DeleteSourceDir)
-							Directory.Delete(_compressInfo.SourceDir, true);
 						// Setting this flag skips the Save below and makes GetResult report
-						// Cancel.
+						// Cancel; the source stays, since no archive was saved.
 						_cancel = true;
 						ZipWorker.CancelAsync();
 						break;
