@@ -38,6 +38,17 @@ namespace Prinotix.Tests
             Assert.Equal("chair", File.ReadAllText(renamed));
             Assert.Equal("other", File.ReadAllText(Path.Combine(_lib, "chair.max")));
             Assert.True(File.Exists(chair));
+
+            // A folder renamed on collision is handed back too.
+            string maps = Directory.CreateDirectory(Path.Combine(_dir, "maps")).FullName;
+            Directory.CreateDirectory(Path.Combine(_lib, "maps"));
+            var folder = new FileOperation(new[] { maps }, _lib) { RenameOnCollision = true };
+            Assert.True(folder.DoOperation(FileOperationType.Copy, true));
+            Assert.Equal(Path.Combine(_lib, "maps - Copy"), folder.OperationResult.Single().NewPath);
+            string other = Directory.CreateDirectory(Path.Combine(_dir, "other", "maps")).FullName;
+            var two = new FileOperation(new[] { maps, other }, _lib) { RenameOnCollision = true };
+            Assert.True(two.DoOperation(FileOperationType.Copy, true));
+            Assert.Equal(2, two.OperationResult.Select(m => m.NewPath).Distinct().Count(Directory.Exists));
         }
 
         [Fact]

@@ -366,6 +366,8 @@ namespace Prinotix.Sweep.IO.Shell
                 if (!Operation.Equals(FileOperationType.FO_DELETE) && systemWatcher != null)
                     systemWatcher.EnableRaisingEvents = false;
                 collisionFiles.Clear();
+                Marshal.FreeHGlobal(shFileOpStruct.pFrom);
+                Marshal.FreeHGlobal(shFileOpStruct.pTo);
             }
         }
 
@@ -442,7 +444,7 @@ namespace Prinotix.Sweep.IO.Shell
                         {
                             var mapping = new NameMapping(sourceFiles[i], destFiles[i])
                             {
-                                OldFileLength = new FileInfo(sourceFiles[i]).Length
+                                OldFileLength = Directory.Exists(sourceFiles[i]) ? -1 : new FileInfo(sourceFiles[i]).Length
                             };
                             retList.Add(mapping);
                         }
@@ -514,7 +516,7 @@ namespace Prinotix.Sweep.IO.Shell
                             Marshal.PtrToStructure(ptrArr, typeof(ShellApi.SHNAMEMAPPINGSTRUCT));
                     var nameMapping = new NameMapping(mapping.pszOldPath, mapping.pszNewPath)
                     {
-                        OldFileLength = new FileInfo(mapping.pszNewPath).Length
+                        OldFileLength = Directory.Exists(mapping.pszNewPath) ? -1 : new FileInfo(mapping.pszNewPath).Length
                     };
                     RenamedMappings.Add(nameMapping);
                     // Mapping records lie contiguously, so each next one sits one structure size
