@@ -209,6 +209,23 @@ namespace Prinotix.Tests
         }
 
         [Fact]
+        public void FileExistsSeesAFolderMadeAfterItWasFoundMissingOnceFiveSecondsHavePassed()
+        {
+            string later = Path.Combine(_dir, "later", "a.txt"), other = Path.Combine(_dir, "b.txt");
+            File.WriteAllText(other, "b");
+            var stamp = typeof(FileEx).GetField("lastLocalDirectoryCheckTime", BindingFlags.NonPublic | BindingFlags.Static);
+            Action<int> pass = ms => stamp.SetValue(null, (int)stamp.GetValue(null) - ms);
+            Assert.False(FileEx.Exists(later));
+            // Other paths are checked meanwhile: 4 s pass, then 2 s more.
+            pass(4000);
+            Assert.True(FileEx.Exists(other));
+            Directory.CreateDirectory(Path.GetDirectoryName(later));
+            File.WriteAllText(later, "a");
+            pass(2000);
+            Assert.True(FileEx.Exists(later));
+        }
+
+        [Fact]
         public void MakeNewFolderTakesTheNextFreeName()
         {
             Assert.Equal(Path.Combine(_dir, "New folder"), DirectoryEx.MakeNewFolder(_dir));

@@ -10,10 +10,10 @@ namespace Prinotix.Sweep.IO
     public static class FileEx
     {
         /// <summary>
-        /// Cache of unreachable network roots, cleared 30 seconds after the last check; it is a
-        /// plain List written from task threads.
+        /// Cache of unreachable network roots, cleared 30 seconds after it was last emptied; it is
+        /// written from task threads.
         /// </summary>
-        static readonly List<string> missingPaths = new List<string>();
+        static readonly ThreadSafeList<string> missingPaths = new ThreadSafeList<string>();
         static readonly ThreadSafeList<string> missingLocalPaths = new ThreadSafeList<string>();
         static int lastNetworkPathCheckTime;
         static int lastLocalDirectoryCheckTime;
@@ -21,7 +21,7 @@ namespace Prinotix.Sweep.IO
         /// Servers seen reachable once are never removed, so later checks for them return true
         /// without touching the network.
         /// </summary>
-        static volatile List<string> validServers = new List<string>();
+        static readonly ThreadSafeList<string> validServers = new ThreadSafeList<string>();
 
 
         public static void Delete(string file)
@@ -140,6 +140,7 @@ namespace Prinotix.Sweep.IO
                 if (Environment.TickCount - lastLocalDirectoryCheckTime > 5000)
                 {
                     missingLocalPaths.Clear();
+                    lastLocalDirectoryCheckTime = Environment.TickCount;
                 }
                 else if (missingLocalPaths.Contains(path, StringComparer.InvariantCultureIgnoreCase))
                 {
@@ -150,7 +151,7 @@ namespace Prinotix.Sweep.IO
             bool isReady;
             try
             {
-                lastLocalDirectoryCheckTime = Environment.TickCount;
+                if (lastLocalDirectoryCheckTime == 0) lastLocalDirectoryCheckTime = Environment.TickCount;
                 // Serialises checks so at most one waits on a slow volume at a time; others queue
                 // for up to the 2-second timeout each.
                 lock (_lockObject)
@@ -160,7 +161,7 @@ namespace Prinotix.Sweep.IO
             }
             catch (Exception)
             {
-                lastLocalDirectoryCheckTime = Environment.TickCount;
+                if (lastLocalDirectoryCheckTime == 0) lastLocalDirectoryCheckTime = Environment.TickCount;
                 isReady = false;
             }
 
@@ -181,11 +182,11 @@ namespace Prinotix.Sweep.IO
                 {
                     // Recorded inside the task too, so a check finishing after the timeout still
                     // marks the server valid for later calls.
-                    validServers.AddUnique(serverName);
+                    if (!validServers.Contains(serverName)) validServers.Add(serverName);
                     return true;
                 }
 
-                missingPaths.AddUnique(checkPath);
+                if (!missingPaths.Contains(checkPath)) missingPaths.Add(checkPath);
 
                 return false;
             });
@@ -194,11 +195,11 @@ namespace Prinotix.Sweep.IO
 
             if (result.Wait(timeout) && result.Result)
             {
-                validServers.AddUnique(serverName);
+                if (!validServers.Contains(serverName)) validServers.Add(serverName);
                 return true;
             }
 
-            missingPaths.AddUnique(checkPath);
+            if (!missingPaths.Contains(checkPath)) missingPaths.Add(checkPath);
 
             return false;
         }
@@ -216,6 +217,7 @@ namespace Prinotix.Sweep.IO
                 if (Environment.TickCount - lastNetworkPathCheckTime > 30000)
                 {
                     missingPaths.Clear();
+                    lastNetworkPathCheckTime = Environment.TickCount;
                 }
                 else if (missingPaths.Contains(path, StringComparer.InvariantCultureIgnoreCase))
                 {
@@ -233,14 +235,14 @@ namespace Prinotix.Sweep.IO
             bool isReady;
             try
             {
-                lastNetworkPathCheckTime = Environment.TickCount;
+                if (lastNetworkPathCheckTime == 0) lastNetworkPathCheckTime = Environment.TickCount;
                 lock (_lockObject) {
                     isReady = VerifyDirectoryExists(serverName, path, 6000);
                 }
             }
             catch (Exception)
             {
-                lastNetworkPathCheckTime = Environment.TickCount;
+                if (lastNetworkPathCheckTime == 0) lastNetworkPathCheckTime = Environment.TickCount;
 
                 // The server counts as ready if it was already recorded valid, including by a
                 // timed-out task that finished meanwhile.
