@@ -269,6 +269,38 @@ namespace Prinotix.Tests
         }
 
         [Fact]
+        public void InstalledProgramIsFoundByItsLiteralNameWithPlusSignsParenthesesOrExe()
+        {
+            string id = Guid.NewGuid().ToString("N"), uninstall = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\" + id;
+            using (var key = Registry.LocalMachine.CreateSubKey(uninstall))
+            {
+                key.SetValue("DisplayName", "Prx++ Vexed " + id + " (x64)");
+                key.SetValue("InstallLocation", _dir);
+            }
+            // Another program, whose name holds "d " + id but not "Vexed".
+            using (var key = Registry.LocalMachine.CreateSubKey(uninstall + "b"))
+            {
+                key.SetValue("DisplayName", "Prx Toold " + id);
+                key.SetValue("InstallLocation", Path.GetTempPath());
+            }
+            try
+            {
+                foreach (string name in new[] { "Prx++ Vexed " + id, id + " (x64)", "Vexed " + id + ".exe" })
+                {
+                    var paths = new List<string>();
+                    var names = new List<string>();
+                    ApplicationInfo.FindExecutableRegistry(name, ref paths, ref names);
+                    Assert.Equal(new[] { _dir }, paths);
+                }
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(uninstall);
+                Registry.LocalMachine.DeleteSubKeyTree(uninstall + "b");
+            }
+        }
+
+        [Fact]
         public void ToolStripItemsClampAndPassOnTheirControlsEventsAndTheTooltipFollowsItsItems()
         {
             var track = new ToolStripTrackBar { Minimum = 0, Maximum = 10 };

@@ -146,7 +146,7 @@ namespace Prinotix.Sweep
         /// </summary>
         public static string FindExecutable(string file, string directory)
         {
-            StringBuilder resultStringBuilder = new StringBuilder();
+            StringBuilder resultStringBuilder = new StringBuilder(260);
             // The native call returns an HINSTANCE-style value. Values of 32 or less mean failure,
             // and only the codes in FindExeEnum are checked here.
             FindExeEnum result = (FindExeEnum)(int)FindExecutable(file, directory, resultStringBuilder);
@@ -190,9 +190,9 @@ namespace Prinotix.Sweep
 
                         if (displayName != null && installLocation != null)
                         {
-                            // valueSearch is used as a regex pattern, so characters such as '.' or
-                            // '+' keep their regex meaning.
-                            if (Regex.IsMatch(displayName, ".*" + valueSearch + ".*", RegexOptions.IgnoreCase) &&
+                            // valueSearch is escaped, so characters such as '.' or '+' match
+                            // themselves.
+                            if (Regex.IsMatch(displayName, ".*" + Regex.Escape(valueSearch) + ".*", RegexOptions.IgnoreCase) &&
                                 Directory.Exists(installLocation))
                             {
                                 if (!installPaths.Contains(installLocation, StringComparer.OrdinalIgnoreCase))
@@ -252,9 +252,8 @@ namespace Prinotix.Sweep
             ref List<string> displayNames)
         {
             if (string.IsNullOrEmpty(valueSearch)) { return; }
-            // The pattern ".exe" has an unescaped dot, so it matches any character followed by
-            // "exe", not only the literal extension.
-            valueSearch = Regex.Replace(valueSearch.Trim(), ".exe", string.Empty, RegexOptions.IgnoreCase);
+            // Removes each literal ".exe", so "app.exe" becomes "app".
+            valueSearch = Regex.Replace(valueSearch.Trim(), @"\.exe", string.Empty, RegexOptions.IgnoreCase);
 
             string sid = string.Format(@"Applications\{0}.exe\shell\open\command", valueSearch);
             RegistryKey rkBuuilds = Registry.ClassesRoot.OpenSubKey(sid,
