@@ -301,6 +301,20 @@ namespace Prinotix.Tests
         }
 
         [Fact]
+        public void ShareOfAPathIsTheLongestThatHoldsItUpToAFolderBoundary()
+        {
+            var getKeyValue = typeof(Shares).GetMethod("GetKeyValue", BindingFlags.NonPublic | BindingFlags.Static);
+            var shares = new Dictionary<string, string> { [@"\\Srv\Data"] = @"D:\Data", [@"\\Srv\Sub"] = @"D:\Data\Sub", [@"\\Srv\Root"] = @"E:\" };
+            Func<string, string> share = path => ((KeyValuePair<string, string>)getKeyValue.Invoke(null, new object[] { shares, path })).Key;
+            Assert.Equal(@"\\Srv\Data", share(@"D:\Data\a.max"));
+            Assert.Equal(@"\\Srv\Sub", share(@"D:\Data\Sub\a.max"));
+            Assert.Null(share(@"D:\Data2\a.max"));
+            Assert.Equal(@"\\Srv\Root", share(@"E:\a.max"));
+            Assert.Equal(@"\\Srv\Data", share(@"\\Srv\Data\a.max"));
+            Assert.Null(share(@"\\Srv\Database\a.max"));
+        }
+
+        [Fact]
         public void ToolStripItemsClampAndPassOnTheirControlsEventsAndTheTooltipFollowsItsItems()
         {
             var track = new ToolStripTrackBar { Minimum = 0, Maximum = 10 };

@@ -90,7 +90,7 @@ namespace Prinotix.Sweep.IO
                 Interlocked.Exchange(ref _instance, temp);
                 Monitor.Exit(_lockObject);
                 _isupdating = false;
-                return _instance;
+                return temp;
             }
         }
 
@@ -490,10 +490,13 @@ namespace Prinotix.Sweep.IO
         static KeyValuePair<string, string> GetKeyValue(IReadOnlyDictionary<string, string> dictionary, string path)
         {
             // Value prefixes are tried first, then key prefixes, so the same helper serves both
-            // lookup directions; the first hit in dictionary order wins.
-            var shared = dictionary.FirstOrDefault(x => path.StartsWith(x.Value, StringComparison.OrdinalIgnoreCase));
+            // lookup directions; a prefix counts only up to a folder boundary, and the longest
+            // one wins.
+            Func<string, bool> under = root => path.StartsWith(root, StringComparison.OrdinalIgnoreCase) &&
+                (path.Length == root.Length || root.EndsWith("\\") || path[root.Length] == '\\');
+            var shared = dictionary.Where(x => under(x.Value)).OrderByDescending(x => x.Value.Length).FirstOrDefault();
             if (shared.Key == null)
-                shared = dictionary.FirstOrDefault(x => path.StartsWith(x.Key, StringComparison.OrdinalIgnoreCase));
+                shared = dictionary.Where(x => under(x.Key)).OrderByDescending(x => x.Key.Length).FirstOrDefault();
             return shared;
         }
 
