@@ -331,7 +331,7 @@ int FindNextFileW(FH *h, FIND *f)
 }
 
 /* A find handle is no file handle: Windows answers INVALID_FILE_SIZE, ERROR_INVALID_HANDLE. */
-int GetFileSize(H h, int64_t high) { errno = 6; return -1; }
+int GetFileSize(H h, uint32_t *high) { errno = 6; return -1; }
 
 /* ---- shlwapi ---- */
 static int dig(u16 c) { return c >= '0' && c <= '9'; }

@@ -29,7 +29,7 @@ namespace Prinotix.Sweep.IO.WinApi
 		/// Finds the current file size.
 		/// </summary>
 		[DllImport("kernel32.dll", SetLastError = true)]
-		public static extern int GetFileSize(IntPtr hFile, [In] [Out] long highSize);
+		public static extern int GetFileSize(IntPtr hFile, out uint highSize);
 
 		/// <summary>
 		/// The find file close.
