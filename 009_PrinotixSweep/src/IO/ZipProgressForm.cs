@@ -99,16 +99,23 @@ namespace Prinotix.Sweep.IO
 					return;
 
 				// Invoke blocks the worker until the UI has updated. The form may have closed in
-				// the meantime, so the check is repeated.
-				this.Invoke(new Action(() =>
-					{
-						// Let it do its thing
-						if (this.IsDisposed || !this.Visible)
-							return;
+				// the meantime, so the check is repeated, and a form disposed before Invoke ran
+				// throws, which is caught.
+				try
+				{
+					this.Invoke(new Action(() =>
+						{
+							// Let it do its thing
+							if (this.IsDisposed || !this.Visible)
+								return;
 
-						progressBar1.Value = e.PercentComplete;
-						label1.Text = AssetPath.GetShortPath(e.File);
-					}));
+							progressBar1.Value = e.PercentComplete;
+							label1.Text = AssetPath.GetShortPath(e.File);
+						}));
+				}
+				catch (InvalidOperationException)
+				{
+				}
 				return;
 			}
 
