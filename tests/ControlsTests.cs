@@ -205,6 +205,42 @@ namespace Prinotix.Tests
         }
 
         [Fact]
+        public void ZipCancelledOnItsProgressFormKeepsTheSourceFolderItWasToDelete()
+        {
+            string src = Path.Combine(_dir, "src"), zipFile = Path.Combine(_dir, "out.zip");
+            Directory.CreateDirectory(src);
+            File.WriteAllText(Path.Combine(src, "a.txt"), "a");
+            File.WriteAllText(Path.Combine(src, "b.txt"), "b");
+            var zip = new Zip(zipFile, true);
+            var form = (Form)typeof(Zip).GetField("zipForm", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(zip);
+            var worker = (System.ComponentModel.BackgroundWorker)typeof(Zip).GetField("ZipWorker", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(zip);
+            // The user presses Cancel while the first file is reported.
+            zip.ReportProgress += (s, e) => { if (e.Complete == 1) form.Invoke((Action)(() => form.Find<System.Windows.Forms.Button>("button1").PerformClick())); };
+            zip.CompressFolder(src, true);
+            Dialogs.Pump(5000, () => !worker.IsBusy);
+            Assert.False(worker.IsBusy);
+            Assert.False(File.Exists(zipFile));
+            Assert.True(File.Exists(Path.Combine(src, "b.txt")));
+        }
+
+        [Fact]
+        public void FileExistsSeesAFolderMadeAfterItWasFoundMissingOnceFiveSecondsHavePassed()
+        {
+            string later = Path.Combine(_dir, "later", "a.txt"), other = Path.Combine(_dir, "b.txt");
+            File.WriteAllText(other, "b");
+            var stamp = typeof(FileEx).GetField("lastLocalDirectoryCheckTime", BindingFlags.NonPublic | BindingFlags.Static);
+            Action<int> pass = ms => stamp.SetValue(null, (int)stamp.GetValue(null) - ms);
+            Assert.False(FileEx.Exists(later));
+            // Other paths are checked meanwhile: 4 s pass, then 2 s more.
+            pass(4000);
+            Assert.True(FileEx.Exists(other));
+            Directory.CreateDirectory(Path.GetDirectoryName(later));
+            File.WriteAllText(later, "a");
+            pass(2000);
+            Assert.True(FileEx.Exists(later));
+        }
+
+        [Fact]
         public void MakeNewFolderTakesTheNextFreeName()
         {
             Assert.Equal(Path.Combine(_dir, "New folder"), DirectoryEx.MakeNewFolder(_dir));
@@ -252,6 +288,52 @@ namespace Prinotix.Tests
         {
             Assert.Equal("ReadOnly, Hidden", (FileAttributes.ReadOnly | FileAttributes.Hidden).GetDescription());
             Assert.Equal("64", ((DayOfWeek)64).GetDescription());
+        }
+
+        [Fact]
+        public void InstalledProgramIsFoundByItsLiteralNameWithPlusSignsParenthesesOrExe()
+        {
+            string id = Guid.NewGuid().ToString("N"), uninstall = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\" + id;
+            using (var key = Registry.LocalMachine.CreateSubKey(uninstall))
+            {
+                key.SetValue("DisplayName", "Prx++ Vexed " + id + " (x64)");
+                key.SetValue("InstallLocation", _dir);
+            }
+            // Another program, whose name holds "d " + id but not "Vexed".
+            using (var key = Registry.LocalMachine.CreateSubKey(uninstall + "b"))
+            {
+                key.SetValue("DisplayName", "Prx Toold " + id);
+                key.SetValue("InstallLocation", Path.GetTempPath());
+            }
+            try
+            {
+                foreach (string name in new[] { "Prx++ Vexed " + id, id + " (x64)", "Vexed " + id + ".exe" })
+                {
+                    var paths = new List<string>();
+                    var names = new List<string>();
+                    ApplicationInfo.FindExecutableRegistry(name, ref paths, ref names);
+                    Assert.Equal(new[] { _dir }, paths);
+                }
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(uninstall);
+                Registry.LocalMachine.DeleteSubKeyTree(uninstall + "b");
+            }
+        }
+
+        [Fact]
+        public void ShareOfAPathIsTheLongestThatHoldsItUpToAFolderBoundary()
+        {
+            var getKeyValue = typeof(Shares).GetMethod("GetKeyValue", BindingFlags.NonPublic | BindingFlags.Static);
+            var shares = new Dictionary<string, string> { [@"\\Srv\Data"] = @"D:\Data", [@"\\Srv\Sub"] = @"D:\Data\Sub", [@"\\Srv\Root"] = @"E:\" };
+            Func<string, string> share = path => ((KeyValuePair<string, string>)getKeyValue.Invoke(null, new object[] { shares, path })).Key;
+            Assert.Equal(@"\\Srv\Data", share(@"D:\Data\a.max"));
+            Assert.Equal(@"\\Srv\Sub", share(@"D:\Data\Sub\a.max"));
+            Assert.Null(share(@"D:\Data2\a.max"));
+            Assert.Equal(@"\\Srv\Root", share(@"E:\a.max"));
+            Assert.Equal(@"\\Srv\Data", share(@"\\Srv\Data\a.max"));
+            Assert.Null(share(@"\\Srv\Database\a.max"));
         }
 
         [Fact]
