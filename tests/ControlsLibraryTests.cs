@@ -132,6 +132,41 @@ namespace Prinotix.Tests
                 Assert.Null(items[1].ItemControls.GetActiveControl());
             }
         }
+
+        [Fact]
+        public void AControlRemovedOrMovedToAnotherRowLeavesItsRow()
+        {
+            var first = new ListItemWithControls("first");
+            var second = new ListItemWithControls("second");
+            var star = new ListItemControl(new Bitmap(14, 14), ItemControlType.Star);
+            var other = new ListItemControl(new Bitmap(14, 14), ItemControlType.Star);
+            first.ItemControls.AddRange(new[] { star, other });
+            second.ItemControls.Add(star);
+            Assert.Equal(new[] { other }, first.ItemControls);
+            Assert.Same(second, star.Parent);
+            first.ItemControls.Remove(other);
+            Assert.Empty(first.ItemControls);
+            Assert.Null(other.Parent);
+        }
+
+        [Fact]
+        public void ScrollBarsFollowTheListsEnabledStateAndGoWithIt()
+        {
+            var alone = new ListViewExtended();
+            alone.Enabled = false;
+            alone.Dispose();
+
+            using (var form = new Form { ClientSize = new Size(300, 200) })
+            {
+                var list = new ListViewExtended { Dock = DockStyle.Fill, View = View.LargeIcon };
+                form.Controls.Add(list);
+                Assert.Equal(3, form.Controls.Count);
+                form.Show();
+                Application.DoEvents();
+                list.Dispose();
+                Assert.Empty(form.Controls);
+            }
+        }
     }
 
     public class MetroFormTests

@@ -127,6 +127,7 @@ namespace Prinotix.Sweep
 
                 if ((item != null) && (item.Parent == _owner))
                     item.Parent = null;
+                _innerList.Remove(item);
             }
 
             public void RemoveAt(int index)
@@ -273,7 +274,7 @@ namespace Prinotix.Sweep
                     {
                         var currentSelIndex = SelectedIndices[0];
                         var nextIndexItem = currentSelIndex - 1;
-                        if (nextIndexItem > 0)
+                        if (nextIndexItem >= 0)
                             if (Items[currentSelIndex].Bounds.X < LargeHImageList.ImageSize.Width)
                             {
                                 e.Handled = true;
@@ -329,12 +330,10 @@ namespace Prinotix.Sweep
             if (list.LabelEdit)
                 return;
 
-            // Any Ctrl, Shift or Alt combination is treated as a command rather than search input,
-            // and it restarts the search.
+            // Any Ctrl or Alt combination is treated as a command rather than search input, and it
+            // restarts the search. Shift only types capitals and '*'.
             if (ModifierKeys.HasFlag(Keys.Control) || ModifierKeys.HasFlag(Keys.ControlKey) ||
                 ModifierKeys.HasFlag(Keys.LControlKey) || ModifierKeys.HasFlag(Keys.RControlKey) ||
-                ModifierKeys.HasFlag(Keys.Shift) || ModifierKeys.HasFlag(Keys.ShiftKey) ||
-                ModifierKeys.HasFlag(Keys.LShiftKey) || ModifierKeys.HasFlag(Keys.RShiftKey) ||
                 ModifierKeys.HasFlag(Keys.Alt))
             {
                 _last3Keys = string.Empty;

@@ -100,12 +100,11 @@ namespace Prinotix.Sweep.ScrollControls
 
         private void OnParentEnabledChanged(object sender, EventArgs e)
         {
-            if (_parent == null || _parent.IsDisposed || !_parent.Visible)
+            // Both bars are only created once the control has a parent outside design mode.
+            if (_parent == null || _parent.IsDisposed || !_parent.Visible || VScrollBar == null)
             {
                 return;
             }
-            // Assumes both bars exist; they are only created once the control has a parent outside
-            // design mode.
             VScrollBar.Enabled = HScrollBar.Enabled = _parent.Enabled;
         }
 
@@ -114,6 +113,13 @@ namespace Prinotix.Sweep.ScrollControls
             _isDisposing = true;
             _itemScrollTimer.Enabled = false;
             ScrollEvent -= OnScrollEvent;
+            // The bars sit in the container, so they go with the control, unless the container is
+            // being disposed and disposes them itself.
+            if (VScrollBar?.Parent != null && !VScrollBar.Parent.Disposing)
+            {
+                VScrollBar.Dispose();
+                HScrollBar.Dispose();
+            }
         }
 
         private void ScrollTimer_Tick(object sender, EventArgs e)

@@ -157,7 +157,7 @@ namespace Prinotix.Sweep.ScrollControls
             set
             {
                 // Only the large image list is resized. Before the handle exists LargeHImageList
-                // is null, and the value is only stored.
+                // is null, and the value is only stored until OnHandleCreated applies it.
                 _imageSize = value;
                 if (LargeHImageList != null)
                 {
@@ -212,9 +212,9 @@ namespace Prinotix.Sweep.ScrollControls
         {
             base.OnHandleCreated(e);
 
-            // Both lists start with an empty size, which HimageList ignores, so no native list
-            // exists until a size is set.
-            LargeHImageList = new HimageList(this, Size.Empty, ListViewApi.ImageListType.Large);
+            // The large list takes the ImageSize stored before the handle existed. An empty size,
+            // which HimageList ignores, leaves a list without a native list until a size is set.
+            LargeHImageList = new HimageList(this, new Size(_imageSize, _imageSize), ListViewApi.ImageListType.Large);
             SmallHImageList = new HimageList(this, Size.Empty, ListViewApi.ImageListType.Small);
 
         }
