@@ -96,6 +96,46 @@ namespace Prinotix.Tests
         }
     }
 
+    public class ControlExtensionsTests
+    {
+        [Fact]
+        public void InvalidateDelayInvalidatesEachLiveControlWholeAndDropsADisposedOne()
+        {
+            using (var form = new Form())
+            {
+                var live = new Panel { Bounds = new Rectangle(50, 40, 30, 20) };
+                var gone = new Panel();
+                form.Controls.AddRange(new Control[] { live, gone });
+                form.Show();
+                var invalidated = new List<Rectangle>();
+                live.Invalidated += (s, e) => invalidated.Add(e.InvalidRect);
+                live.InvalidateDelay();
+                gone.InvalidateDelay();
+                gone.Dispose();
+                Dialogs.Pump(2000, () => invalidated.Count > 0);
+                Assert.Equal(new[] { live.ClientRectangle }, invalidated);
+            }
+        }
+    }
+
+    public class WrapperFormTests
+    {
+        [Fact]
+        public void CenterScreenStaysCenteredOnTheScreenWithAnOwner()
+        {
+            using (var owner = new Form { StartPosition = FormStartPosition.Manual, Bounds = new Rectangle(0, 0, 300, 200) })
+            using (var form = new WrapperForm { StartPosition = FormStartPosition.CenterScreen, Size = new Size(200, 100) })
+            {
+                owner.Show();
+                Cursor.Position = new Point(10, 10);
+                form.Show(owner);
+                Application.DoEvents();
+                Rectangle screen = Screen.FromPoint(Cursor.Position).Bounds;
+                Assert.Equal(new Point(screen.X + (screen.Width - form.Width) / 2, screen.Y + (screen.Height - form.Height) / 2), form.Location);
+            }
+        }
+    }
+
     public class ListViewExtendedTests
     {
         [Fact]
@@ -198,6 +238,54 @@ namespace Prinotix.Tests
                 Prinotix.Sweep.Resources.Images.UseDarkIcons = darkIcons;
             }
             Assert.Empty(errors);
+        }
+
+        class Header : MetroForm
+        {
+            public void Send(int msg)
+            {
+                var m = Message.Create(Handle, msg, IntPtr.Zero, IntPtr.Zero);
+                WndProc(ref m);
+            }
+
+            // A point in the header, x pixels from the left (or the right when negative), in screen coordinates.
+            public Point OnHeader(int x) => PointToScreen(new Point(x < 0 ? ClientSize.Width + x : x, -5));
+        }
+
+        [Fact]
+        public void HeaderClicksHitTheMenuItemUnderThePointerAndNoHiddenButton()
+        {
+            bool darkIcons = Prinotix.Sweep.Resources.Images.UseDarkIcons;
+            try
+            {
+                using (var form = new Header { Text = "Metro", ControlBox = false })
+                {
+                    var clicked = new List<string>();
+                    form.HeaderMenu = new HeaderMenu(form);
+                    foreach (string text in new[] { "File", "Edit", "View" })
+                        form.HeaderMenu.AddItem(text).Click += (s, e) => clicked.Add(((HeaderMenuItem)s).Text);
+                    form.Show();
+                    Application.DoEvents();
+                    int edit = TextRenderer.MeasureText("File", form.Font).Width + 8 + TextRenderer.MeasureText("Edit", form.Font).Width - 3;
+                    Cursor.Position = form.OnHeader(edit);
+                    Application.DoEvents();
+                    form.Send(0x202);
+                    Assert.Equal(new[] { "Edit" }, clicked);
+
+                    Cursor.Position = form.OnHeader(-8);
+                    Application.DoEvents();
+                    form.Send(0xA2);
+                    Application.DoEvents();
+                    Assert.False(form.IsDisposed);
+                    form.ControlBox = true;
+                    form.Send(0xA2);
+                    Assert.True(form.IsDisposed);
+                }
+            }
+            finally
+            {
+                Prinotix.Sweep.Resources.Images.UseDarkIcons = darkIcons;
+            }
         }
     }
 }

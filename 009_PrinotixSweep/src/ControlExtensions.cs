@@ -39,9 +39,8 @@ namespace Prinotix.Sweep
                     Control control = _timerControls[index];
                     if (control != null && (control.IsDisposed || control.Disposing))
                     {
-                        _invalidateTimer?.Dispose();
-                        _invalidateTimer = null;
-                        break;
+                        _timerControls.Remove(control);
+                        continue;
                     }
                     if (_timerControls.Contains(control))
                     {
@@ -54,7 +53,7 @@ namespace Prinotix.Sweep
                             {
                                 if (control.IsDisposed || control.Disposing)
                                     return;
-                                control.Invalidate(control.Bounds);
+                                control.Invalidate();
                             }));
                         }
                         catch (Exception ex)

@@ -393,7 +393,7 @@ namespace Prinotix.Sweep
                             // unless MaximizeBox is set.
                             SetWindowState();
                         }
-                        else
+                        else if (ControlBox)
                         {
                             var mouseLocationOnHeader = GetMouseLocationOnHeader();
                             Rectangle closeBoxBounds = CloseBoxBounds;
@@ -520,6 +520,7 @@ namespace Prinotix.Sweep
                 if (item.DropDown == null)
                 {
                     hideAll = menu.Contains(mouseLocationOnHeader);
+                    lastSize = textSize.Width;
                     continue;
                 }
 

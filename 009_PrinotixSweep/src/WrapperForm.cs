@@ -53,6 +53,7 @@ namespace Prinotix.Sweep
                 // computed Location.
                 this.StartPosition = FormStartPosition.Manual;
                 this.Location = formLocation;
+                return;
             }
             else if (this.Owner == null && this.StartPosition == FormStartPosition.CenterParent)
             {
