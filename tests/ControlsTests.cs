@@ -101,6 +101,25 @@ namespace Prinotix.Tests
             }
         }
 
+        sealed class PaintedLabel : Prinotix.Sweep.Label
+        {
+            public void PaintOn(Graphics g) => OnPaint(new PaintEventArgs(g, ClientRectangle));
+        }
+
+        [Fact]
+        public void LabelTextAlignedRightWithItsImageEndsJustLeftOfTheImage()
+        {
+            using (var label = new PaintedLabel { Size = new Size(300, 30), Text = "Units", Image = new Bitmap(40, 16),
+                TextAlign = ContentAlignment.MiddleRight, ImageAlign = ContentAlignment.MiddleRight, BackColor = Color.White, ForeColor = Color.Black })
+            using (var bitmap = new Bitmap(300, 30))
+            {
+                using (var g = Graphics.FromImage(bitmap))
+                    label.PaintOn(g);
+                int right = Enumerable.Range(0, 300).Where(x => Enumerable.Range(0, 30).Any(y => bitmap.GetPixel(x, y).R < 128)).Max();
+                Assert.InRange(right, 300 - 40 - 12, 300 - 40);
+            }
+        }
+
         sealed class Split : SplitContainerAdvanced
         {
             // Comes in from outside onto the arrow (the hover sets the hit flag), then clicks it.
@@ -206,6 +225,17 @@ namespace Prinotix.Tests
                 Assert.Throws<FormatException>(() => box.TimeoutTextFormat = "{0} of {1}");
                 Assert.Equal("Closes in {0} s.", box.TimeoutTextFormat);
                 Assert.Throws<ArgumentOutOfRangeException>(() => box.Timeout = -1);
+            }
+        }
+
+        [Fact]
+        public void MessageBoxKeepsItsCaptionsAndButtonFittingWhenAnotherIsMade()
+        {
+            using (var first = new MessageBoxEx { Yes = "Keep", FitButtons = true })
+            using (new MessageBoxEx(MessageBoxButtons.OK, 0))
+            {
+                Assert.Equal("Keep", first.Yes);
+                Assert.True(first.FitButtons);
             }
         }
 

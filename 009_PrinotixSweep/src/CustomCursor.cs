@@ -26,16 +26,21 @@ namespace Prinotix.Sweep
 		{
 			var tmp = new Win32Cursor.IconInfo();
 
-			// The HICON from GetHicon is used only as a source for its bitmaps and is not freed
-			// here. The bitmaps in tmp are not freed either.
-			Win32Cursor.GetIconInfo(bmp.GetHicon(), ref tmp);
+			// The HICON from GetHicon is used only as a source for its bitmaps; it and the bitmaps
+			// in tmp are freed once the cursor is made.
+			IntPtr hicon = bmp.GetHicon();
+			Win32Cursor.GetIconInfo(hicon, ref tmp);
 			tmp.xHotspot = xHotSpot;
 			tmp.yHotspot = yHotSpot;
 			// fIcon set to false makes CreateIconIndirect build a cursor, so the hot spot values
 			// apply.
 			tmp.fIcon = false;
 
-			return new Cursor(CreateIconIndirect(ref tmp));
+			var cursor = new Cursor(CreateIconIndirect(ref tmp));
+			Win32Cursor.DestroyIcon(hicon);
+			Win32Cursor.DeleteObject(tmp.hbmMask);
+			Win32Cursor.DeleteObject(tmp.hbmColor);
+			return cursor;
 		}
 	}
 }

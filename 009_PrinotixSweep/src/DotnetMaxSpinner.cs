@@ -198,7 +198,7 @@ public class DotnetMaxSpinner : FlatNumericUpDown
 
     private bool IsOverTopSpinner(Point mousePosition)
     {
-        return IsOverSpinner(mousePosition) && mousePosition.Y > ClientRectangle.Height / 2;
+        return IsOverSpinner(mousePosition) && mousePosition.Y < ClientRectangle.Height / 2;
     }
 
     protected override void OnValueChanged(EventArgs e)

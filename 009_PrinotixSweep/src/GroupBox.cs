@@ -70,7 +70,10 @@ namespace Prinotix.Sweep
 		protected override void OnPaint(PaintEventArgs e)
 		{
 			if (DesignMode)
+			{
+				base.OnPaint(e);
 				return;
+			}
 
 			// "H" stands in for an empty caption, so the border keeps the same top offset with or
 			// without text.

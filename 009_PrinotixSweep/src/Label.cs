@@ -145,14 +145,13 @@ public class Label : System.Windows.Forms.Label
             }
 
             // When image and text share the same alignment, the text area is narrowed by the image
-            // width and moved away from the image.
+            // width and moved away from the image; narrowing alone keeps right-aligned text clear.
             if (ImageAlign == TextAlign)
             {
                 clientRectangle.Width -= imageRectangle.Width;
                 switch (ImageAlign)
                 {
                     case ContentAlignment.MiddleRight:
-                        clientRectangle.X -= imageRectangle.Width;
                         break;
                     default:
                         clientRectangle.X += imageRectangle.Width;

@@ -20,21 +20,21 @@ namespace Prinotix.Sweep
         MessageBoxDefaultButton _defaultButton;
 
         /// <summary>
-        /// Static button layout state shared by all instances; assumes only one box is being
-        /// decorated at a time.
+        /// Button layout state. The count and FitButtons belong to each box; the width and slot are
+        /// static, shared by all instances, and assume only one box is being decorated at a time.
         /// </summary>
-        static int buttonsNumber = 1;
+        int buttonsNumber = 1;
         static int _buttonWidth;
-        static bool _fitButtons;
+        bool _fitButtons;
         static int nButton = 0;
 
-        static string _ok;
-        static string _cancel;
-        static string _abort;
-        static string _retry;
-        static string _ignore;
-        static string _yes;
-        static string _no;
+        string _ok;
+        string _cancel;
+        string _abort;
+        string _retry;
+        string _ignore;
+        string _yes;
+        string _no;
 
         string _timeoutTextFormat;
         string checkBoxText;
@@ -121,9 +121,9 @@ namespace Prinotix.Sweep
 
             if (Options.HasValue)
             {
-                // OR-ing with ServiceNotification always gives a non-zero value, so the owner is
-                // dropped whenever Options has a value.
-                if ((int)(Options.Value | MessageBoxOptions.ServiceNotification) > 0 && owner != null)
+                // MessageBox.Show refuses an owner with ServiceNotification or DefaultDesktopOnly,
+                // so the owner is dropped only for those.
+                if ((Options.Value & (MessageBoxOptions.ServiceNotification | MessageBoxOptions.DefaultDesktopOnly)) != 0 && owner != null)
                 {
                     owner = null;
                 }
@@ -163,7 +163,7 @@ namespace Prinotix.Sweep
             private set
             {
                 _buttons = value;
-                // Changing the button set clears all custom captions and recomputes the static
+                // Changing the button set clears all custom captions and recomputes the
                 // button count used by FitButtons.
                 ResetButtonsCaption();
 
@@ -240,7 +240,7 @@ namespace Prinotix.Sweep
             }
         }
 
-        static void ResetButtonsCaption()
+        void ResetButtonsCaption()
         {
             _ok = null;
             _cancel = null;
@@ -527,7 +527,7 @@ namespace Prinotix.Sweep
                 case MessageBoxButtons.AbortRetryIgnore:
                     buttonsNumber = 3;
                     break;
-                // Other values keep the previous static count.
+                // Other values keep the previous count.
                 default:
                     break;
             }
