@@ -106,11 +106,14 @@ namespace Prinotix.Tests
             public void PaintOn(Graphics g) => OnPaint(new PaintEventArgs(g, ClientRectangle));
         }
 
-        [Fact]
-        public void LabelTextAlignedRightWithItsImageEndsJustLeftOfTheImage()
+        [Theory]
+        [InlineData(ContentAlignment.TopRight)]
+        [InlineData(ContentAlignment.MiddleRight)]
+        [InlineData(ContentAlignment.BottomRight)]
+        public void LabelTextAlignedRightWithItsImageEndsJustLeftOfTheImage(ContentAlignment align)
         {
             using (var label = new PaintedLabel { Size = new Size(300, 30), Text = "Units", Image = new Bitmap(40, 16),
-                TextAlign = ContentAlignment.MiddleRight, ImageAlign = ContentAlignment.MiddleRight, BackColor = Color.White, ForeColor = Color.Black })
+                TextAlign = align, ImageAlign = align, BackColor = Color.White, ForeColor = Color.Black })
             using (var bitmap = new Bitmap(300, 30))
             {
                 using (var g = Graphics.FromImage(bitmap))
@@ -229,13 +232,32 @@ namespace Prinotix.Tests
         }
 
         [Fact]
-        public void MessageBoxKeepsItsCaptionsAndButtonFittingWhenAnotherIsMade()
+        public void MessageBoxKeepsItsCaptionsAndButtonFittingWhenAnotherIsMadeAndItsOwnerWithOptions()
         {
             using (var first = new MessageBoxEx { Yes = "Keep", FitButtons = true })
             using (new MessageBoxEx(MessageBoxButtons.OK, 0))
             {
                 Assert.Equal("Keep", first.Yes);
                 Assert.True(first.FitButtons);
+            }
+            // A drop-down left open by an earlier test can throw while painting; unhandled, Mono would close every form.
+            ThreadExceptionEventHandler ignore = (s, e) => { };
+            Application.ThreadException += ignore;
+            try
+            {
+                using (var owner = new Form())
+                using (var box = new MessageBoxEx(MessageBoxButtons.OKCancel, 0) { Message = "Keep these settings?", Options = MessageBoxOptions.RightAlign })
+                {
+                    owner.Show();
+                    Application.DoEvents();
+                    Form boxOwner = null;
+                    Dialogs.Answer(() => box.ShowDialog(owner), f => { boxOwner = f.Owner; f.Close(); });
+                    Assert.Same(owner, boxOwner);
+                }
+            }
+            finally
+            {
+                Application.ThreadException -= ignore;
             }
         }
 

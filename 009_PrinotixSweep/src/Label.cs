@@ -151,7 +151,9 @@ public class Label : System.Windows.Forms.Label
                 clientRectangle.Width -= imageRectangle.Width;
                 switch (ImageAlign)
                 {
+                    case ContentAlignment.TopRight:
                     case ContentAlignment.MiddleRight:
+                    case ContentAlignment.BottomRight:
                         break;
                     default:
                         clientRectangle.X += imageRectangle.Width;

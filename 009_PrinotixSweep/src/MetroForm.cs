@@ -189,13 +189,13 @@ namespace Prinotix.Sweep
                         }
                         var mouseLocationOnHeader = GetMouseLocationOnHeader();
                         Rectangle closeBoxBounds = CloseBoxBounds;
-                        if (closeBoxBounds.Contains(mouseLocationOnHeader))
+                        if (ControlBox && closeBoxBounds.Contains(mouseLocationOnHeader))
                         {
                             IsMouseDown = true;
                             m.Result = (IntPtr)1;
                             return;
                         }
-                        if (MaximizeBox)
+                        if (ControlBox && MaximizeBox)
                         {
                             closeBoxBounds = MaximizeBoxBounds;
                             if (closeBoxBounds.Contains(mouseLocationOnHeader))
@@ -205,7 +205,7 @@ namespace Prinotix.Sweep
                                 return;
                             }
                         }
-                        if (MinimizeBox)
+                        if (ControlBox && MinimizeBox)
                         {
                             closeBoxBounds = MinimizeBoxBounds;
                             if (closeBoxBounds.Contains(mouseLocationOnHeader))
