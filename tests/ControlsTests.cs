@@ -106,6 +106,28 @@ namespace Prinotix.Tests
             }
         }
 
+        sealed class PaintedLabel : Prinotix.Sweep.Label
+        {
+            public void PaintOn(Graphics g) => OnPaint(new PaintEventArgs(g, ClientRectangle));
+        }
+
+        [Theory]
+        [InlineData(ContentAlignment.TopRight)]
+        [InlineData(ContentAlignment.MiddleRight)]
+        [InlineData(ContentAlignment.BottomRight)]
+        public void LabelTextAlignedRightWithItsImageEndsJustLeftOfTheImage(ContentAlignment align)
+        {
+            using (var label = new PaintedLabel { Size = new Size(300, 30), Text = "Units", Image = new Bitmap(40, 16),
+                TextAlign = align, ImageAlign = align, BackColor = Color.White, ForeColor = Color.Black })
+            using (var bitmap = new Bitmap(300, 30))
+            {
+                using (var g = Graphics.FromImage(bitmap))
+                    label.PaintOn(g);
+                int right = Enumerable.Range(0, 300).Where(x => Enumerable.Range(0, 30).Any(y => bitmap.GetPixel(x, y).R < 128)).Max();
+                Assert.InRange(right, 300 - 40 - 12, 300 - 40);
+            }
+        }
+
         sealed class Split : SplitContainerAdvanced
         {
             // Comes in from outside onto the arrow (the hover sets the hit flag), then clicks it.
@@ -257,6 +279,36 @@ namespace Prinotix.Tests
                 Assert.Throws<FormatException>(() => box.TimeoutTextFormat = "{0} of {1}");
                 Assert.Equal("Closes in {0} s.", box.TimeoutTextFormat);
                 Assert.Throws<ArgumentOutOfRangeException>(() => box.Timeout = -1);
+            }
+        }
+
+        [Fact]
+        public void MessageBoxKeepsItsCaptionsAndButtonFittingWhenAnotherIsMadeAndItsOwnerWithOptions()
+        {
+            using (var first = new MessageBoxEx { Yes = "Keep", FitButtons = true })
+            using (new MessageBoxEx(MessageBoxButtons.OK, 0))
+            {
+                Assert.Equal("Keep", first.Yes);
+                Assert.True(first.FitButtons);
+            }
+            // A drop-down left open by an earlier test can throw while painting; unhandled, Mono would close every form.
+            ThreadExceptionEventHandler ignore = (s, e) => { };
+            Application.ThreadException += ignore;
+            try
+            {
+                using (var owner = new Form())
+                using (var box = new MessageBoxEx(MessageBoxButtons.OKCancel, 0) { Message = "Keep these settings?", Options = MessageBoxOptions.RightAlign })
+                {
+                    owner.Show();
+                    Application.DoEvents();
+                    Form boxOwner = null;
+                    Dialogs.Answer(() => box.ShowDialog(owner), f => { boxOwner = f.Owner; f.Close(); });
+                    Assert.Same(owner, boxOwner);
+                }
+            }
+            finally
+            {
+                Application.ThreadException -= ignore;
             }
         }
 
