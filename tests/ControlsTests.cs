@@ -132,6 +132,59 @@ namespace Prinotix.Tests
                 Assert.False(split.Panel2Closed);
                 Assert.Equal(200, split.SplitterDistance);
                 Assert.Equal("Close Open", string.Join(" ", states));
+                // Unfixed, and with Panel2 fixed but Panel1 closed by its own arrow, the bar comes back where it was too.
+                split.FixedPanel = FixedPanel.None;
+                split.ClickArrow();
+                Assert.True(split.Panel2Closed);
+                split.ClickArrow();
+                Assert.Equal(200, split.SplitterDistance);
+                form.Controls.Remove(split);
+                split = new Split { Orientation = Orientation.Horizontal, Size = new Size(400, 300), SplitterDistance = 200, FixedPanel = FixedPanel.Panel2, ButtonsStyle = SplitContainerAdvanced.SplitStyle.Panel2Button };
+                form.Controls.Add(split);
+                split.Refresh();
+                split.ClickArrow();
+                Assert.True(split.Panel1Closed);
+                split.ClickArrow();
+                Assert.Equal(200, split.SplitterDistance);
+            }
+        }
+
+        [Fact]
+        public void SplitContainerPaintsADarkStandardBarAndAFixedVerticalCaption()
+        {
+            var errors = new List<Exception>();
+            ThreadExceptionEventHandler onError = (s, e) => errors.Add(e.Exception);
+            Application.ThreadException += onError;
+            var split = new SplitContainerAdvanced { Size = new Size(400, 300), FlatStyle = FlatStyle.Standard, BackColor = Color.FromArgb(40, 40, 40) };
+            try
+            {
+                using (var form = new Form { ClientSize = new Size(400, 300) })
+                {
+                    form.Controls.Add(split);
+                    form.Show();
+                    split.Refresh();
+                    split.FlatStyle = FlatStyle.Flat;
+                    split.IsSplitterFixed = true;
+                    split.Text = "Details";
+                    split.Refresh();
+                }
+            }
+            finally
+            {
+                Application.ThreadException -= onError;
+            }
+            Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void FusionScrollControlTakesAnEnabledChangeBeforeItsListHasAParent()
+        {
+            using (var list = new ListView())
+            {
+                var type = typeof(SplitContainerAdvanced).Assembly.GetType("Prinotix.Fusion.ScrollControls.ScrollControl");
+                Activator.CreateInstance(type, BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { list, BorderStyle.None }, null);
+                list.Enabled = false;
+                Assert.False(list.Enabled);
             }
         }
 

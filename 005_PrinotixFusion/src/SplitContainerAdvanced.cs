@@ -204,10 +204,11 @@ namespace Prinotix.Fusion
 			}
 			else if (panel1)
 			{
+				// Stored as GetFixedPanelDistance gives it, so the reopen above maps it back.
 				if (Orientation == Orientation.Horizontal)
-					_lastOpenDistance = w - Panel1.ClientSize.Height;
+					_lastOpenDistance = GetFixedPanelDistance(Panel1.ClientSize.Height);
 				else
-					_lastOpenDistance = w - Panel1.ClientSize.Width;
+					_lastOpenDistance = GetFixedPanelDistance(Panel1.ClientSize.Width);
 
 				// Pushing the splitter to the full length closes Panel2; SplitContainer clamps it
 				// against Panel2MinSize.
@@ -221,7 +222,7 @@ namespace Prinotix.Fusion
 			else
 			{
 				// Closing Panel1 raises no ChangeState event, unlike the other two branches.
-				_lastOpenDistance = SplitterDistance;
+				_lastOpenDistance = GetFixedPanelDistance(SplitterDistance);
 				SplitterDistance = 0;
 			}
 			_panelMoving = false;
@@ -358,7 +359,7 @@ namespace Prinotix.Fusion
 				c = BackColor.R + 20;
 				delta = 60;
 			}
-			else if (c < delta * 2)
+			if (c < delta * 2)
 				c = delta * 2;
 			Rectangle r = SplitterRectangle;
 			r.Inflate(new Size(1, 1));
@@ -396,7 +397,8 @@ namespace Prinotix.Fusion
 			Color color2 = color1.GetOffsetColor(-60);
 
 			SizeF stringSize = Size.Empty;
-			if (!IsSplitterFixed)
+			// A fixed bar draws no grip lines, but its caption is still measured here.
+			if (!IsSplitterFixed || !string.IsNullOrEmpty(Text))
 			{
 				int width = 75;
 				if (!string.IsNullOrEmpty(Text))
@@ -413,7 +415,7 @@ namespace Prinotix.Fusion
 					else
 						drawMark = width + 30 < SplitterRectangle.Height;
 				}
-				if (drawMark)
+				if (drawMark && !IsSplitterFixed)
 				{
 					using (var pen1 = new Pen(color1))
 					{

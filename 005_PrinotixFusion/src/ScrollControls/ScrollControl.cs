@@ -61,10 +61,10 @@ namespace Prinotix.Fusion.ScrollControls
 
         private void OnParentEnabledChanged(object sender, System.EventArgs e)
         {
-            if (_parent != null && !_parent.IsDisposed && _parent.Visible)
+            if (_parent != null && !_parent.IsDisposed && _parent.Visible && VScrollBar != null)
             {
-                // Assumes both bars exist; they are only created once the control has a live
-                // parent outside design mode.
+                // Both bars are created together, once the control has a live parent outside
+                // design mode; before that there is nothing to update.
                 VScrollBar.Enabled = HScrollBar.Enabled = _parent.Enabled;
             }
         }
