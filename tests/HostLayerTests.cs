@@ -76,6 +76,17 @@ namespace Prinotix.Tests
                 Prinotix.Sweep.Resources.Images.UseDarkIcons = false;
             }
             Assert.Equal(markBefore, Pixel(checkMark));
+            // Reloaded after Dispose while dark icons are on, the icons come back inverted.
+            Prinotix.Sweep.Resources.Images.UseDarkIcons = true;
+            try
+            {
+                Prinotix.Sweep.Resources.Images.Dispose();
+                Assert.NotEqual(Pixel(Prinotix.Sweep.Resources.Properties.Resources._31_x_check_mark), Pixel(Prinotix.Sweep.Resources.Properties.Resources.check_mark));
+            }
+            finally
+            {
+                Prinotix.Sweep.Resources.Images.UseDarkIcons = false;
+            }
         }
 
         [Fact]

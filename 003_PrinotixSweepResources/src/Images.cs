@@ -86,9 +86,11 @@ namespace Prinotix.Sweep.Resources
                     GetCurrentDpi();
                 }
 
-                // Each DPI set is built once and then kept for later calls.
+                // Each DPI set is built once and then kept for later calls. A kept set takes up
+                // the dark setting made while another set was current, or after Dispose.
                 if (_imageList != null && _imageList.ContainsKey(dpiCurrent))
                 {
+                    _imageList[dpiCurrent].UseDark = _useDarkIcons;
                     return _imageList[dpiCurrent];
                 }
 
@@ -97,8 +99,9 @@ namespace Prinotix.Sweep.Resources
                     _imageList = new Dictionary<Dpi, ImageListStruct>();
                 }
 
-                // The bitmaps themselves load lazily on first access to ImageList.
-                ImageListStruct p = new ImageListStruct(dpiCurrent);
+                // The bitmaps themselves load lazily on first access to ImageList, or at once when
+                // dark icons are on.
+                ImageListStruct p = new ImageListStruct(dpiCurrent) { UseDark = _useDarkIcons };
                 _imageList.Add(dpiCurrent, p);
                 return _imageList[dpiCurrent];
             }
@@ -189,6 +192,8 @@ namespace Prinotix.Sweep.Resources
                 }
                 _images.Clear();
                 _images = null;
+                // The bitmaps reload as stored, not inverted.
+                _useDark = false;
             }
         }
 

@@ -124,6 +124,8 @@ public static partial class Images
                 bitmap?.Dispose();
             _images.Clear();
             _images = null;
+            // The bitmaps reload as stored, not inverted.
+            _useDark = false;
         }
     }
 
@@ -140,8 +142,8 @@ public static partial class Images
                 return;
 
             _useDarkIcons = value;
-            // Only the list for the current DPI is switched. A list built later for another DPI
-            // starts with _useDark false.
+            // Only the list for the current DPI is switched here. A list for another DPI is
+            // switched by CurrentImageList when it is next used.
             CurrentImageList.UseDark = _useDarkIcons;
         }
     }
@@ -207,10 +209,15 @@ public static partial class Images
             // One ImageListStruct is cached per DPI and created on first use. The ImageListStruct
             // constructor throws for Dpi.Unknown, so dpiCurrent must already be resolved at this
             // point.
+            // A kept set takes up the dark setting made while another set was current, or after
+            // Dispose.
             if (_imageList != null && _imageList.ContainsKey(dpiCurrent))
+            {
+                _imageList[dpiCurrent].UseDark = _useDarkIcons;
                 return _imageList[dpiCurrent];
+            }
             _imageList ??= new Dictionary<Dpi, ImageListStruct>();
-            var imageList = new ImageListStruct(dpiCurrent);
+            var imageList = new ImageListStruct(dpiCurrent) { UseDark = _useDarkIcons };
             _imageList.Add(dpiCurrent, imageList);
             return _imageList[dpiCurrent];
         }
