@@ -143,8 +143,7 @@ namespace Prinotix.Fusion.ScrollControls
 
         /// <summary>
         /// Returns a new bitmap that the caller owns and must dispose. Returns null when the arrow
-        /// would be too small to draw; in that case the bitmap made here is dropped without being
-        /// disposed.
+        /// would be too small to draw; in that case the bitmap made here is disposed.
         /// </summary>
         private static Image GetArrowDownButtonImage(ScrollBarArrowButtonState state, RectangleF rect, Color backGround)
         {
@@ -185,7 +184,11 @@ namespace Prinotix.Fusion.ScrollControls
                 // so the triangle's box is inset 4 px on each side horizontally and 6 px
                 // vertically, leaving a box 8 wide and 4 tall.
                 rect.Inflate((int)(-width / 3.5), -(heigh + 2));
-                if (rect.Width < 1 || rect.Height < 1) return null;
+                if (rect.Width < 1 || rect.Height < 1)
+                {
+                    bitmap.Dispose();
+                    return null;
+                }
                 downArrow[0] = new PointF(rect.X, rect.Y);
                 downArrow[1] = new PointF(rect.Right, rect.Y);
                 // The apex is at the bottom centre, so the unrotated triangle points down.

@@ -475,15 +475,15 @@ namespace Prinotix.Fusion.VisualStyles
                 disabledImageAttr.SetColorMatrix(grayMatrix);
             }
 
-            // The source rectangle takes the destination size in pixels from the image's top-left,
-            // so a shrunk image is cropped rather than scaled.
+            // The source rectangle is the whole image, so a shrunk image is scaled like the
+            // enabled one.
             graphics.DrawImage(
                 image,
                 rectangle,
                 0,
                 0,
-                rectangle.Width,
-                rectangle.Height,
+                image.Width,
+                image.Height,
                 GraphicsUnit.Pixel,
                 disabledImageAttr);
         }
