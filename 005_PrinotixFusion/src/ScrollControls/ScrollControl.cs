@@ -74,6 +74,9 @@ namespace Prinotix.Fusion.ScrollControls
             _isDisposing = true;
             _itemScrollTimer.Enabled = false;
             ScrollEvent -= OnScrollEvent;
+            // The bars belong to the host; disposing them takes them out of its container.
+            VScrollBar?.Dispose();
+            HScrollBar?.Dispose();
         }
 
         private void ScrollTimer_Tick(object sender, System.EventArgs e)
