@@ -74,9 +74,13 @@ namespace Prinotix.Fusion.ScrollControls
             _isDisposing = true;
             _itemScrollTimer.Enabled = false;
             ScrollEvent -= OnScrollEvent;
-            // The bars belong to the host; disposing them takes them out of its container.
-            VScrollBar?.Dispose();
-            HScrollBar?.Dispose();
+            // The bars sit in the container, so they go with the control, unless the container is
+            // being disposed and disposes them itself.
+            if (VScrollBar?.Parent != null && !VScrollBar.Parent.Disposing)
+            {
+                VScrollBar.Dispose();
+                HScrollBar.Dispose();
+            }
         }
 
         private void ScrollTimer_Tick(object sender, System.EventArgs e)
