@@ -97,6 +97,7 @@ namespace Prinotix.Tests
                 Dialogs.Pump(300);
                 Assert.True(presets.DropDown.Visible);
                 Assert.InRange(resizes, 0, 10);
+                presets.DropDown.Close();
                 Assert.Empty(errors);
             }
             finally
@@ -344,24 +345,14 @@ namespace Prinotix.Tests
                 Assert.Equal("Keep", first.Yes);
                 Assert.True(first.FitButtons);
             }
-            // A drop-down left open by an earlier test can throw while painting; unhandled, Mono would close every form.
-            ThreadExceptionEventHandler ignore = (s, e) => { };
-            Application.ThreadException += ignore;
-            try
+            using (var owner = new Form())
+            using (var box = new MessageBoxEx(MessageBoxButtons.OKCancel, 0) { Message = "Keep these settings?", Options = MessageBoxOptions.RightAlign })
             {
-                using (var owner = new Form())
-                using (var box = new MessageBoxEx(MessageBoxButtons.OKCancel, 0) { Message = "Keep these settings?", Options = MessageBoxOptions.RightAlign })
-                {
-                    owner.Show();
-                    Application.DoEvents();
-                    Form boxOwner = null;
-                    Dialogs.Answer(() => box.ShowDialog(owner), f => { boxOwner = f.Owner; f.Close(); });
-                    Assert.Same(owner, boxOwner);
-                }
-            }
-            finally
-            {
-                Application.ThreadException -= ignore;
+                owner.Show();
+                Application.DoEvents();
+                Form boxOwner = null;
+                Dialogs.Answer(() => box.ShowDialog(owner), f => { boxOwner = f.Owner; f.Close(); });
+                Assert.Same(owner, boxOwner);
             }
         }
 
