@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Windows.Forms;
 using Prinotix.Sweep;
 using Prinotix.Sweep.IO.Shell;
@@ -227,28 +226,26 @@ namespace Prinotix.Tests
         [Fact]
         public void OpensAndClosesWithoutAnError()
         {
-            var errors = new List<Exception>();
-            ThreadExceptionEventHandler onError = (s, e) => errors.Add(e.Exception);
-            Application.ThreadException += onError;
             bool darkIcons = Prinotix.Sweep.Resources.Images.UseDarkIcons;
             try
             {
-                using (var form = new Window { Text = "Metro" })
+                Assert.Empty(Dialogs.ThreadErrors(() =>
                 {
-                    form.Show();
-                    Application.DoEvents();
-                    Assert.True(form.IsHandleCreated && form.Visible);
-                    form.Close();
-                    Application.DoEvents();
-                    Assert.True(form.IsDisposed);
-                }
+                    using (var form = new Window { Text = "Metro" })
+                    {
+                        form.Show();
+                        Application.DoEvents();
+                        Assert.True(form.IsHandleCreated && form.Visible);
+                        form.Close();
+                        Application.DoEvents();
+                        Assert.True(form.IsDisposed);
+                    }
+                }));
             }
             finally
             {
-                Application.ThreadException -= onError;
                 Prinotix.Sweep.Resources.Images.UseDarkIcons = darkIcons;
             }
-            Assert.Empty(errors);
         }
 
         class Header : MetroForm

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 using Ionic.Zip;
 using Microsoft.Win32;
@@ -58,51 +57,49 @@ namespace Prinotix.Tests
         [Fact]
         public void ExampleSpinnerStepsTrackBarAndTabsTakeClicksGridPaintsAndPresetsKeepTheirWidth()
         {
-            var errors = new List<Exception>();
-            ThreadExceptionEventHandler onError = (s, e) => errors.Add(e.Exception);
-            Application.ThreadException += onError;
             var form = ControlsExample.Build(_dir);
             try
             {
-                form.Show();
-                Application.DoEvents();
-                Prinotix.Sweep.Resources.Images.UseDarkIcons = false;
-                var spinner = form.All().OfType<DotnetMaxSpinner>().First();
-                spinner.UpButton();
-                Assert.Equal(26, spinner.Value);
+                Assert.Empty(Dialogs.ThreadErrors(() =>
+                {
+                    form.Show();
+                    Application.DoEvents();
+                    Prinotix.Sweep.Resources.Images.UseDarkIcons = false;
+                    var spinner = form.All().OfType<DotnetMaxSpinner>().First();
+                    spinner.UpButton();
+                    Assert.Equal(26, spinner.Value);
 
-                var track = form.All().OfType<Prinotix.Sweep.TrackBar>().Single(t => t.Maximum == 100);
-                int changed = -1;
-                track.ValueChanged += (s, e) => changed = track.Value;
-                Click(track, new Point(8 + (track.Width - 16) * 8 / 10, track.Height / 2));
-                Assert.InRange(track.Value, 78, 82);
-                Assert.Equal(track.Value, changed);
-                // One wheel notch over the focused track bar moves it one small step.
-                int before = track.Value;
-                track.Focus();
-                typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(track, new object[] { Message.Create(track.Handle, 0x20A, (IntPtr)(120 << 16), IntPtr.Zero) });
-                Assert.Equal(before + track.SmallChange, track.Value);
+                    var track = form.All().OfType<Prinotix.Sweep.TrackBar>().Single(t => t.Maximum == 100);
+                    int changed = -1;
+                    track.ValueChanged += (s, e) => changed = track.Value;
+                    Click(track, new Point(8 + (track.Width - 16) * 8 / 10, track.Height / 2));
+                    Assert.InRange(track.Value, 78, 82);
+                    Assert.Equal(track.Value, changed);
+                    // One wheel notch over the focused track bar moves it one small step.
+                    int before = track.Value;
+                    track.Focus();
+                    typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(track, new object[] { Message.Create(track.Handle, 0x20A, (IntPtr)(120 << 16), IntPtr.Zero) });
+                    Assert.Equal(before + track.SmallChange, track.Value);
 
-                var tabs = form.All().OfType<FlatTabControl>().Single();
-                Click(tabs, new Point(tabs.Width * 5 / 6, 5));
-                Assert.Equal(2, tabs.SelectedIndex);
-                form.All().OfType<Prinotix.Sweep.ScrollControls.ScrollDataGridView>().Single().Refresh();
-                Dialogs.Pump(100);
+                    var tabs = form.All().OfType<FlatTabControl>().Single();
+                    Click(tabs, new Point(tabs.Width * 5 / 6, 5));
+                    Assert.Equal(2, tabs.SelectedIndex);
+                    form.All().OfType<Prinotix.Sweep.ScrollControls.ScrollDataGridView>().Single().Refresh();
+                    Dialogs.Pump(100);
 
-                var presets = form.All().OfType<ToolStrip>().First().Items.OfType<Prinotix.Sweep.ToolStripSplitButtonEx>().Single();
-                int resizes = 0;
-                // A width that never settles is stopped by closing the drop-down; else the pump never ends.
-                presets.DropDown.SizeChanged += (s, e) => { if (++resizes == 100) presets.DropDown.Close(); };
-                presets.PerformClick();
-                Dialogs.Pump(300);
-                Assert.True(presets.DropDown.Visible);
-                Assert.InRange(resizes, 0, 10);
-                presets.DropDown.Close();
-                Assert.Empty(errors);
+                    var presets = form.All().OfType<ToolStrip>().First().Items.OfType<Prinotix.Sweep.ToolStripSplitButtonEx>().Single();
+                    int resizes = 0;
+                    // A width that never settles is stopped by closing the drop-down; else the pump never ends.
+                    presets.DropDown.SizeChanged += (s, e) => { if (++resizes == 100) presets.DropDown.Close(); };
+                    presets.PerformClick();
+                    Dialogs.Pump(300);
+                    Assert.True(presets.DropDown.Visible);
+                    Assert.InRange(resizes, 0, 10);
+                    presets.DropDown.Close();
+                }));
             }
             finally
             {
-                Application.ThreadException -= onError;
                 form.Close();
             }
         }
@@ -180,11 +177,8 @@ namespace Prinotix.Tests
         [Fact]
         public void SplitContainerPaintsADarkStandardBarAndAFixedVerticalCaption()
         {
-            var errors = new List<Exception>();
-            ThreadExceptionEventHandler onError = (s, e) => errors.Add(e.Exception);
-            Application.ThreadException += onError;
             var split = new SplitContainerAdvanced { Size = new Size(400, 300), FlatStyle = FlatStyle.Standard, BackColor = Color.FromArgb(40, 40, 40) };
-            try
+            Assert.Empty(Dialogs.ThreadErrors(() =>
             {
                 using (var form = new Form { ClientSize = new Size(400, 300) })
                 {
@@ -196,12 +190,7 @@ namespace Prinotix.Tests
                     split.Text = "Details";
                     split.Refresh();
                 }
-            }
-            finally
-            {
-                Application.ThreadException -= onError;
-            }
-            Assert.Empty(errors);
+            }));
         }
 
         [Fact]
@@ -471,16 +460,15 @@ namespace Prinotix.Tests
             combo.SelectedIndex = 1;
             Assert.Equal(0, combo.SelectedIndex);
 
-            var errors = new List<Exception>();
-            ThreadExceptionEventHandler onError = (s, e) => errors.Add(e.Exception);
-            Application.ThreadException += onError;
-            using (var form = new Form())
+            var errors = Dialogs.ThreadErrors(() =>
             {
-                form.Controls.Add(combo);
-                form.Controls.Remove(combo);
-                form.Show();
-            }
-            Application.ThreadException -= onError;
+                using (var form = new Form())
+                {
+                    form.Controls.Add(combo);
+                    form.Controls.Remove(combo);
+                    form.Show();
+                }
+            });
             combo.Dispose();
             Assert.Empty(errors);
         }

@@ -55,6 +55,18 @@ namespace Prinotix.Tests
             for (var end = DateTime.Now.AddMilliseconds(ms); DateTime.Now < end && !(done?.Invoke() ?? false); System.Threading.Thread.Sleep(5)) Application.DoEvents();
         }
 
+        /// <summary>Runs call and hands back the exceptions that Windows Forms caught meanwhile and raised as
+        /// Application.ThreadException.</summary>
+        public static System.Collections.Generic.List<Exception> ThreadErrors(Action call)
+        {
+            var errors = new System.Collections.Generic.List<Exception>();
+            System.Threading.ThreadExceptionEventHandler onError = (s, e) => errors.Add(e.Exception);
+            Application.ThreadException += onError;
+            try { call(); }
+            finally { Application.ThreadException -= onError; }
+            return errors;
+        }
+
         public static T Find<T>(this Control form, string name) where T : Control => (T)form.Controls.Find(name, true)[0];
 
         /// <summary>Scratch folders live under one temp folder, emptied when a run starts.</summary>
