@@ -161,7 +161,6 @@ namespace Prinotix.Sweep.IO
             }
             catch (Exception)
             {
-                if (lastLocalDirectoryCheckTime == 0) lastLocalDirectoryCheckTime = Environment.TickCount;
                 isReady = false;
             }
 
@@ -242,8 +241,6 @@ namespace Prinotix.Sweep.IO
             }
             catch (Exception)
             {
-                if (lastNetworkPathCheckTime == 0) lastNetworkPathCheckTime = Environment.TickCount;
-
                 // The server counts as ready if it was already recorded valid, including by a
                 // timed-out task that finished meanwhile.
                 if (validServers.Contains(serverName))
