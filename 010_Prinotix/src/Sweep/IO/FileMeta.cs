@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using NPOI.HPSF;
-using OpenMcdfX;
+using OpenMcdf;
 
 namespace Prinotix.Sweep.IO
 {

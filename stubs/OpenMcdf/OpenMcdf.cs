@@ -1,10 +1,9 @@
-// Stand-in for the OpenMcdf 2.x API (namespace renamed OpenMcdfX) that 010/Sweep/IO/FileMeta.cs was
-// written for: only the members it calls, each handed on to OpenMcdf 3.3.0, the version NuGet serves.
+// Stand-in for the OpenMcdf 2.x API that 010/Sweep/IO/FileMeta.cs was written for (NuGet serves only 3.3.0):
+// only the members it calls, in the OpenMcdf namespace beside 3.3.0's types, each handed on to 3.3.0.
 using System;
 using System.IO;
-using OpenMcdf;
 
-namespace OpenMcdfX
+namespace OpenMcdf
 {
     public enum UpdateMode { ReadOnly, Update }
 
