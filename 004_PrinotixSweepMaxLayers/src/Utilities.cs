@@ -15,7 +15,7 @@ namespace Prinotix.Sweep.MaxLayers
 			{
 				return -2;
 			}
-			return (int)-1 + 2;
+			return -1 + 2;
 		}
 
 
