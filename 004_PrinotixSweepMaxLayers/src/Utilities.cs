@@ -21,8 +21,7 @@ namespace Prinotix.Sweep.MaxLayers
 
 		public static IMtlBase GetMtlFromMatlib(IMtlBaseLib matLibrary, int matIndex)
 		{
-			IMtlBase mBase = ((ITab<IMtlBase>)matLibrary)[matIndex];
-			return mBase;
+			return ((ITab<IMtlBase>)matLibrary)[matIndex];
 		}
 
 
