@@ -275,7 +275,7 @@ namespace Prinotix.Sweep.Resources
                 {
                     // These are the padding bytes at the end of each row. For example, width 10
                     // with stride 40 gives 0, and stride 44 gives 4.
-                    int num = stride - bm.Width * 4;
+                    int rowPadding = stride - bm.Width * 4;
                     for (int i = 0; i < bm.Height; i++)
                     {
                         for (int j = 0; j < bm.Width; j++)
@@ -285,7 +285,7 @@ namespace Prinotix.Sweep.Resources
                             ptr[2] = (byte)(255 - ptr[2]);
                             ptr += 4;
                         }
-                        ptr += num;
+                        ptr += rowPadding;
                     }
                 }
             }
@@ -302,7 +302,7 @@ namespace Prinotix.Sweep.Resources
                 byte* ptr = (byte*)(void*)bitmapData.Scan0;
                 if (ptr != null)
                 {
-                    int num = stride - bm.Width * 4;
+                    int rowPadding = stride - bm.Width * 4;
                     for (int i = 0; i < bm.Height; i++)
                     {
                         for (int j = 0; j < bm.Width; j++)
@@ -312,7 +312,7 @@ namespace Prinotix.Sweep.Resources
                             ptr[2] = newColor.R;
                             ptr += 4;
                         }
-                        ptr += num;
+                        ptr += rowPadding;
                     }
                 }
             }
