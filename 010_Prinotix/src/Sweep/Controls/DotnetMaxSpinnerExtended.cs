@@ -197,7 +197,7 @@ namespace Prinotix.Sweep.Controls
                 // Echoes the decoded value to the MaxScript listener.
                 Maxscript.ExecuteMaxscriptCommand("print (val:" + Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture) + ")");
 
-                Value = Convert.ToDecimal((value));
+                Value = Convert.ToDecimal(value);
 
                 TextBoxEdit.SelectAll();
             }
