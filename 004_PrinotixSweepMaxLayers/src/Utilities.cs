@@ -15,14 +15,13 @@ namespace Prinotix.Sweep.MaxLayers
 			{
 				return -2;
 			}
-			return (int)-1 + 2;
+			return -1 + 2;
 		}
 
 
 		public static IMtlBase GetMtlFromMatlib(IMtlBaseLib matLibrary, int matIndex)
 		{
-			IMtlBase mBase = ((ITab<IMtlBase>)matLibrary)[matIndex];
-			return mBase;
+			return ((ITab<IMtlBase>)matLibrary)[matIndex];
 		}
 
 
