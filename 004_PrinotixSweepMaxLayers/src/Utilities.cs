@@ -7,7 +7,7 @@ namespace Prinotix.Sweep.MaxLayers
     public static class Utilities
     {
 		/// <summary>
-		/// Returns -2 when the cursor is not over a viewport, otherwise 1 (-1 + 2).
+		/// Returns -2 when the cursor is not over a viewport, otherwise 1.
 		/// </summary>
 		public static int GetCursorOverViewport()
 		{
@@ -15,7 +15,7 @@ namespace Prinotix.Sweep.MaxLayers
 			{
 				return -2;
 			}
-			return -1 + 2;
+			return 1;
 		}
 
 
