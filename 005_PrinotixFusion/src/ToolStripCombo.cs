@@ -19,9 +19,7 @@ namespace Prinotix.Fusion
 
 		private static Control CreateControlInstance()
 		{
-			ComboBoxEx cbExTmp = new ComboBoxEx { AutoSize = false, Height = 16, Dock = DockStyle.Fill };
-
-			return cbExTmp;
+			return new ComboBoxEx { AutoSize = false, Height = 16, Dock = DockStyle.Fill };
 		}
 
 		public override bool Focused
