@@ -18,9 +18,7 @@ namespace Prinotix.Fusion
 
 		private static Control CreateControlInstance()
 		{
-			TrackBar trackBar = new TrackBar { AutoSize = false, Height = 16, Dock = DockStyle.Fill };
-
-			return trackBar;
+			return new TrackBar { AutoSize = false, Height = 16, Dock = DockStyle.Fill };
 		}
 
 		public override bool Focused
