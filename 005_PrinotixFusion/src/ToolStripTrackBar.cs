@@ -154,10 +154,10 @@ namespace Prinotix.Fusion
 		{
 			base.OnSubscribeControlEvents(control);
 
-			TrackBar tbTmp = control as TrackBar;
-			if (tbTmp != null)
+			TrackBar trackBar = control as TrackBar;
+			if (trackBar != null)
 			{
-				tbTmp.ValueChanged += new EventHandler(trackBar_ValueChanged);
+				trackBar.ValueChanged += new EventHandler(trackBar_ValueChanged);
 			}
 			else
 				throw new NullReferenceException("trackBar");
@@ -167,10 +167,10 @@ namespace Prinotix.Fusion
 		{
 			base.OnUnsubscribeControlEvents(control);
 
-			TrackBar tbTmp = control as TrackBar;
-			if (tbTmp != null)
+			TrackBar trackBar = control as TrackBar;
+			if (trackBar != null)
 			{
-				tbTmp.ValueChanged -= new EventHandler(trackBar_ValueChanged);
+				trackBar.ValueChanged -= new EventHandler(trackBar_ValueChanged);
 			}
 		}
 
