@@ -56,8 +56,7 @@ namespace Prinotix.Fusion
 		/// </summary>
 		private static IntPtr GetCurrentProcessHandle()
 		{
-			System.Diagnostics.Process CurrentProcess = System.Diagnostics.Process.GetCurrentProcess();
-			return CurrentProcess.MainWindowHandle;
+			return System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle;
 		}
 	}
 }
