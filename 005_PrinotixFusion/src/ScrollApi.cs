@@ -73,9 +73,7 @@ namespace Prinotix.Fusion
             var windowStyle = User32.GetWindowStyleFlags(hWnd);
 
             // The bar counts as visible only when its style bit is set in the window style.
-            var result = (windowStyle & styleFlag) == styleFlag;
-
-            return result;
+            return (windowStyle & styleFlag) == styleFlag;
         }
 
 
