@@ -318,12 +318,12 @@ namespace Prinotix.Fusion.VisualStyles
         /// </summary>
         public static Color Mix(Color from, Color to, float percent)
         {
-            var num = 1f - percent;
+            var fromShare = 1f - percent;
             return Color.FromArgb(
-                (int)((from.A * num) + (to.A * percent)),
-                (int)((from.R * num) + (to.R * percent)),
-                (int)((from.G * num) + (to.G * percent)),
-                (int)((from.B * num) + (to.B * percent)));
+                (int)((from.A * fromShare) + (to.A * percent)),
+                (int)((from.R * fromShare) + (to.R * percent)),
+                (int)((from.G * fromShare) + (to.G * percent)),
+                (int)((from.B * fromShare) + (to.B * percent)));
         }
     }
 }
