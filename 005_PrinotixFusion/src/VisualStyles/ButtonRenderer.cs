@@ -109,22 +109,22 @@ namespace Prinotix.Fusion.VisualStyles
             if (button.Appearance == Appearance.Normal)
             {
                 e.Graphics.Clear(button.BackColor);
-                var rbtn_size = RadioButtonRenderer.GetGlyphSize(e.Graphics, System.Windows.Forms.VisualStyles.RadioButtonState.CheckedNormal);
+                var glyphSize = RadioButtonRenderer.GetGlyphSize(e.Graphics, System.Windows.Forms.VisualStyles.RadioButtonState.CheckedNormal);
                 Rectangle glyphRect;
-                var imageRect = button.ClientRectangle;
+                var textRect = button.ClientRectangle;
                 if (button.CheckAlign.HasAnyEnum(ContentAlignment.MiddleLeft, ContentAlignment.TopLeft))
                 {
-                    var loc = new Point(button.Padding.Left, (imageRect.Height - rbtn_size.Height) / 2);
-                    imageRect.Size -= new Size(rbtn_size.Width + loc.X, 0);
-                    // Here imageRect is the text rectangle, moved to the right of the glyph.
-                    imageRect.Location = new Point(imageRect.X + rbtn_size.Width + loc.X, 0);
-                    glyphRect = new Rectangle(loc, rbtn_size);
+                    var loc = new Point(button.Padding.Left, (textRect.Height - glyphSize.Height) / 2);
+                    textRect.Size -= new Size(glyphSize.Width + loc.X, 0);
+                    // The text rectangle is moved to the right of the glyph.
+                    textRect.Location = new Point(textRect.X + glyphSize.Width + loc.X, 0);
+                    glyphRect = new Rectangle(loc, glyphSize);
                 }
                 else
                 {
-                    Point loc = new Point(imageRect.Right - rbtn_size.Width, (imageRect.Height - rbtn_size.Height) / 2);
-                    imageRect.Size -= new Size(rbtn_size.Width, 0);
-                    glyphRect = new Rectangle(loc, rbtn_size);
+                    Point loc = new Point(textRect.Right - glyphSize.Width, (textRect.Height - glyphSize.Height) / 2);
+                    textRect.Size -= new Size(glyphSize.Width, 0);
+                    glyphRect = new Rectangle(loc, glyphSize);
                 }
 
                 Color textColor;
@@ -183,7 +183,7 @@ namespace Prinotix.Fusion.VisualStyles
                     flags |= TextFormatFlags.VerticalCenter;
                     if (!button.UseMnemonic)
                         flags |= TextFormatFlags.NoPrefix;
-                    TextRenderer.DrawText(e.Graphics, button.Text, button.Font, imageRect, textColor, flags);
+                    TextRenderer.DrawText(e.Graphics, button.Text, button.Font, textRect, textColor, flags);
                 }
             }
             else
