@@ -317,18 +317,18 @@ namespace Prinotix.Fusion.VisualStyles
             // button is held over the button.
             if (isChecked || (mouseOver && Control.MouseButtons == MouseButtons.Left))
             {
-                var baseBoderColor = ColorTheme.GetBorderColor(button.BackColor);
-                var checkedBorderColor = ColorTheme.GetOffsetColor(baseBoderColor, 25);
+                var baseBorderColor = ColorTheme.GetBorderColor(button.BackColor);
+                var checkedBorderColor = ColorTheme.GetOffsetColor(baseBorderColor, 25);
                 var borderRect = button.ClientRectangle;
                 borderRect.Inflate(-1, -1);
-                Point[] borderConnerPoints = {
+                Point[] borderCornerPoints = {
                     new Point(borderRect.Left, borderRect.Bottom),
                     new Point(borderRect.Right, borderRect.Bottom),
                     new Point(borderRect.Right, borderRect.Top)
                 };
                 using (Pen borderPen = new Pen(checkedBorderColor, 1))
                 {
-                    e.Graphics.DrawLines(borderPen, borderConnerPoints);
+                    e.Graphics.DrawLines(borderPen, borderCornerPoints);
                 }
             }
 
