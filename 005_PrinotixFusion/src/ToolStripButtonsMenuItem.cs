@@ -158,8 +158,8 @@ namespace Prinotix.Fusion
 		{
 			Size buttonSize = GetButtonSize();
 			buttonSize -= new Size(buttonSize.Width / 3, 0);
-			int owerWidth = owner == null ? Width : owner.Width;
-			int buttonsOffset = owerWidth - buttonSize.Width;
+			int ownerWidth = owner == null ? Width : owner.Width;
+			int buttonsOffset = ownerWidth - buttonSize.Width;
 			Point drawLocation = new Point(buttonsOffset - 6, (Height - buttonSize.Height) / 2);
 
 			Color color;
