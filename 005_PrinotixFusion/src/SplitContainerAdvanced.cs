@@ -540,7 +540,7 @@ namespace Prinotix.Fusion
 			}
 		}
 
-		private void DrawArrow(Graphics e, Color color, bool panel1Button = true)
+		private void DrawArrow(Graphics g, Color color, bool panel1Button = true)
 		{
 			// The arrow under the pointer is drawn lighter as a hover cue.
 			Point position = PointToClient(MousePosition);
@@ -571,7 +571,7 @@ namespace Prinotix.Fusion
 				y = SplitterRectangle.Top + (SplitterRectangle.Height - 4.5f) / 2;
 				x = SplitterRectangle.Right - 9 - wOffset - 4;
 				rect.Location = new PointF(x, y);
-				DrawArrowButtonHorizontal(e, rect, panel1Button, color);
+				DrawArrowButtonHorizontal(g, rect, panel1Button, color);
 				rect.Inflate(1, 4);
 			}
 			else
@@ -579,7 +579,7 @@ namespace Prinotix.Fusion
 				y = SplitterRectangle.Top + 4.5f + wOffset + 4;
 				x = SplitterRectangle.Left + (SplitterRectangle.Width - 4.5f)/ 2 + hOffset;
 				rect.Location = new PointF(x, y);
-				DrawArrowButtonVertical(e, ref rect, panel1Button, color);
+				DrawArrowButtonVertical(g, ref rect, panel1Button, color);
 				rect.Inflate(4, 1);
 			}
 			// The drawn and inflated rectangle becomes the hit area, so hit testing depends on a
