@@ -198,8 +198,7 @@ namespace Prinotix.Fusion
 				SetSplitterDistance(GetFixedPanelDistance(d));
 				if (ChangeState != null)
 				{
-					var state = new StateEventArgs(State.Open, d);
-					ChangeState(this, state);
+					ChangeState(this, new StateEventArgs(State.Open, d));
 				}
 			}
 			else if (panel1)
@@ -215,8 +214,7 @@ namespace Prinotix.Fusion
 				SetSplitterDistance(w);
 				if (ChangeState != null)
 				{
-					var state = new StateEventArgs(State.Close, _lastOpenDistance);
-					ChangeState(this, state);
+					ChangeState(this, new StateEventArgs(State.Close, _lastOpenDistance));
 				}
 			}
 			else
