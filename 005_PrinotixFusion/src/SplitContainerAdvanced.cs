@@ -4,6 +4,7 @@ using System.Drawing.Drawing2D;
 using System.Security.Permissions;
 using System.Windows.Forms;
 using Prinotix.Fusion.VisualStyles;
+using Prinotix.Sweep.WinApi;
 
 namespace Prinotix.Fusion
 {
@@ -685,7 +686,7 @@ namespace Prinotix.Fusion
 		protected override void WndProc(ref Message msg)
 		{
 			// Reports the erase as done without painting; OnPaint fills the whole bar itself.
-			if (msg.Msg == 0x14) // WM_ERASEBKGND
+			if (msg.Msg == User32.WM_ERASEBKGND)
 				msg.Result = IntPtr.Zero;
 			else
 				base.WndProc(ref msg);
