@@ -1,6 +1,7 @@
 using System.Windows.Forms;
 using System;
 using System.Security.Permissions;
+using Prinotix.Sweep.WinApi;
 
 namespace Prinotix.Fusion
 {
@@ -9,7 +10,7 @@ namespace Prinotix.Fusion
 		[SecurityPermission(SecurityAction.LinkDemand, Flags = SecurityPermissionFlag.UnmanagedCode)]
 		protected override void WndProc(ref Message m)
 		{
-			if (m.Msg == 0x0021 && CanFocus && !Focused) Focus();
+			if (m.Msg == User32.WM_MOUSEACTIVATE && CanFocus && !Focused) Focus();
 			base.WndProc(ref m);
 		}
 	}

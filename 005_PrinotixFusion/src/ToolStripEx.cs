@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using System.Security.Permissions;
+using Prinotix.Sweep.WinApi;
 using Prinotix.Sweep;
 
 namespace Prinotix.Fusion
@@ -10,7 +11,7 @@ namespace Prinotix.Fusion
 		[SecurityPermission(SecurityAction.LinkDemand, Flags = SecurityPermissionFlag.UnmanagedCode)]
 		protected override void WndProc(ref Message m)
 		{
-			if (m.Msg == 0x0021 && CanFocus && !Focused) Focus();
+			if (m.Msg == User32.WM_MOUSEACTIVATE && CanFocus && !Focused) Focus();
 			base.WndProc(ref m);
 		}
 
