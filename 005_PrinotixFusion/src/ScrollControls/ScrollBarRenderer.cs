@@ -179,11 +179,11 @@ namespace Prinotix.Fusion.ScrollControls
                 PointF[] downArrow = new PointF[3];
 
                 float width = rect.Width;
-                float heigh = rect.Height / 4;
-                // Shrinks the arrow to the middle of the button. For a 16x16 button: heigh is 4,
+                float quarterHeight = rect.Height / 4;
+                // Shrinks the arrow to the middle of the button. For a 16x16 button: quarterHeight is 4,
                 // so the triangle's box is inset 4 px on each side horizontally and 6 px
                 // vertically, leaving a box 8 wide and 4 tall.
-                rect.Inflate((int)(-width / 3.5), -(heigh + 2));
+                rect.Inflate((int)(-width / 3.5), -(quarterHeight + 2));
                 if (rect.Width < 1 || rect.Height < 1)
                 {
                     bitmap.Dispose();
