@@ -75,12 +75,12 @@ namespace Prinotix.Fusion.VisualStyles
                             p.AddLine(p2, p3);
 
                             g.SmoothingMode = SmoothingMode.HighQuality;
-                            var offsetColorOffset = 20;
+                            var arrowColorOffset = 20;
                             // Disabled gives -40 here, so the arrow is offset by +40 instead of
                             // -20 from the text colour.
                             if (!enabled)
-                                offsetColorOffset *= -2;
-                            using (SolidBrush b = new SolidBrush(ColorTheme.GetOffsetColor(textColor, -offsetColorOffset)))
+                                arrowColorOffset *= -2;
+                            using (SolidBrush b = new SolidBrush(ColorTheme.GetOffsetColor(textColor, -arrowColorOffset)))
                             {
                                 g.FillPath(b, p);
                             }
