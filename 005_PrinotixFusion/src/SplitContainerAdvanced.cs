@@ -4,6 +4,7 @@ using System.Drawing.Drawing2D;
 using System.Security.Permissions;
 using System.Windows.Forms;
 using Prinotix.Fusion.VisualStyles;
+using Prinotix.Sweep.WinApi;
 
 namespace Prinotix.Fusion
 {
@@ -198,8 +199,7 @@ namespace Prinotix.Fusion
 				SetSplitterDistance(GetFixedPanelDistance(d));
 				if (ChangeState != null)
 				{
-					var state = new StateEventArgs(State.Open, d);
-					ChangeState(this, state);
+					ChangeState(this, new StateEventArgs(State.Open, d));
 				}
 			}
 			else if (panel1)
@@ -215,8 +215,7 @@ namespace Prinotix.Fusion
 				SetSplitterDistance(w);
 				if (ChangeState != null)
 				{
-					var state = new StateEventArgs(State.Close, _lastOpenDistance);
-					ChangeState(this, state);
+					ChangeState(this, new StateEventArgs(State.Close, _lastOpenDistance));
 				}
 			}
 			else
@@ -540,7 +539,7 @@ namespace Prinotix.Fusion
 			}
 		}
 
-		private void DrawArrow(Graphics e, Color color, bool panel1Button = true)
+		private void DrawArrow(Graphics g, Color color, bool panel1Button = true)
 		{
 			// The arrow under the pointer is drawn lighter as a hover cue.
 			Point position = PointToClient(MousePosition);
@@ -571,7 +570,7 @@ namespace Prinotix.Fusion
 				y = SplitterRectangle.Top + (SplitterRectangle.Height - 4.5f) / 2;
 				x = SplitterRectangle.Right - 9 - wOffset - 4;
 				rect.Location = new PointF(x, y);
-				DrawArrowButtonHorizontal(e, rect, panel1Button, color);
+				DrawArrowButtonHorizontal(g, rect, panel1Button, color);
 				rect.Inflate(1, 4);
 			}
 			else
@@ -579,7 +578,7 @@ namespace Prinotix.Fusion
 				y = SplitterRectangle.Top + 4.5f + wOffset + 4;
 				x = SplitterRectangle.Left + (SplitterRectangle.Width - 4.5f)/ 2 + hOffset;
 				rect.Location = new PointF(x, y);
-				DrawArrowButtonVertical(e, ref rect, panel1Button, color);
+				DrawArrowButtonVertical(g, ref rect, panel1Button, color);
 				rect.Inflate(4, 1);
 			}
 			// The drawn and inflated rectangle becomes the hit area, so hit testing depends on a
@@ -687,7 +686,7 @@ namespace Prinotix.Fusion
 		protected override void WndProc(ref Message msg)
 		{
 			// Reports the erase as done without painting; OnPaint fills the whole bar itself.
-			if (msg.Msg == 0x14) // WM_ERASEBKGND
+			if (msg.Msg == User32.WM_ERASEBKGND)
 				msg.Result = IntPtr.Zero;
 			else
 				base.WndProc(ref msg);
