@@ -101,11 +101,11 @@ namespace Prinotix.Sweep.IO.WinApi
 		/// <summary>
 		/// Gets the 64-bit magnitude from two 32-bit values
 		/// </summary>
-		private static long ToLong(uint height, uint low)
+		private static long ToLong(uint high, uint low)
 		{
 			// The low part is unsigned, so it is not sign-extended. High 1 and low 5 give
 			// 4294967301.
-			return ((long)height << 32) | low;
+			return ((long)high << 32) | low;
 		}
 
 		/// <summary>
