@@ -355,7 +355,7 @@ namespace Prinotix.Sweep.VisualStyles
         public static Color Mix(Color from, Color to, float percent)
         {
             float mix = 1 - percent;
-            return Color.FromArgb((int)((float)(from.A) * mix + (float)(to.A) * percent), (int)((float)(from.R) * mix + (float)(to.R) * percent), (int)((float)(from.G) * mix + (float)(to.G) * percent), (int)((float)(from.B) * mix + (float)(to.B) * percent));
+            return Color.FromArgb((int)(from.A * mix + to.A * percent), (int)(from.R * mix + to.R * percent), (int)(from.G * mix + to.G * percent), (int)(from.B * mix + to.B * percent));
         }
     }
 }
