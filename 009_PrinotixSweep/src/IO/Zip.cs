@@ -95,7 +95,7 @@ namespace Prinotix.Sweep.IO
 				// Truncates toward zero, so 3 of 8 files gives 37. CompressFolder returns before
 				// any report when the file list is empty, so on that path totalFiles is at least
 				// 1.
-				PercentComplete = (int)(((float)complete / (float)totalFiles) * 100.0f);
+				PercentComplete = (int)(((float)complete / totalFiles) * 100.0f);
 			}
 
 			#endregion
