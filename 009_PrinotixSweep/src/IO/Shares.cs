@@ -452,25 +452,25 @@ namespace Prinotix.Sweep.IO
                     if (drive.DriveType != DriveType.Network) continue;
                     try
                     {
-                        var searcher1 = new ManagementObject();
+                        var logicalDisk = new ManagementObject();
                         // drive.Name is like "X:\"; the first two characters give the "X:" key
                         // Win32_LogicalDisk expects.
                         var path = new ManagementPath($"Win32_LogicalDisk='{drive.Name.Substring(0, 2)}'");
-                        searcher1.Path = path;
-                        var value = searcher1.Properties["ProviderName"].Value.ToString();
+                        logicalDisk.Path = path;
+                        var value = logicalDisk.Properties["ProviderName"].Value.ToString();
                         // Add throws if two drives map the same server path; the catch below skips
                         // the second one.
                         _mappedDrives.Add(value, drive.Name);
                     }
-                    catch (Exception exc)
+                    catch (Exception ex)
                     {
-                        Console.WriteLine(exc.Message);
+                        Console.WriteLine(ex.Message);
                     }
                 }
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
-                Console.WriteLine(ex1.Message);
+                Console.WriteLine(ex.Message);
             }
 
             // Also becomes Count, which the conversion methods use to skip work when zero.
