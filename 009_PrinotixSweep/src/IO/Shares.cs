@@ -275,7 +275,7 @@ namespace Prinotix.Sweep.IO
                 return fileName;
 
             string dir;
-            string filename;
+            string relativePath;
             
             // Convert mapped drive into share path
             if (IsMappedPath(fileName, type))
@@ -291,7 +291,7 @@ namespace Prinotix.Sweep.IO
             // For a UNC path GetPathRoot yields \\Server\Share, which is the key form used by
             // SharedDrives.
             dir = Path.GetPathRoot(fileName);
-            filename = TrimName(fileName, dir);
+            relativePath = TrimName(fileName, dir);
 
             if (ContainsValue(MappedDrives, dir))
             {
@@ -301,23 +301,23 @@ namespace Prinotix.Sweep.IO
                 // local folder replaces the root.
                 if (ContainsKey(SharedDrives, shared.Key))
                 {
-                    fileName = AssetPath.Combine(SharedDrives[shared.Key], filename);
+                    fileName = AssetPath.Combine(SharedDrives[shared.Key], relativePath);
                 }
                 else
                 {
                     // Otherwise the mapped server path is split again into root and rest to find a
                     // matching share.
                     dir = Path.GetPathRoot(shared.Key);
-                    filename = TrimName(shared.Key, dir);
+                    relativePath = TrimName(shared.Key, dir);
                     if (dir != null && ContainsKey(SharedDrives, dir))
                     {
-                        fileName = AssetPath.Combine(SharedDrives[dir], filename);
+                        fileName = AssetPath.Combine(SharedDrives[dir], relativePath);
                     }
                 }
             }
             else if (ContainsKey(SharedDrives, dir))
             {
-                fileName = AssetPath.Combine(SharedDrives[dir], filename);
+                fileName = AssetPath.Combine(SharedDrives[dir], relativePath);
             }
 
             return fileName;
