@@ -99,7 +99,7 @@ namespace Prinotix.Sweep.IO
 
             // Runs the existence test on a task so a hung volume costs at most the timeout; the
             // task may keep running afterwards.
-            var result = new Task<bool>(() =>
+            var task = new Task<bool>(() =>
             {
                 var di = new DirectoryInfo(localPath.LocalPath);
                 if (di.Exists)
@@ -115,9 +115,9 @@ namespace Prinotix.Sweep.IO
                 return false;
             });
 
-            result.Start();
+            task.Start();
 
-            if (result.Wait(timeout) && result.Result)
+            if (task.Wait(timeout) && task.Result)
             {
                 return true;
             }
@@ -174,7 +174,7 @@ namespace Prinotix.Sweep.IO
             var localPath = new Uri(checkPath);
 
 
-            var result = new Task<bool>(() =>
+            var task = new Task<bool>(() =>
             {
                 var di = new DirectoryInfo(localPath.LocalPath);
                 if (di.Exists)
@@ -190,9 +190,9 @@ namespace Prinotix.Sweep.IO
                 return false;
             });
 
-            result.Start();
+            task.Start();
 
-            if (result.Wait(timeout) && result.Result)
+            if (task.Wait(timeout) && task.Result)
             {
                 if (!validServers.Contains(serverName)) validServers.Add(serverName);
                 return true;
