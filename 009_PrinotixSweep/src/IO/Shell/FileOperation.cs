@@ -625,9 +625,9 @@ namespace Prinotix.Sweep.IO.Shell
             }
             else
             {
-                foreach (string strTemp in stringArray)
+                foreach (string path in stringArray)
                 {
-                    retString += strTemp + '\0';
+                    retString += path + '\0';
                 }
             }
 
