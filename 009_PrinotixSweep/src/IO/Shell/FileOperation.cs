@@ -481,10 +481,10 @@ namespace Prinotix.Sweep.IO.Shell
             if ((RenameOnCollision || Operation == FileOperationType.FO_RENAME) && dirPath != null && Directory.Exists(dirPath))
             {
                 systemWatcher = new FileSystemWatcher { Path = dirPath };
-                systemWatcher.Changed += configMonitor_Changed;
-                systemWatcher.Created += configMonitor_Changed;
+                systemWatcher.Changed += systemWatcher_Changed;
+                systemWatcher.Created += systemWatcher_Changed;
                 if (Operation.Equals(FileOperationType.FO_RENAME))
-                    systemWatcher.Renamed += configMonitor_Renamed;
+                    systemWatcher.Renamed += systemWatcher_Renamed;
                 systemWatcher.EnableRaisingEvents = true;
             }
             else _destinationFiles = DestFiles.ToArray();
@@ -712,12 +712,12 @@ namespace Prinotix.Sweep.IO.Shell
             if (n > -1) _destinationFiles[n] = newPath;
         }
 
-        private void configMonitor_Renamed(object sender, RenamedEventArgs e)
+        private void systemWatcher_Renamed(object sender, RenamedEventArgs e)
         {
             UpdateDestination(e.FullPath);
         }
 
-        private void configMonitor_Changed(object sender, FileSystemEventArgs e)
+        private void systemWatcher_Changed(object sender, FileSystemEventArgs e)
         {
             UpdateDestination(e.FullPath);
         }
