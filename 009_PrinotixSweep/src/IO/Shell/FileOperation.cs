@@ -505,7 +505,7 @@ namespace Prinotix.Sweep.IO.Shell
                 (ShellApi.SHNAMEMAPPINGINDEXSTRUCT)
                     Marshal.PtrToStructure(fileOpStruct.hNameMappings, typeof(ShellApi.SHNAMEMAPPINGINDEXSTRUCT));
             RenamedMappings = new List<NameMapping>((int)mappingInfo.Counter);
-            IntPtr ptrArr = mappingInfo.FirstMappingStruct;
+            IntPtr mappingPtr = mappingInfo.FirstMappingStruct;
             int mappingSize = Marshal.SizeOf(typeof(ShellApi.SHNAMEMAPPINGSTRUCT));
             try
             {
@@ -513,7 +513,7 @@ namespace Prinotix.Sweep.IO.Shell
                 {
                     var mapping =
                         (ShellApi.SHNAMEMAPPINGSTRUCT)
-                            Marshal.PtrToStructure(ptrArr, typeof(ShellApi.SHNAMEMAPPINGSTRUCT));
+                            Marshal.PtrToStructure(mappingPtr, typeof(ShellApi.SHNAMEMAPPINGSTRUCT));
                     var nameMapping = new NameMapping(mapping.pszOldPath, mapping.pszNewPath)
                     {
                         OldFileLength = Directory.Exists(mapping.pszNewPath) ? -1 : new FileInfo(mapping.pszNewPath).Length
@@ -522,7 +522,7 @@ namespace Prinotix.Sweep.IO.Shell
                     // Mapping records lie contiguously, so each next one sits one structure size
                     // further on; the pointer is not advanced past the last record.
                     if (i < mappingInfo.Counter - 1)
-                        ptrArr = ptrArr + mappingSize;
+                        mappingPtr = mappingPtr + mappingSize;
                 }
             }
             finally
@@ -708,8 +708,8 @@ namespace Prinotix.Sweep.IO.Shell
                 !SourceFiles.Any(p => newPath.EndsWith(AssetPath.GetFileName(p))))
                 return;
 
-            int n = Array.IndexOf(_destinationFiles, null);
-            if (n > -1) _destinationFiles[n] = newPath;
+            int freeSlot = Array.IndexOf(_destinationFiles, null);
+            if (freeSlot > -1) _destinationFiles[freeSlot] = newPath;
         }
 
         private void systemWatcher_Renamed(object sender, RenamedEventArgs e)
