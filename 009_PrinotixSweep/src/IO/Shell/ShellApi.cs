@@ -234,9 +234,9 @@ namespace Prinotix.Sweep.IO.Shell
 		/// <summary>
 		/// This is only a cast and never throws. Codes not listed become unnamed enum values.
 		/// </summary>
-		internal static SystemErrors SHErrorToException(int sHError)
+		internal static SystemErrors SHErrorToException(int errorCode)
 		{
-			return (SystemErrors)sHError;
+			return (SystemErrors)errorCode;
 		}
 
 		/// <summary>
