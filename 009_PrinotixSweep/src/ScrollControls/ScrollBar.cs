@@ -365,9 +365,8 @@ namespace Prinotix.Sweep.ScrollControls
 			{
 				Rectangle ScrollRect = this.ScrollRectangle;
 				var hs = SystemInformation.HorizontalScrollBarHeight;
-				var ss = hs;
 				this.arrowHeight = hs - 2;
-				this.arrowWidth = ss;
+				this.arrowWidth = hs;
 				int x1, y1 = ScrollRect.Y + 1;
 				x1 = ScrollRect.X + 1;
 				if ( this.topArrowRectangle.X != x1 ||
