@@ -338,12 +338,12 @@ namespace Prinotix.Sweep.ScrollControls
 			if ( this.orientation == ScrollOrientation.VerticalScroll )
 			{
 				var ss = SystemInformation.VerticalScrollBarWidth;
-				Rectangle ScrollRect = this.ScrollRectangle;
+				Rectangle scrollRect = this.ScrollRectangle;
 				// Arrows are square at the system thickness minus 2 across the bar, e.g. 17 gives
 				// 15 wide by 17 long when vertical.
 				this.arrowHeight = this.arrowWidth = ss;
 				this.arrowWidth = ss - 2;
-				int x1 = ScrollRect.X + 1, y1 = ScrollRect.Y;
+				int x1 = scrollRect.X + 1, y1 = scrollRect.Y;
 				if ( this.topArrowRectangle.X != x1 ||
 					 this.topArrowRectangle.Y != y1 )
 				{
@@ -351,8 +351,8 @@ namespace Prinotix.Sweep.ScrollControls
 						new Rectangle( x1, y1, this.arrowWidth, this.arrowHeight );
 					redraw = true;
 				}
-				x1 = ScrollRect.X + 1;
-				y1 = ScrollRect.Bottom - this.arrowHeight;
+				x1 = scrollRect.X + 1;
+				y1 = scrollRect.Bottom - this.arrowHeight;
 				if ( this.bottomArrowRectangle.X != x1 ||
 					 this.bottomArrowRectangle.Y != y1 )
 				{
@@ -363,12 +363,12 @@ namespace Prinotix.Sweep.ScrollControls
 			}
 			else
 			{
-				Rectangle ScrollRect = this.ScrollRectangle;
+				Rectangle scrollRect = this.ScrollRectangle;
 				var hs = SystemInformation.HorizontalScrollBarHeight;
 				this.arrowHeight = hs - 2;
 				this.arrowWidth = hs;
-				int x1, y1 = ScrollRect.Y + 1;
-				x1 = ScrollRect.X + 1;
+				int x1, y1 = scrollRect.Y + 1;
+				x1 = scrollRect.X + 1;
 				if ( this.topArrowRectangle.X != x1 ||
 					 this.topArrowRectangle.Y != y1 )
 				{
@@ -376,8 +376,8 @@ namespace Prinotix.Sweep.ScrollControls
 						new Rectangle( x1, y1, this.arrowWidth, this.arrowHeight );
 					redraw = true;
 				}
-				x1 = ScrollRect.Right - this.arrowWidth - 1;
-				y1 = ScrollRect.Y + 1;
+				x1 = scrollRect.Right - this.arrowWidth - 1;
+				y1 = scrollRect.Y + 1;
 				if ( this.bottomArrowRectangle.X != x1 ||
 					 this.bottomArrowRectangle.Y != y1 )
 				{
