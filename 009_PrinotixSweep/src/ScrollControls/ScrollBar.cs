@@ -460,7 +460,7 @@ namespace Prinotix.Sweep.ScrollControls
 					break;
 			}
 
-			var ScrollParent_Location = ScrollParent.Location;
+			var parentLocation = ScrollParent.Location;
 			if ( orientation == ScrollOrientation.VerticalScroll )
 			{
 				// Vertical layout: parent height minus the border on both sides, placed inside the
@@ -468,8 +468,8 @@ namespace Prinotix.Sweep.ScrollControls
 				// 2-pixel 3D border gives 296.
 				var ht = parentBounds.Height - ( offs * 2 );
 				Height = ht - prev_offs;
-				var left = ( parentBounds.Right - offs - Width ) + ScrollParent_Location.X;
-				var top = ( parentBounds.Top + offs + prev_offs ) + ScrollParent_Location.Y;
+				var left = ( parentBounds.Right - offs - Width ) + parentLocation.X;
+				var top = ( parentBounds.Top + offs + prev_offs ) + parentLocation.Y;
 				this.Location = new Point( left, top );
 				this.ScrollRectangle = this.ClientRectangle;
 			}
@@ -479,8 +479,8 @@ namespace Prinotix.Sweep.ScrollControls
 				// The horizontal bar removes the border once more from its width, e.g. width 300
 				// with a 1-pixel border gives 297.
 				Width = wd - offs;
-				var left = ( parentBounds.Left + offs + prev_offs ) + ScrollParent_Location.X;
-				var top = ( parentBounds.Bottom - offs - Height ) + ScrollParent_Location.Y;
+				var left = ( parentBounds.Left + offs + prev_offs ) + parentLocation.X;
+				var top = ( parentBounds.Bottom - offs - Height ) + parentLocation.Y;
 				Location = new Point( left, top );
 				ScrollRectangle = ClientRectangle;
 			}
