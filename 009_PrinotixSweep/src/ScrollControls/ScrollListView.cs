@@ -856,9 +856,8 @@ namespace Prinotix.Sweep.ScrollControls
                         {
                             // The high word of WParam is the signed wheel delta. A negative value
                             // means the wheel turned toward the user, which scrolls down.
-                            var down = (short)((message.WParam.ToInt64() >> 16) & 0xFFFF) < 0;
+                            _scrollDown = (short)((message.WParam.ToInt64() >> 16) & 0xFFFF) < 0;
 
-                            _scrollDown = down;
                             break;
                         }
                     case (int)WinMessages.WM_VSCROLL:
@@ -867,8 +866,7 @@ namespace Prinotix.Sweep.ScrollControls
                             // direction comes from comparing it with the previous position.
                             var vp = message.WParam.ToInt32() >> 16;
                             
-                            var down = vp > _lastScroll;
-                            _scrollDown = down;
+                            _scrollDown = vp > _lastScroll;
                             _lastScroll = vp;
 
                             break;
