@@ -864,10 +864,10 @@ namespace Prinotix.Sweep.ScrollControls
                         {
                             // For thumb requests the high word is the thumb position. The
                             // direction comes from comparing it with the previous position.
-                            var vp = message.WParam.ToInt32() >> 16;
+                            var thumbPosition = message.WParam.ToInt32() >> 16;
                             
-                            _scrollDown = vp > _lastScroll;
-                            _lastScroll = vp;
+                            _scrollDown = thumbPosition > _lastScroll;
+                            _lastScroll = thumbPosition;
 
                             break;
                         }
