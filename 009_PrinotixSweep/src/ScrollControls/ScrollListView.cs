@@ -476,8 +476,7 @@ namespace Prinotix.Sweep.ScrollControls
 
             if (item != null)
             {
-                var eve = new ListViewItemMouseHoverEventArgs(item);
-                base.OnItemMouseHover(eve);
+                base.OnItemMouseHover(new ListViewItemMouseHoverEventArgs(item));
                 
                 if (ShowItemToolTips && !string.IsNullOrEmpty(item.ToolTipText))
                 {
