@@ -18,7 +18,7 @@ namespace Prinotix.Sweep.VisualStyles
 		#region Fields
 
 		private readonly Pen lightPen;
-		private readonly Pen ShadowPen;
+		private readonly Pen shadowPen;
 		private static Bitmap checkImage;
 
 		private readonly MaxUIColorTable colorTable;
@@ -34,7 +34,7 @@ namespace Prinotix.Sweep.VisualStyles
 		public MaxToolStripRenderer(MaxUIColorTable maxColorTable)
 			: base( maxColorTable )
 		{
-			this.ShadowPen = new Pen( Color.Black, 1.0f );
+			this.shadowPen = new Pen( Color.Black, 1.0f );
 			this.lightPen = new Pen( Color.FromArgb( 128, 200, 200, 200 ), 1.0f );
 			this.colorTable = maxColorTable;
 		}
@@ -360,10 +360,10 @@ namespace Prinotix.Sweep.VisualStyles
 						new Point( 0, 0 ), new Point( e.Item.Width, 0 ) );
 					e.Graphics.DrawLine( this.lightPen,
 						new Point( 0, 0 ), new Point( 0, e.Item.Height ) );
-					e.Graphics.DrawLine( this.ShadowPen,
+					e.Graphics.DrawLine( this.shadowPen,
 						new Point( 0, e.Item.Height - 1 ),
 						new Point( e.Item.Width - 1, e.Item.Height - 1 ) );
-					e.Graphics.DrawLine( this.ShadowPen,
+					e.Graphics.DrawLine( this.shadowPen,
 						new Point( e.Item.Width - 1, e.Item.Height - 1 ),
 						new Point( e.Item.Width - 1, 0 ) );
 				}
@@ -439,7 +439,7 @@ namespace Prinotix.Sweep.VisualStyles
 				return;
 			}
 
-			this.ShadowPen.Dispose();
+			this.shadowPen.Dispose();
 			this.lightPen.Dispose();
 		}
 
