@@ -24,8 +24,8 @@ namespace Prinotix.Sweep.VisualStyles
 
         private const int TEXTBOX_BACK_COLOR_OFFSET = 15;
         private const int BUTTON_BACK_COLOR_OFFSET = -10;
-        private static MaxToolStripRenderer MaxToolStripRenderer = null;
-        private static ToolStripSystemRendererEx SystemToolStripRenderer = null;
+        private static MaxToolStripRenderer _maxToolStripRenderer = null;
+        private static ToolStripSystemRendererEx _systemToolStripRenderer = null;
 
         public static event EventHandler<EventArgs> ThemeChanged;
         /// <summary>
@@ -52,18 +52,18 @@ namespace Prinotix.Sweep.VisualStyles
         {
             // Both renderers are made together on first call, so the null check on one covers
             // both.
-            if (MaxToolStripRenderer == null)
+            if (_maxToolStripRenderer == null)
             {
-                MaxToolStripRenderer = new MaxToolStripRenderer(new MaxUIColorTable());
-                SystemToolStripRenderer = new ToolStripSystemRendererEx();
+                _maxToolStripRenderer = new MaxToolStripRenderer(new MaxUIColorTable());
+                _systemToolStripRenderer = new ToolStripSystemRendererEx();
             }
 
             if (!UseDarkTheme)
             {
-                return SystemToolStripRenderer;
+                return _systemToolStripRenderer;
             }
 
-            return MaxToolStripRenderer;
+            return _maxToolStripRenderer;
         }
 
         private static void SetTabColor(FlatTabControl parent)
