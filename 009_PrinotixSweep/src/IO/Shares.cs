@@ -84,13 +84,13 @@ namespace Prinotix.Sweep.IO
                 _lastUpdate = Environment.TickCount;
                 _isupdating = true;
                 Monitor.Enter(_lockObject);
-                Shares temp = new Shares();
+                Shares snapshot = new Shares();
                 // Swapping in a fully built instance means readers never see half-filled
                 // dictionaries.
-                Interlocked.Exchange(ref _instance, temp);
+                Interlocked.Exchange(ref _instance, snapshot);
                 Monitor.Exit(_lockObject);
                 _isupdating = false;
-                return temp;
+                return snapshot;
             }
         }
 
