@@ -415,17 +415,17 @@ namespace Prinotix.Sweep.IO
                     {
                         try
                         {
-                            var obj = item as ManagementObject;
-                            if (obj == null)
+                            var wmiShare = item as ManagementObject;
+                            if (wmiShare == null)
                                 continue;
-                            var objType = obj["Type"];
-                            var objStatus = obj["Status"];
+                            var objType = wmiShare["Type"];
+                            var objStatus = wmiShare["Status"];
                             if (objType != null && objStatus != null && objType.ToString() == "0" &&
                                 objStatus.ToString().ToLower() == "ok")
                             {
-                                var shareName = obj["Name"].ToString();
-                                var sharePath = obj["Path"].ToString();
-                                var share = @"\\" + obj.Path.Server;
+                                var shareName = wmiShare["Name"].ToString();
+                                var sharePath = wmiShare["Path"].ToString();
+                                var share = @"\\" + wmiShare.Path.Server;
                                 share = AssetPath.Combine(share, shareName);
                                 // Directory.Exists on a UNC path can block on an unreachable
                                 // server, delaying the whole rebuild.
