@@ -169,10 +169,10 @@ namespace Prinotix.Sweep.ScrollControls
             // The caller owns and must dispose the returned bitmap.
             Bitmap btnImage = new Bitmap((int)rect.Width, (int)rect.Height, PixelFormat.Format32bppArgb);
 
-            using (Graphics pG = Graphics.FromImage(btnImage))
+            using (Graphics g = Graphics.FromImage(btnImage))
             {
-                pG.SmoothingMode = SmoothingMode.HighQuality;
-                pG.InterpolationMode = InterpolationMode.HighQualityBicubic;
+                g.SmoothingMode = SmoothingMode.HighQuality;
+                g.InterpolationMode = InterpolationMode.HighQualityBicubic;
 
                 Color btnColor;
                 switch (state)
@@ -222,7 +222,7 @@ namespace Prinotix.Sweep.ScrollControls
 
                 using (Brush triangleBrush = new SolidBrush(btnColor))
                 {
-                    pG.FillPolygon(triangleBrush, points);
+                    g.FillPolygon(triangleBrush, points);
                 }
             }
             return btnImage;
