@@ -58,7 +58,7 @@ namespace Prinotix.Sweep.ScrollControls
             {
                 // The overlay's ScrollParent is the grid's built-in vertical bar; the thumb is
                 // only synced when rows exist.
-                if ((VScrollBar?.ScrollParent as System.Windows.Forms.ScrollBar) is System.Windows.Forms.ScrollBar scrollbar)
+                if (VScrollBar?.ScrollParent is System.Windows.Forms.ScrollBar scrollbar)
                 {
                     if (ScrollApi.GetScrollBarInfo(scrollbar, out Rectangle barRect))
                     {
