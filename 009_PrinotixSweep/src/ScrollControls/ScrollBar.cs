@@ -338,12 +338,12 @@ namespace Prinotix.Sweep.ScrollControls
 			if ( this.orientation == ScrollOrientation.VerticalScroll )
 			{
 				var ss = SystemInformation.VerticalScrollBarWidth;
-				Rectangle ScrollRect = this.ScrollRectangle;
+				Rectangle scrollRect = this.ScrollRectangle;
 				// Arrows are square at the system thickness minus 2 across the bar, e.g. 17 gives
 				// 15 wide by 17 long when vertical.
 				this.arrowHeight = this.arrowWidth = ss;
 				this.arrowWidth = ss - 2;
-				int x1 = ScrollRect.X + 1, y1 = ScrollRect.Y;
+				int x1 = scrollRect.X + 1, y1 = scrollRect.Y;
 				if ( this.topArrowRectangle.X != x1 ||
 					 this.topArrowRectangle.Y != y1 )
 				{
@@ -351,8 +351,8 @@ namespace Prinotix.Sweep.ScrollControls
 						new Rectangle( x1, y1, this.arrowWidth, this.arrowHeight );
 					redraw = true;
 				}
-				x1 = ScrollRect.X + 1;
-				y1 = ScrollRect.Bottom - this.arrowHeight;
+				x1 = scrollRect.X + 1;
+				y1 = scrollRect.Bottom - this.arrowHeight;
 				if ( this.bottomArrowRectangle.X != x1 ||
 					 this.bottomArrowRectangle.Y != y1 )
 				{
@@ -363,13 +363,12 @@ namespace Prinotix.Sweep.ScrollControls
 			}
 			else
 			{
-				Rectangle ScrollRect = this.ScrollRectangle;
+				Rectangle scrollRect = this.ScrollRectangle;
 				var hs = SystemInformation.HorizontalScrollBarHeight;
-				var ss = hs;
 				this.arrowHeight = hs - 2;
-				this.arrowWidth = ss;
-				int x1, y1 = ScrollRect.Y + 1;
-				x1 = ScrollRect.X + 1;
+				this.arrowWidth = hs;
+				int x1, y1 = scrollRect.Y + 1;
+				x1 = scrollRect.X + 1;
 				if ( this.topArrowRectangle.X != x1 ||
 					 this.topArrowRectangle.Y != y1 )
 				{
@@ -377,8 +376,8 @@ namespace Prinotix.Sweep.ScrollControls
 						new Rectangle( x1, y1, this.arrowWidth, this.arrowHeight );
 					redraw = true;
 				}
-				x1 = ScrollRect.Right - this.arrowWidth - 1;
-				y1 = ScrollRect.Y + 1;
+				x1 = scrollRect.Right - this.arrowWidth - 1;
+				y1 = scrollRect.Y + 1;
 				if ( this.bottomArrowRectangle.X != x1 ||
 					 this.bottomArrowRectangle.Y != y1 )
 				{
@@ -461,7 +460,7 @@ namespace Prinotix.Sweep.ScrollControls
 					break;
 			}
 
-			var ScrollParent_Location = ScrollParent.Location;
+			var parentLocation = ScrollParent.Location;
 			if ( orientation == ScrollOrientation.VerticalScroll )
 			{
 				// Vertical layout: parent height minus the border on both sides, placed inside the
@@ -469,8 +468,8 @@ namespace Prinotix.Sweep.ScrollControls
 				// 2-pixel 3D border gives 296.
 				var ht = parentBounds.Height - ( offs * 2 );
 				Height = ht - prev_offs;
-				var left = ( parentBounds.Right - offs - Width ) + ScrollParent_Location.X;
-				var top = ( parentBounds.Top + offs + prev_offs ) + ScrollParent_Location.Y;
+				var left = ( parentBounds.Right - offs - Width ) + parentLocation.X;
+				var top = ( parentBounds.Top + offs + prev_offs ) + parentLocation.Y;
 				this.Location = new Point( left, top );
 				this.ScrollRectangle = this.ClientRectangle;
 			}
@@ -480,8 +479,8 @@ namespace Prinotix.Sweep.ScrollControls
 				// The horizontal bar removes the border once more from its width, e.g. width 300
 				// with a 1-pixel border gives 297.
 				Width = wd - offs;
-				var left = ( parentBounds.Left + offs + prev_offs ) + ScrollParent_Location.X;
-				var top = ( parentBounds.Bottom - offs - Height ) + ScrollParent_Location.Y;
+				var left = ( parentBounds.Left + offs + prev_offs ) + parentLocation.X;
+				var top = ( parentBounds.Bottom - offs - Height ) + parentLocation.Y;
 				Location = new Point( left, top );
 				ScrollRectangle = ClientRectangle;
 			}

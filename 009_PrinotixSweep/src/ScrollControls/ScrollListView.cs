@@ -476,8 +476,7 @@ namespace Prinotix.Sweep.ScrollControls
 
             if (item != null)
             {
-                var eve = new ListViewItemMouseHoverEventArgs(item);
-                base.OnItemMouseHover(eve);
+                base.OnItemMouseHover(new ListViewItemMouseHoverEventArgs(item));
                 
                 if (ShowItemToolTips && !string.IsNullOrEmpty(item.ToolTipText))
                 {
@@ -856,20 +855,18 @@ namespace Prinotix.Sweep.ScrollControls
                         {
                             // The high word of WParam is the signed wheel delta. A negative value
                             // means the wheel turned toward the user, which scrolls down.
-                            var down = (short)((message.WParam.ToInt64() >> 16) & 0xFFFF) < 0;
+                            _scrollDown = (short)((message.WParam.ToInt64() >> 16) & 0xFFFF) < 0;
 
-                            _scrollDown = down;
                             break;
                         }
                     case (int)WinMessages.WM_VSCROLL:
                         {
                             // For thumb requests the high word is the thumb position. The
                             // direction comes from comparing it with the previous position.
-                            var vp = message.WParam.ToInt32() >> 16;
+                            var thumbPosition = message.WParam.ToInt32() >> 16;
                             
-                            var down = vp > _lastScroll;
-                            _scrollDown = down;
-                            _lastScroll = vp;
+                            _scrollDown = thumbPosition > _lastScroll;
+                            _lastScroll = thumbPosition;
 
                             break;
                         }

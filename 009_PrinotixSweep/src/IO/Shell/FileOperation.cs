@@ -481,10 +481,10 @@ namespace Prinotix.Sweep.IO.Shell
             if ((RenameOnCollision || Operation == FileOperationType.FO_RENAME) && dirPath != null && Directory.Exists(dirPath))
             {
                 systemWatcher = new FileSystemWatcher { Path = dirPath };
-                systemWatcher.Changed += configMonitor_Changed;
-                systemWatcher.Created += configMonitor_Changed;
+                systemWatcher.Changed += systemWatcher_Changed;
+                systemWatcher.Created += systemWatcher_Changed;
                 if (Operation.Equals(FileOperationType.FO_RENAME))
-                    systemWatcher.Renamed += configMonitor_Renamed;
+                    systemWatcher.Renamed += systemWatcher_Renamed;
                 systemWatcher.EnableRaisingEvents = true;
             }
             else _destinationFiles = DestFiles.ToArray();
@@ -505,7 +505,7 @@ namespace Prinotix.Sweep.IO.Shell
                 (ShellApi.SHNAMEMAPPINGINDEXSTRUCT)
                     Marshal.PtrToStructure(fileOpStruct.hNameMappings, typeof(ShellApi.SHNAMEMAPPINGINDEXSTRUCT));
             RenamedMappings = new List<NameMapping>((int)mappingInfo.Counter);
-            IntPtr ptrArr = mappingInfo.FirstMappingStruct;
+            IntPtr mappingPtr = mappingInfo.FirstMappingStruct;
             int mappingSize = Marshal.SizeOf(typeof(ShellApi.SHNAMEMAPPINGSTRUCT));
             try
             {
@@ -513,7 +513,7 @@ namespace Prinotix.Sweep.IO.Shell
                 {
                     var mapping =
                         (ShellApi.SHNAMEMAPPINGSTRUCT)
-                            Marshal.PtrToStructure(ptrArr, typeof(ShellApi.SHNAMEMAPPINGSTRUCT));
+                            Marshal.PtrToStructure(mappingPtr, typeof(ShellApi.SHNAMEMAPPINGSTRUCT));
                     var nameMapping = new NameMapping(mapping.pszOldPath, mapping.pszNewPath)
                     {
                         OldFileLength = Directory.Exists(mapping.pszNewPath) ? -1 : new FileInfo(mapping.pszNewPath).Length
@@ -522,7 +522,7 @@ namespace Prinotix.Sweep.IO.Shell
                     // Mapping records lie contiguously, so each next one sits one structure size
                     // further on; the pointer is not advanced past the last record.
                     if (i < mappingInfo.Counter - 1)
-                        ptrArr = ptrArr + mappingSize;
+                        mappingPtr = mappingPtr + mappingSize;
                 }
             }
             finally
@@ -625,9 +625,9 @@ namespace Prinotix.Sweep.IO.Shell
             }
             else
             {
-                foreach (string strTemp in stringArray)
+                foreach (string path in stringArray)
                 {
-                    retString += strTemp + '\0';
+                    retString += path + '\0';
                 }
             }
 
@@ -708,16 +708,16 @@ namespace Prinotix.Sweep.IO.Shell
                 !SourceFiles.Any(p => newPath.EndsWith(AssetPath.GetFileName(p))))
                 return;
 
-            int n = Array.IndexOf(_destinationFiles, null);
-            if (n > -1) _destinationFiles[n] = newPath;
+            int freeSlot = Array.IndexOf(_destinationFiles, null);
+            if (freeSlot > -1) _destinationFiles[freeSlot] = newPath;
         }
 
-        private void configMonitor_Renamed(object sender, RenamedEventArgs e)
+        private void systemWatcher_Renamed(object sender, RenamedEventArgs e)
         {
             UpdateDestination(e.FullPath);
         }
 
-        private void configMonitor_Changed(object sender, FileSystemEventArgs e)
+        private void systemWatcher_Changed(object sender, FileSystemEventArgs e)
         {
             UpdateDestination(e.FullPath);
         }

@@ -84,13 +84,13 @@ namespace Prinotix.Sweep.IO
                 _lastUpdate = Environment.TickCount;
                 _isupdating = true;
                 Monitor.Enter(_lockObject);
-                Shares temp = new Shares();
+                Shares snapshot = new Shares();
                 // Swapping in a fully built instance means readers never see half-filled
                 // dictionaries.
-                Interlocked.Exchange(ref _instance, temp);
+                Interlocked.Exchange(ref _instance, snapshot);
                 Monitor.Exit(_lockObject);
                 _isupdating = false;
-                return temp;
+                return snapshot;
             }
         }
 
@@ -275,7 +275,7 @@ namespace Prinotix.Sweep.IO
                 return fileName;
 
             string dir;
-            string filename;
+            string relativePath;
             
             // Convert mapped drive into share path
             if (IsMappedPath(fileName, type))
@@ -291,7 +291,7 @@ namespace Prinotix.Sweep.IO
             // For a UNC path GetPathRoot yields \\Server\Share, which is the key form used by
             // SharedDrives.
             dir = Path.GetPathRoot(fileName);
-            filename = TrimName(fileName, dir);
+            relativePath = TrimName(fileName, dir);
 
             if (ContainsValue(MappedDrives, dir))
             {
@@ -301,23 +301,23 @@ namespace Prinotix.Sweep.IO
                 // local folder replaces the root.
                 if (ContainsKey(SharedDrives, shared.Key))
                 {
-                    fileName = AssetPath.Combine(SharedDrives[shared.Key], filename);
+                    fileName = AssetPath.Combine(SharedDrives[shared.Key], relativePath);
                 }
                 else
                 {
                     // Otherwise the mapped server path is split again into root and rest to find a
                     // matching share.
                     dir = Path.GetPathRoot(shared.Key);
-                    filename = TrimName(shared.Key, dir);
+                    relativePath = TrimName(shared.Key, dir);
                     if (dir != null && ContainsKey(SharedDrives, dir))
                     {
-                        fileName = AssetPath.Combine(SharedDrives[dir], filename);
+                        fileName = AssetPath.Combine(SharedDrives[dir], relativePath);
                     }
                 }
             }
             else if (ContainsKey(SharedDrives, dir))
             {
-                fileName = AssetPath.Combine(SharedDrives[dir], filename);
+                fileName = AssetPath.Combine(SharedDrives[dir], relativePath);
             }
 
             return fileName;
@@ -415,17 +415,17 @@ namespace Prinotix.Sweep.IO
                     {
                         try
                         {
-                            var obj = item as ManagementObject;
-                            if (obj == null)
+                            var wmiShare = item as ManagementObject;
+                            if (wmiShare == null)
                                 continue;
-                            var objType = obj["Type"];
-                            var objStatus = obj["Status"];
+                            var objType = wmiShare["Type"];
+                            var objStatus = wmiShare["Status"];
                             if (objType != null && objStatus != null && objType.ToString() == "0" &&
                                 objStatus.ToString().ToLower() == "ok")
                             {
-                                var shareName = obj["Name"].ToString();
-                                var sharePath = obj["Path"].ToString();
-                                var share = @"\\" + obj.Path.Server;
+                                var shareName = wmiShare["Name"].ToString();
+                                var sharePath = wmiShare["Path"].ToString();
+                                var share = @"\\" + wmiShare.Path.Server;
                                 share = AssetPath.Combine(share, shareName);
                                 // Directory.Exists on a UNC path can block on an unreachable
                                 // server, delaying the whole rebuild.
@@ -452,25 +452,25 @@ namespace Prinotix.Sweep.IO
                     if (drive.DriveType != DriveType.Network) continue;
                     try
                     {
-                        var searcher1 = new ManagementObject();
+                        var logicalDisk = new ManagementObject();
                         // drive.Name is like "X:\"; the first two characters give the "X:" key
                         // Win32_LogicalDisk expects.
                         var path = new ManagementPath($"Win32_LogicalDisk='{drive.Name.Substring(0, 2)}'");
-                        searcher1.Path = path;
-                        var value = searcher1.Properties["ProviderName"].Value.ToString();
+                        logicalDisk.Path = path;
+                        var value = logicalDisk.Properties["ProviderName"].Value.ToString();
                         // Add throws if two drives map the same server path; the catch below skips
                         // the second one.
                         _mappedDrives.Add(value, drive.Name);
                     }
-                    catch (Exception exc)
+                    catch (Exception ex)
                     {
-                        Console.WriteLine(exc.Message);
+                        Console.WriteLine(ex.Message);
                     }
                 }
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
-                Console.WriteLine(ex1.Message);
+                Console.WriteLine(ex.Message);
             }
 
             // Also becomes Count, which the conversion methods use to skip work when zero.
