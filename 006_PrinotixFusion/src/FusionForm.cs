@@ -1215,7 +1215,7 @@ namespace Prinotix.Fusion {
             if (e.Button != MouseButtons.Left) return;
             User32.ReleaseCapture();
             if (e.Clicks == 1 && WindowState != FormWindowState.Maximized)
-                User32.SendMessage(Handle, 0x00A1, 2, 0);
+                User32.SendMessage(Handle, User32.WM_NCLBUTTONDOWN, User32.HTCAPTION, 0);
         }
 
         #region Required Methods
