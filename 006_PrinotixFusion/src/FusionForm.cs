@@ -338,9 +338,7 @@ namespace Prinotix.Fusion {
             if (string.IsNullOrWhiteSpace(data.ThumbnailsPath)) return string.Empty;
             // Thumbnail name is the model's base name plus the configured extension, e.g.
             // "D:\Lib\chair.max" with ".jpg" gives "D:\Lib\chair.jpg".
-            var filename = Path.Combine(data.ThumbnailsPath, Path.GetFileNameWithoutExtension(file)) + data.ThumbnailExtension;
-
-            return filename;
+            return Path.Combine(data.ThumbnailsPath, Path.GetFileNameWithoutExtension(file)) + data.ThumbnailExtension;
         }
         public string GetMatlibFile(string file, string renderer) {
             if (string.IsNullOrWhiteSpace(file)) return string.Empty;
@@ -388,9 +386,7 @@ namespace Prinotix.Fusion {
         public string GetMapsPath(string file) {
             if (string.IsNullOrWhiteSpace(file)) return string.Empty;
             var data = this.GetFusionData(file);
-            var path = data.MapsPath;
-
-            return path;
+            return data.MapsPath;
         }
         public bool LockHeightWidth => this._lockHeightWidth;
 
