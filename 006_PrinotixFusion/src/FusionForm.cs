@@ -501,8 +501,8 @@ namespace Prinotix.Fusion {
             if (NewVersion != null)
                 return;
 
-            UpdateCheck checkMaterial = new UpdateCheck(this.UpdateInfo);
-            NewVersion = checkMaterial.GetUpdateVersion();
+            UpdateCheck updateCheck = new UpdateCheck(this.UpdateInfo);
+            NewVersion = updateCheck.GetUpdateVersion();
         }
         private void GetInfoThread_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e) {
             if (e.Error == null && NewVersion != null) {
@@ -795,8 +795,8 @@ namespace Prinotix.Fusion {
         }
 
         private void mainListView_MouseDoubleClick(object sender, MouseEventArgs e) {
-            var item = (ListView)sender;
-            var selectedItem = item.GetItemAt(e.X, e.Y);
+            var listView = (ListView)sender;
+            var selectedItem = listView.GetItemAt(e.X, e.Y);
             this.ApplyObjectFromGallery(selectedItem);
         }
         /// <summary>
@@ -987,7 +987,7 @@ namespace Prinotix.Fusion {
                 }
                 var action = new FileOperation();
                 action.Delete(files, false);
-                var files2 = new List<string>();
+                var thumbnails = new List<string>();
                 // Called so that _favorites is loaded before entries are removed from it below;
                 // the array itself is not used.
                 var favorites = GetFavoriteItems();
@@ -996,12 +996,12 @@ namespace Prinotix.Fusion {
                     // delete did not remove keeps its item and its favourite.
                     if (!item.Selected || File.Exists(item.Name))
                         continue;
-                    files2.Add(GetImageFileName(item.Name));
+                    thumbnails.Add(GetImageFileName(item.Name));
                     _favorites.Remove(item.Name);
                     item.Selected = false;
                     item.Remove();
                 }
-                action.Delete(files2, true);
+                action.Delete(thumbnails, true);
                 this.SaveIniFile(false);
                 this.mainListView.Invalidate(true);
             }
