@@ -413,7 +413,7 @@ namespace Prinotix.Forms.Fusion
 
         protected override void WndProc(ref Message m)
         {
-            if (m.Msg == 20)
+            if (m.Msg == User32.WM_ERASEBKGND)
             {
                 m.Result = new IntPtr(1);
             }
@@ -438,7 +438,7 @@ namespace Prinotix.Forms.Fusion
             base.WndProc(ref m);
 
             // The background image is repainted after the base control finishes its own painting.
-            if (m.Msg == 15 && BackgroundImage != null) // WM_PAINT
+            if (m.Msg == User32.WM_PAINT && BackgroundImage != null)
             {
                 using (Graphics gfs = CreateGraphics())
                 {
