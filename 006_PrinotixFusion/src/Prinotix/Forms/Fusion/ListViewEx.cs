@@ -231,30 +231,30 @@ namespace Prinotix.Forms.Fusion
         private void DrawRectangle(ListItemWithControls itm, Graphics gfs, Rectangle boundRectangle,
                                    Rectangle stringRectagle)
         {
-            Color C;
-            Brush B;
-            Brush FontColor;
+            Color frameColor;
+            Brush fillBrush;
+            Brush textBrush;
             if (itm.Selected)
             {
-                C = SystemColors.Highlight;
-                B = SystemBrushes.Highlight;
-                FontColor = SystemBrushes.HighlightText;
+                frameColor = SystemColors.Highlight;
+                fillBrush = SystemBrushes.Highlight;
+                textBrush = SystemBrushes.HighlightText;
             }
             else
             {
-                C = Color.DarkGray;
-                B = Brushes.LightGray;
-                FontColor = new SolidBrush(ForeColor);
+                frameColor = Color.DarkGray;
+                fillBrush = Brushes.LightGray;
+                textBrush = new SolidBrush(ForeColor);
             }
 
             // A missing item always gets a red frame, even when selected; the fill and text keep
             // the selection colours.
-            if (itm.Missing) C = Color.Red;
-            gfs.DrawRectangle(new Pen(C, 2), boundRectangle);
-            gfs.FillRectangle(B, stringRectagle);
+            if (itm.Missing) frameColor = Color.Red;
+            gfs.DrawRectangle(new Pen(frameColor, 2), boundRectangle);
+            gfs.FillRectangle(fillBrush, stringRectagle);
             // The fill above covers the whole strip; only the Details text is indented 5 px.
             if (View == View.Details) stringRectagle.X += 5;
-            gfs.DrawString(itm.Text, Font, FontColor, stringRectagle, _strFormat);
+            gfs.DrawString(itm.Text, Font, textBrush, stringRectagle, _strFormat);
         }
 
         private void DrawImage(ListViewItem item, Rectangle bounds, Graphics gfs)
