@@ -458,7 +458,7 @@ namespace Prinotix.Forms.Fusion
             {
                 Point p = PointToClient(Cursor.Position);
                 ListViewHitTestInfo info = HitTest(p);
-                var b = info.Item as ListItemWithControls;
+                var hoveredItem = info.Item as ListItemWithControls;
 
                 if (_itemWithMenu != null)
                 {
@@ -468,14 +468,14 @@ namespace Prinotix.Forms.Fusion
                     _itemWithMenu = null;
                 }
 
-                if (b != null)
+                if (hoveredItem != null)
                 {
-                    var itmControl = b.ItemControls.GetActiveControl(false);
+                    var itmControl = hoveredItem.ItemControls.GetActiveControl(false);
 
                     if (itmControl != null)
                     {
                         Invalidate(itmControl.Bounds);
-                        _itemWithMenu = b;
+                        _itemWithMenu = hoveredItem;
                     }
                 }
             }
