@@ -348,9 +348,7 @@ namespace Prinotix.Forms.Fusion
 
             // Never returns null: a blank 10 x 10 bitmap stands in and is later scaled up to
             // ImageSize.
-            outImg = outImg ?? new Bitmap(10, 10);
-
-            return outImg;
+            return outImg ?? new Bitmap(10, 10);
         }
 
         private Image GetSizedImage(ListViewItem item, Image img)
