@@ -58,9 +58,8 @@ namespace Prinotix.Fusion
             switch (column)
             {
                 case ItemCompare.Name:
-                    // The cast reads the text shown in the list, which is the name being sorted.
-                    var nameX = ((ListViewItem)listItemX).Text; // get name order
-                    var nameY = ((ListViewItem)listItemY).Text; // get name order
+                    var nameX = listItemX.Text; // get name order
+                    var nameY = listItemY.Text; // get name order
                     // Equal names compare as equal.
                     if (nameX == nameY)
                         return 0;
