@@ -77,39 +77,39 @@ namespace Prinotix.Fusion
                     // avoiding nan comparison: items without a width sort after the others
                     if ((listItemX.Width == 0) != (listItemY.Width == 0))
                         return listItemX.Width == 0 ? 1 : -1;
-                    float wxX, hxX;
+                    float valueX, valueY;
                     switch (column)
                     {
                         case ItemCompare.Width:
-                            wxX = listItemX.Width;
-                            hxX = listItemY.Width;
+                            valueX = listItemX.Width;
+                            valueY = listItemY.Width;
                             break;
                         case ItemCompare.Height:
-                            wxX = listItemX.Height;
-                            hxX = listItemY.Height;
+                            valueX = listItemX.Height;
+                            valueY = listItemY.Height;
                             break;
                         case ItemCompare.Aspect:
                             // Aspect is width over height as a float, e.g. 1920x1080 gives about
                             // 1.78; a zero height gives 0 so the division never runs.
-                            wxX = listItemX.Height == 0 ? 0 : listItemX.Width / (float)listItemX.Height;
-                            hxX = listItemY.Height == 0 ? 0 : listItemY.Width / (float)listItemY.Height;
+                            valueX = listItemX.Height == 0 ? 0 : listItemX.Width / (float)listItemX.Height;
+                            valueY = listItemY.Height == 0 ? 0 : listItemY.Width / (float)listItemY.Height;
                             break;
                         default:
                             throw new ArgumentOutOfRangeException();
                     }
 
-                    if (wxX == hxX)
+                    if (valueX == valueY)
                         return 0;
                     // Ascending places the larger value first, since -1 puts x ahead of y.
                     if (sortOrder == SortOrder.Ascending)
                     {
-                        if (wxX > hxX)
+                        if (valueX > valueY)
                             return -1;
                     
                         return 1;
                     }
 
-                    if (wxX > hxX)
+                    if (valueX > valueY)
                         return 1;
 
                     return -1;
