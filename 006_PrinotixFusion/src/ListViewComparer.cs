@@ -24,10 +24,7 @@ namespace Prinotix.Fusion
         {
             // A hard cast: anything that is not a ListItemWithControls throws InvalidCastException
             // instead of being ordered.
-            var clistitemX = (ListItemWithControls)x;
-            var clistitemY = (ListItemWithControls)y;
-
-            return GenericComparer.Compare(clistitemX, clistitemY);
+            return GenericComparer.Compare((ListItemWithControls)x, (ListItemWithControls)y);
         }
 
         public int Compare(ListItemWithControls x, ListItemWithControls y)
