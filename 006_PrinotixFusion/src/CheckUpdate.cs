@@ -52,8 +52,8 @@ namespace Prinotix.Fusion
 
             // An empty path is passed when no key file exists.
             if (!File.Exists(updateKeyPath)) updateKeyPath = string.Empty;
-            var oth = new List<int>();
-            UpdateInfo = new UpdateCheck.UpdateInfo((IntPtr)Plugin, maxVersion, fusionVersion, oth, updateKeyPath, true, false, false);
+            var skipVersions = new List<int>();
+            UpdateInfo = new UpdateCheck.UpdateInfo((IntPtr)Plugin, maxVersion, fusionVersion, skipVersions, updateKeyPath, true, false, false);
             // When started from the UI thread, the completed handler runs back on that thread, so
             // the dialog is shown there.
             BackgroundWorker getInfoThread = new BackgroundWorker();
@@ -161,8 +161,8 @@ namespace Prinotix.Fusion
 
         private static void GetInfoThread_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
         {
-            UpdateCheck mod = new UpdateCheck(UpdateInfo);
-            NewVersion = mod.GetUpdateVersion();
+            UpdateCheck updateCheck = new UpdateCheck(UpdateInfo);
+            NewVersion = updateCheck.GetUpdateVersion();
         }
 
         private static void GetInfoThread_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
