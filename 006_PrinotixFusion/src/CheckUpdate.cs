@@ -108,7 +108,7 @@ namespace Prinotix.Fusion
                 }
             }
 
-            public static int Compire(FileInfo info1, FileInfo info2)
+            public static int Compare(FileInfo info1, FileInfo info2)
             {
                 if (info1.FileMajorPart > info2.FileMajorPart)
                 {
@@ -211,7 +211,7 @@ namespace Prinotix.Fusion
         {
             FileInfo userFileInfo = new FileInfo(userVersion);
             FileInfo siteFileInfo = new FileInfo(siteVersion);
-            if (FileInfo.Compire(userFileInfo, siteFileInfo) >= 0)
+            if (FileInfo.Compare(userFileInfo, siteFileInfo) >= 0)
             {
                 return false;
             }
