@@ -80,31 +80,31 @@ namespace Prinotix.Fusion
                 FileBuildPart = 0;
                 FilePrivatePart = 0;
 
-                int length = 0;
-                if (parts.Length > length)
+                int index = 0;
+                if (parts.Length > index)
                 {
-                    int.TryParse(parts[length], out FileMajorPart);
+                    int.TryParse(parts[index], out FileMajorPart);
                 }
 
-                length++;
+                index++;
 
-                if (parts.Length > length)
+                if (parts.Length > index)
                 {
-                    int.TryParse(parts[length], out FileMinorPart);
+                    int.TryParse(parts[index], out FileMinorPart);
                 }
 
-                length++;
+                index++;
 
-                if (parts.Length > length)
+                if (parts.Length > index)
                 {
-                    int.TryParse(parts[length], out FileBuildPart);
+                    int.TryParse(parts[index], out FileBuildPart);
                 }
 
-                length++;
+                index++;
 
-                if (parts.Length > length)
+                if (parts.Length > index)
                 {
-                    int.TryParse(parts[length], out FilePrivatePart);
+                    int.TryParse(parts[index], out FilePrivatePart);
                 }
             }
 
