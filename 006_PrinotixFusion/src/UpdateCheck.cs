@@ -80,8 +80,8 @@ namespace Prinotix.Fusion
                 using (var stream = new MemoryStream(result))
                 using (var reader = new StreamReader(stream, Encoding.UTF8))
                 {
-                    var xrs = new XmlSerializer(typeof(XmlUpdate.UpdateVersion));
-                    VersionInfo = (XmlUpdate.UpdateVersion)xrs.Deserialize(reader);
+                    var serializer = new XmlSerializer(typeof(XmlUpdate.UpdateVersion));
+                    VersionInfo = (XmlUpdate.UpdateVersion)serializer.Deserialize(reader);
                     VersionInfo.BetaVersion = getBeta;
                     VersionInfo.FullVersion = getFullVersion;
                     VersionInfo.SetCurrentVersion(_updateInfo.CurrentVersion);
