@@ -117,9 +117,9 @@ namespace Prinotix.Forms.Fusion
             // A disposal error is only logged, so the Clear below still runs.
             try
             {
-                foreach (Image x in imageList.Images)
+                foreach (Image image in imageList.Images)
                 {
-                    x?.Dispose();
+                    image?.Dispose();
                 }
             }
             catch (Exception e)
