@@ -19,8 +19,7 @@ namespace Prinotix.Fusion.MaxLayers
         {
             // The result comes back boxed as ValueType, so callers unbox or convert it to the
             // numeric type they expect.
-            var result = MaxscriptSDK.ExecuteFloatMaxscriptQuery(aCommand);
-            return result;
+            return MaxscriptSDK.ExecuteFloatMaxscriptQuery(aCommand);
         }
 
         /// <summary>
@@ -38,8 +37,7 @@ namespace Prinotix.Fusion.MaxLayers
         {
             // The command runs in the host's scripting engine and its result is handed back
             // unchanged, with no conversion here.
-            var result = MaxscriptSDK.ExecuteStringMaxscriptQuery(aCommand);
-            return result;
+            return MaxscriptSDK.ExecuteStringMaxscriptQuery(aCommand);
         }
 
         /// <summary>
@@ -51,8 +49,7 @@ namespace Prinotix.Fusion.MaxLayers
         {
             // The int comes straight from the SDK call, so any conversion of a non-integer script
             // result is left to MaxscriptSDK.
-            var result = MaxscriptSDK.ExecuteIntMaxscriptQuery(aCommand);
-            return result;
+            return MaxscriptSDK.ExecuteIntMaxscriptQuery(aCommand);
         }
 
         /// <summary>
@@ -64,8 +61,7 @@ namespace Prinotix.Fusion.MaxLayers
         {
             // Per the summary above, both TRUE/FALSE and 1/0 results from the script count as a
             // boolean answer.
-            var result = MaxscriptSDK.ExecuteBooleanMaxscriptQuery(aCommand);
-            return result;
+            return MaxscriptSDK.ExecuteBooleanMaxscriptQuery(aCommand);
         }
 
         #endregion (" Maxscript query/commands ")
