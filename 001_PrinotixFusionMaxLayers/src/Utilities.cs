@@ -20,8 +20,7 @@ namespace Prinotix.Fusion.MaxLayers
             // throws if the object does not support ITab<IMtlBase>.
             var mtlTab = (ITab<IMtlBase>)matLibrary;
             // The tab indexer takes an IntPtr, so the int index is widened before lookup.
-            var mtl = mtlTab[(IntPtr)matIndex];
-            return mtl;
+            return mtlTab[(IntPtr)matIndex];
         }
 
         /// <summary>
