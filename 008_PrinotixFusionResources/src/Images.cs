@@ -249,18 +249,18 @@ public static partial class Images
         const string patternSizes = @"_*\d*_x*_";
         var re = new Regex(patternSizes);
 
-        foreach (DictionaryEntry _ in resourceSet)
+        foreach (DictionaryEntry entry in resourceSet)
         {
-            if (_.Key == null || _.Value is not Bitmap)
+            if (entry.Key == null || entry.Value is not Bitmap)
                 continue;
-            var key = _.Key.ToString();
+            var key = entry.Key.ToString();
             // Only resources whose name holds this set's tag are kept. "_x_" is not a substring of
             // "_xx_" or "_xxx_", because the character after the x differs, so the sets do not
             // overlap.
             if (!key.Contains(namePattern))
                 continue;
             key = re.Replace(key, string.Empty);
-            var img = (Bitmap) _.Value;
+            var img = (Bitmap) entry.Value;
             // Dictionary.Add throws if two resources reduce to the same key in one set. The same
             // happens if a derived key below also exists as a real resource.
             imageList.Add(key, img);
