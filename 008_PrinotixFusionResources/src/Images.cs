@@ -266,21 +266,21 @@ public static partial class Images
             imageList.Add(key, img);
             if (flipHorizontal.Keys.Contains(key))
             {
-                var alpha = flipHorizontal[key];
+                var pair = flipHorizontal[key];
                 // The clone is rotated so the source bitmap stays untouched. Each derived key then
                 // owns its own bitmap, which is disposed and inverted apart from the source.
-                var img1 = (Bitmap) img.Clone();
-                img1.RotateFlip(RotateFlipType.Rotate180FlipNone);
-                imageList.Add(alpha, img1);
+                var rotated = (Bitmap) img.Clone();
+                rotated.RotateFlip(RotateFlipType.Rotate180FlipNone);
+                imageList.Add(pair, rotated);
             }
 
             if (!rotateVertical.Keys.Contains(key))
                 continue;
             {
-                var alpha = rotateVertical[key];
-                var img1 = (Bitmap) img.Clone();
-                img1.RotateFlip(RotateFlipType.Rotate90FlipNone);
-                imageList.Add(alpha, img1);
+                var pair = rotateVertical[key];
+                var rotated = (Bitmap) img.Clone();
+                rotated.RotateFlip(RotateFlipType.Rotate90FlipNone);
+                imageList.Add(pair, rotated);
             }
         }
     }
