@@ -162,8 +162,7 @@ public static partial class Images
         var dpi = GetCurrentDpi();
         // The enum value is the nominal DPI, so Medium gives 120 / 96 = 1.25 and Large gives 140 /
         // 96 ≈ 1.46.
-        var scale = (int) dpi/96f;
-        return scale;
+        return (int) dpi/96f;
     }
 
     public static Dpi GetCurrentDpi(bool update = false)
