@@ -229,7 +229,7 @@ namespace Prinotix.Forms.Fusion
         }
 
         private void DrawRectangle(ListItemWithControls itm, Graphics gfs, Rectangle boundRectangle,
-                                   Rectangle stringRectagle)
+                                   Rectangle stringRectangle)
         {
             Color frameColor;
             Brush fillBrush;
@@ -251,10 +251,10 @@ namespace Prinotix.Forms.Fusion
             // the selection colours.
             if (itm.Missing) frameColor = Color.Red;
             gfs.DrawRectangle(new Pen(frameColor, 2), boundRectangle);
-            gfs.FillRectangle(fillBrush, stringRectagle);
+            gfs.FillRectangle(fillBrush, stringRectangle);
             // The fill above covers the whole strip; only the Details text is indented 5 px.
-            if (View == View.Details) stringRectagle.X += 5;
-            gfs.DrawString(itm.Text, Font, textBrush, stringRectagle, _strFormat);
+            if (View == View.Details) stringRectangle.X += 5;
+            gfs.DrawString(itm.Text, Font, textBrush, stringRectangle, _strFormat);
         }
 
         private void DrawImage(ListViewItem item, Rectangle bounds, Graphics gfs)
