@@ -52,8 +52,8 @@ namespace Prinotix.Fusion
 
             // An empty path is passed when no key file exists.
             if (!File.Exists(updateKeyPath)) updateKeyPath = string.Empty;
-            var oth = new List<int>();
-            UpdateInfo = new UpdateCheck.UpdateInfo((IntPtr)Plugin, maxVersion, fusionVersion, oth, updateKeyPath, true, false, false);
+            var skipVersions = new List<int>();
+            UpdateInfo = new UpdateCheck.UpdateInfo((IntPtr)Plugin, maxVersion, fusionVersion, skipVersions, updateKeyPath, true, false, false);
             // When started from the UI thread, the completed handler runs back on that thread, so
             // the dialog is shown there.
             BackgroundWorker getInfoThread = new BackgroundWorker();
@@ -80,35 +80,35 @@ namespace Prinotix.Fusion
                 FileBuildPart = 0;
                 FilePrivatePart = 0;
 
-                int length = 0;
-                if (parts.Length > length)
+                int index = 0;
+                if (parts.Length > index)
                 {
-                    int.TryParse(parts[length], out FileMajorPart);
+                    int.TryParse(parts[index], out FileMajorPart);
                 }
 
-                length++;
+                index++;
 
-                if (parts.Length > length)
+                if (parts.Length > index)
                 {
-                    int.TryParse(parts[length], out FileMinorPart);
+                    int.TryParse(parts[index], out FileMinorPart);
                 }
 
-                length++;
+                index++;
 
-                if (parts.Length > length)
+                if (parts.Length > index)
                 {
-                    int.TryParse(parts[length], out FileBuildPart);
+                    int.TryParse(parts[index], out FileBuildPart);
                 }
 
-                length++;
+                index++;
 
-                if (parts.Length > length)
+                if (parts.Length > index)
                 {
-                    int.TryParse(parts[length], out FilePrivatePart);
+                    int.TryParse(parts[index], out FilePrivatePart);
                 }
             }
 
-            public static int Compire(FileInfo info1, FileInfo info2)
+            public static int Compare(FileInfo info1, FileInfo info2)
             {
                 if (info1.FileMajorPart > info2.FileMajorPart)
                 {
@@ -161,8 +161,8 @@ namespace Prinotix.Fusion
 
         private static void GetInfoThread_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
         {
-            UpdateCheck mod = new UpdateCheck(UpdateInfo);
-            NewVersion = mod.GetUpdateVersion();
+            UpdateCheck updateCheck = new UpdateCheck(UpdateInfo);
+            NewVersion = updateCheck.GetUpdateVersion();
         }
 
         private static void GetInfoThread_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
@@ -211,7 +211,7 @@ namespace Prinotix.Fusion
         {
             FileInfo userFileInfo = new FileInfo(userVersion);
             FileInfo siteFileInfo = new FileInfo(siteVersion);
-            if (FileInfo.Compire(userFileInfo, siteFileInfo) >= 0)
+            if (FileInfo.Compare(userFileInfo, siteFileInfo) >= 0)
             {
                 return false;
             }

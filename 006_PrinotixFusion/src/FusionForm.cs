@@ -338,9 +338,7 @@ namespace Prinotix.Fusion {
             if (string.IsNullOrWhiteSpace(data.ThumbnailsPath)) return string.Empty;
             // Thumbnail name is the model's base name plus the configured extension, e.g.
             // "D:\Lib\chair.max" with ".jpg" gives "D:\Lib\chair.jpg".
-            var filename = Path.Combine(data.ThumbnailsPath, Path.GetFileNameWithoutExtension(file)) + data.ThumbnailExtension;
-
-            return filename;
+            return Path.Combine(data.ThumbnailsPath, Path.GetFileNameWithoutExtension(file)) + data.ThumbnailExtension;
         }
         public string GetMatlibFile(string file, string renderer) {
             if (string.IsNullOrWhiteSpace(file)) return string.Empty;
@@ -388,9 +386,7 @@ namespace Prinotix.Fusion {
         public string GetMapsPath(string file) {
             if (string.IsNullOrWhiteSpace(file)) return string.Empty;
             var data = this.GetFusionData(file);
-            var path = data.MapsPath;
-
-            return path;
+            return data.MapsPath;
         }
         public bool LockHeightWidth => this._lockHeightWidth;
 
@@ -505,8 +501,8 @@ namespace Prinotix.Fusion {
             if (NewVersion != null)
                 return;
 
-            UpdateCheck checkMaterial = new UpdateCheck(this.UpdateInfo);
-            NewVersion = checkMaterial.GetUpdateVersion();
+            UpdateCheck updateCheck = new UpdateCheck(this.UpdateInfo);
+            NewVersion = updateCheck.GetUpdateVersion();
         }
         private void GetInfoThread_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e) {
             if (e.Error == null && NewVersion != null) {
@@ -799,8 +795,8 @@ namespace Prinotix.Fusion {
         }
 
         private void mainListView_MouseDoubleClick(object sender, MouseEventArgs e) {
-            var item = (ListView)sender;
-            var selectedItem = item.GetItemAt(e.X, e.Y);
+            var listView = (ListView)sender;
+            var selectedItem = listView.GetItemAt(e.X, e.Y);
             this.ApplyObjectFromGallery(selectedItem);
         }
         /// <summary>
@@ -991,7 +987,7 @@ namespace Prinotix.Fusion {
                 }
                 var action = new FileOperation();
                 action.Delete(files, false);
-                var files2 = new List<string>();
+                var thumbnails = new List<string>();
                 // Called so that _favorites is loaded before entries are removed from it below;
                 // the array itself is not used.
                 var favorites = GetFavoriteItems();
@@ -1000,12 +996,12 @@ namespace Prinotix.Fusion {
                     // delete did not remove keeps its item and its favourite.
                     if (!item.Selected || File.Exists(item.Name))
                         continue;
-                    files2.Add(GetImageFileName(item.Name));
+                    thumbnails.Add(GetImageFileName(item.Name));
                     _favorites.Remove(item.Name);
                     item.Selected = false;
                     item.Remove();
                 }
-                action.Delete(files2, true);
+                action.Delete(thumbnails, true);
                 this.SaveIniFile(false);
                 this.mainListView.Invalidate(true);
             }
@@ -1215,7 +1211,7 @@ namespace Prinotix.Fusion {
             if (e.Button != MouseButtons.Left) return;
             User32.ReleaseCapture();
             if (e.Clicks == 1 && WindowState != FormWindowState.Maximized)
-                User32.SendMessage(Handle, 0x00A1, 2, 0);
+                User32.SendMessage(Handle, User32.WM_NCLBUTTONDOWN, User32.HTCAPTION, 0);
         }
 
         #region Required Methods

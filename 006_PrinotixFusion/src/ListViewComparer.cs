@@ -24,10 +24,7 @@ namespace Prinotix.Fusion
         {
             // A hard cast: anything that is not a ListItemWithControls throws InvalidCastException
             // instead of being ordered.
-            var clistitemX = (ListItemWithControls)x;
-            var clistitemY = (ListItemWithControls)y;
-
-            return GenericComparer.Compare(clistitemX, clistitemY);
+            return GenericComparer.Compare((ListItemWithControls)x, (ListItemWithControls)y);
         }
 
         public int Compare(ListItemWithControls x, ListItemWithControls y)
@@ -58,9 +55,8 @@ namespace Prinotix.Fusion
             switch (column)
             {
                 case ItemCompare.Name:
-                    // The cast reads the text shown in the list, which is the name being sorted.
-                    var nameX = ((ListViewItem)listItemX).Text; // get name order
-                    var nameY = ((ListViewItem)listItemY).Text; // get name order
+                    var nameX = listItemX.Text; // get name order
+                    var nameY = listItemY.Text; // get name order
                     // Equal names compare as equal.
                     if (nameX == nameY)
                         return 0;
@@ -78,39 +74,39 @@ namespace Prinotix.Fusion
                     // avoiding nan comparison: items without a width sort after the others
                     if ((listItemX.Width == 0) != (listItemY.Width == 0))
                         return listItemX.Width == 0 ? 1 : -1;
-                    float wxX, hxX;
+                    float valueX, valueY;
                     switch (column)
                     {
                         case ItemCompare.Width:
-                            wxX = listItemX.Width;
-                            hxX = listItemY.Width;
+                            valueX = listItemX.Width;
+                            valueY = listItemY.Width;
                             break;
                         case ItemCompare.Height:
-                            wxX = listItemX.Height;
-                            hxX = listItemY.Height;
+                            valueX = listItemX.Height;
+                            valueY = listItemY.Height;
                             break;
                         case ItemCompare.Aspect:
                             // Aspect is width over height as a float, e.g. 1920x1080 gives about
                             // 1.78; a zero height gives 0 so the division never runs.
-                            wxX = listItemX.Height == 0 ? 0 : listItemX.Width / (float)listItemX.Height;
-                            hxX = listItemY.Height == 0 ? 0 : listItemY.Width / (float)listItemY.Height;
+                            valueX = listItemX.Height == 0 ? 0 : listItemX.Width / (float)listItemX.Height;
+                            valueY = listItemY.Height == 0 ? 0 : listItemY.Width / (float)listItemY.Height;
                             break;
                         default:
                             throw new ArgumentOutOfRangeException();
                     }
 
-                    if (wxX == hxX)
+                    if (valueX == valueY)
                         return 0;
                     // Ascending places the larger value first, since -1 puts x ahead of y.
                     if (sortOrder == SortOrder.Ascending)
                     {
-                        if (wxX > hxX)
+                        if (valueX > valueY)
                             return -1;
                     
                         return 1;
                     }
 
-                    if (wxX > hxX)
+                    if (valueX > valueY)
                         return 1;
 
                     return -1;

@@ -162,8 +162,7 @@ public static partial class Images
         var dpi = GetCurrentDpi();
         // The enum value is the nominal DPI, so Medium gives 120 / 96 = 1.25 and Large gives 140 /
         // 96 ≈ 1.46.
-        var scale = (int) dpi/96f;
-        return scale;
+        return (int) dpi/96f;
     }
 
     public static Dpi GetCurrentDpi(bool update = false)
@@ -249,38 +248,38 @@ public static partial class Images
         const string patternSizes = @"_*\d*_x*_";
         var re = new Regex(patternSizes);
 
-        foreach (DictionaryEntry _ in resourceSet)
+        foreach (DictionaryEntry entry in resourceSet)
         {
-            if (_.Key == null || _.Value is not Bitmap)
+            if (entry.Key == null || entry.Value is not Bitmap)
                 continue;
-            var key = _.Key.ToString();
+            var key = entry.Key.ToString();
             // Only resources whose name holds this set's tag are kept. "_x_" is not a substring of
             // "_xx_" or "_xxx_", because the character after the x differs, so the sets do not
             // overlap.
             if (!key.Contains(namePattern))
                 continue;
             key = re.Replace(key, string.Empty);
-            var img = (Bitmap) _.Value;
+            var img = (Bitmap) entry.Value;
             // Dictionary.Add throws if two resources reduce to the same key in one set. The same
             // happens if a derived key below also exists as a real resource.
             imageList.Add(key, img);
             if (flipHorizontal.Keys.Contains(key))
             {
-                var alpha = flipHorizontal[key];
+                var pair = flipHorizontal[key];
                 // The clone is rotated so the source bitmap stays untouched. Each derived key then
                 // owns its own bitmap, which is disposed and inverted apart from the source.
-                var img1 = (Bitmap) img.Clone();
-                img1.RotateFlip(RotateFlipType.Rotate180FlipNone);
-                imageList.Add(alpha, img1);
+                var rotated = (Bitmap) img.Clone();
+                rotated.RotateFlip(RotateFlipType.Rotate180FlipNone);
+                imageList.Add(pair, rotated);
             }
 
             if (!rotateVertical.Keys.Contains(key))
                 continue;
             {
-                var alpha = rotateVertical[key];
-                var img1 = (Bitmap) img.Clone();
-                img1.RotateFlip(RotateFlipType.Rotate90FlipNone);
-                imageList.Add(alpha, img1);
+                var pair = rotateVertical[key];
+                var rotated = (Bitmap) img.Clone();
+                rotated.RotateFlip(RotateFlipType.Rotate90FlipNone);
+                imageList.Add(pair, rotated);
             }
         }
     }

@@ -117,9 +117,9 @@ namespace Prinotix.Forms.Fusion
             // A disposal error is only logged, so the Clear below still runs.
             try
             {
-                foreach (Image x in imageList.Images)
+                foreach (Image image in imageList.Images)
                 {
-                    x?.Dispose();
+                    image?.Dispose();
                 }
             }
             catch (Exception e)
@@ -229,32 +229,32 @@ namespace Prinotix.Forms.Fusion
         }
 
         private void DrawRectangle(ListItemWithControls itm, Graphics gfs, Rectangle boundRectangle,
-                                   Rectangle stringRectagle)
+                                   Rectangle stringRectangle)
         {
-            Color C;
-            Brush B;
-            Brush FontColor;
+            Color frameColor;
+            Brush fillBrush;
+            Brush textBrush;
             if (itm.Selected)
             {
-                C = SystemColors.Highlight;
-                B = SystemBrushes.Highlight;
-                FontColor = SystemBrushes.HighlightText;
+                frameColor = SystemColors.Highlight;
+                fillBrush = SystemBrushes.Highlight;
+                textBrush = SystemBrushes.HighlightText;
             }
             else
             {
-                C = Color.DarkGray;
-                B = Brushes.LightGray;
-                FontColor = new SolidBrush(ForeColor);
+                frameColor = Color.DarkGray;
+                fillBrush = Brushes.LightGray;
+                textBrush = new SolidBrush(ForeColor);
             }
 
             // A missing item always gets a red frame, even when selected; the fill and text keep
             // the selection colours.
-            if (itm.Missing) C = Color.Red;
-            gfs.DrawRectangle(new Pen(C, 2), boundRectangle);
-            gfs.FillRectangle(B, stringRectagle);
+            if (itm.Missing) frameColor = Color.Red;
+            gfs.DrawRectangle(new Pen(frameColor, 2), boundRectangle);
+            gfs.FillRectangle(fillBrush, stringRectangle);
             // The fill above covers the whole strip; only the Details text is indented 5 px.
-            if (View == View.Details) stringRectagle.X += 5;
-            gfs.DrawString(itm.Text, Font, FontColor, stringRectagle, _strFormat);
+            if (View == View.Details) stringRectangle.X += 5;
+            gfs.DrawString(itm.Text, Font, textBrush, stringRectangle, _strFormat);
         }
 
         private void DrawImage(ListViewItem item, Rectangle bounds, Graphics gfs)
@@ -348,9 +348,7 @@ namespace Prinotix.Forms.Fusion
 
             // Never returns null: a blank 10 x 10 bitmap stands in and is later scaled up to
             // ImageSize.
-            outImg = outImg ?? new Bitmap(10, 10);
-
-            return outImg;
+            return outImg ?? new Bitmap(10, 10);
         }
 
         private Image GetSizedImage(ListViewItem item, Image img)
@@ -413,7 +411,7 @@ namespace Prinotix.Forms.Fusion
 
         protected override void WndProc(ref Message m)
         {
-            if (m.Msg == 20)
+            if (m.Msg == User32.WM_ERASEBKGND)
             {
                 m.Result = new IntPtr(1);
             }
@@ -438,7 +436,7 @@ namespace Prinotix.Forms.Fusion
             base.WndProc(ref m);
 
             // The background image is repainted after the base control finishes its own painting.
-            if (m.Msg == 15 && BackgroundImage != null) // WM_PAINT
+            if (m.Msg == User32.WM_PAINT && BackgroundImage != null)
             {
                 using (Graphics gfs = CreateGraphics())
                 {
@@ -458,7 +456,7 @@ namespace Prinotix.Forms.Fusion
             {
                 Point p = PointToClient(Cursor.Position);
                 ListViewHitTestInfo info = HitTest(p);
-                var b = info.Item as ListItemWithControls;
+                var hoveredItem = info.Item as ListItemWithControls;
 
                 if (_itemWithMenu != null)
                 {
@@ -468,14 +466,14 @@ namespace Prinotix.Forms.Fusion
                     _itemWithMenu = null;
                 }
 
-                if (b != null)
+                if (hoveredItem != null)
                 {
-                    var itmControl = b.ItemControls.GetActiveControl(false);
+                    var itmControl = hoveredItem.ItemControls.GetActiveControl(false);
 
                     if (itmControl != null)
                     {
                         Invalidate(itmControl.Bounds);
-                        _itemWithMenu = b;
+                        _itemWithMenu = hoveredItem;
                     }
                 }
             }
