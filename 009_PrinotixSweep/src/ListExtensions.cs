@@ -41,10 +41,10 @@ namespace Prinotix.Sweep
 
         public static void AddUnique<T>(this List<T> list, IEnumerable<T> values)
         {
-            foreach (T obj in values)
+            foreach (T value in values)
             {
-                if (!list.Contains(obj))
-                    list.Add(obj);
+                if (!list.Contains(value))
+                    list.Add(value);
             }
         }
 
@@ -66,13 +66,13 @@ namespace Prinotix.Sweep
           IEnumerable<string> values,
           bool ignoreCase = false)
         {
-            bool flag = false;
-            foreach (string str in values)
+            bool added = false;
+            foreach (string value in values)
             {
-                if (list.AddUnique(str, ignoreCase))
-                    flag = true;
+                if (list.AddUnique(value, ignoreCase))
+                    added = true;
             }
-            return flag;
+            return added;
         }
 
         public static TResult[] SelectToArray<T, TResult>(
@@ -81,11 +81,11 @@ namespace Prinotix.Sweep
         {
             if (source == null)
                 throw new ArgumentNullException("source");
-            TResult[] objArray = new TResult[source.Count];
-            int num = 0;
-            foreach (T obj in (IEnumerable<T>)source)
-                objArray[num++] = func(obj);
-            return objArray;
+            TResult[] results = new TResult[source.Count];
+            int index = 0;
+            foreach (T item in source)
+                results[index++] = func(item);
+            return results;
         }
 
         public static TSource[] ToArray<TSource>(
@@ -96,13 +96,13 @@ namespace Prinotix.Sweep
                 throw new ArgumentNullException("source");
             if (count < 0)
                 throw new ArgumentOutOfRangeException("count");
-            TSource[] objArray = new TSource[count];
-            int num = 0;
-            foreach (TSource obj in source)
-                objArray[num++] = obj;
-            if (num != count)
+            TSource[] items = new TSource[count];
+            int index = 0;
+            foreach (TSource item in source)
+                items[index++] = item;
+            if (index != count)
                 throw new ArgumentOutOfRangeException();
-            return objArray;
+            return items;
         }
 
         public static TSource[] SelectToArray<TSource>(
@@ -113,16 +113,16 @@ namespace Prinotix.Sweep
             int count = source.Count;
             if (count < 0)
                 throw new ArgumentOutOfRangeException("count");
-            TSource[] objArray = new TSource[count];
-            int num = 0;
-            using (IEnumerator<TSource> enumerator = ((IEnumerable<TSource>)source).GetEnumerator())
+            TSource[] items = new TSource[count];
+            int index = 0;
+            using (IEnumerator<TSource> enumerator = source.GetEnumerator())
             {
-                while (num < count && enumerator.MoveNext())
-                    objArray[num++] = enumerator.Current;
+                while (index < count && enumerator.MoveNext())
+                    items[index++] = enumerator.Current;
             }
-            if (num != count)
+            if (index != count)
                 throw new ArgumentOutOfRangeException();
-            return objArray;
+            return items;
         }
 
         public static IEnumerable<TSource> DistinctBy<TSource, TKey>(
@@ -164,18 +164,18 @@ namespace Prinotix.Sweep
           this ICollection<T> self,
           int chunkSize)
         {
-            List<List<T>> action = new List<List<T>>();
-            int num1 = (int)Math.Ceiling((double)self.Count / (double)chunkSize);
-            for (int index1 = 0; index1 < num1; ++index1)
+            List<List<T>> chunks = new List<List<T>>();
+            int chunkCount = (int)Math.Ceiling((double)self.Count / chunkSize);
+            for (int chunkIndex = 0; chunkIndex < chunkCount; ++chunkIndex)
             {
-                int num2 = index1 * chunkSize;
-                int num3 = num2 + chunkSize;
-                List<T> objList = new List<T>(chunkSize);
-                for (int index2 = num2; index2 < num3 && index2 < self.Count; ++index2)
-                    objList.Add(Enumerable.ElementAt<T>((IEnumerable<T>)self, index2));
-                action.Add(objList);
+                int start = chunkIndex * chunkSize;
+                int end = start + chunkSize;
+                List<T> chunk = new List<T>(chunkSize);
+                for (int index = start; index < end && index < self.Count; ++index)
+                    chunk.Add(Enumerable.ElementAt<T>(self, index));
+                chunks.Add(chunk);
             }
-            return (IEnumerable<IEnumerable<T>>)action;
+            return chunks;
         }
     }
 }
