@@ -12,7 +12,7 @@ namespace Prinotix.Sweep
         {
             if (value == null || containString == null)
                 return false;
-            return !ignoreCase ? value.Contains(containString) : Enumerable.Contains<string>(value, containString, (IEqualityComparer<string>)StringComparer.OrdinalIgnoreCase);
+            return !ignoreCase ? value.Contains(containString) : Enumerable.Contains<string>(value, containString, StringComparer.OrdinalIgnoreCase);
         }
 
         public static bool AddUnique<TKey, TValue>(
@@ -22,7 +22,7 @@ namespace Prinotix.Sweep
         {
             if (list.ContainsKey(key))
             {
-                if (object.Equals((object)list[key], (object)value))
+                if (object.Equals(list[key], value))
                     return false;
                 list[key] = value;
             }
@@ -52,7 +52,7 @@ namespace Prinotix.Sweep
         {
             if (ignoreCase)
             {
-                if (Enumerable.Contains<string>(list, value, (IEqualityComparer<string>)StringComparer.OrdinalIgnoreCase))
+                if (Enumerable.Contains<string>(list, value, StringComparer.OrdinalIgnoreCase))
                     return false;
             }
             else if (list.Contains(value))
