@@ -115,14 +115,14 @@ namespace Prinotix.Sweep
         {
             if (control == null || control.IsDisposed || !control.IsHandleCreated)
                 return;
-            WinApi.User32.SendMessage(control.Handle, 11, 0, 0);
+            WinApi.User32.SendMessage(control.Handle, WinApi.User32.WM_SETREDRAW, 0, 0);
         }
 
         public static void ResumeDrawing(this Control control)
         {
             if (control == null || control.IsDisposed || !control.IsHandleCreated)
                 return;
-            WinApi.User32.SendMessage(control.Handle, 11, -1, 0);
+            WinApi.User32.SendMessage(control.Handle, WinApi.User32.WM_SETREDRAW, -1, 0);
             control.Invalidate(true);
             control.Update();
         }
