@@ -183,11 +183,11 @@ namespace Prinotix.Sweep
 
         public static IEnumerable<Control> All(this Control.ControlCollection controls)
         {
-            foreach (Control control1 in controls)
+            foreach (Control control in controls)
             {
-                foreach (Control control2 in control1.Controls.All())
-                    yield return control2;
-                yield return control1;
+                foreach (Control child in control.Controls.All())
+                    yield return child;
+                yield return control;
             }
         }
     }
