@@ -15,9 +15,9 @@ namespace Prinotix.Sweep
         {
             if (_invalidateTimer == null)
                 _invalidateTimer = new System.Timers.Timer(5.0);
-            if (_invalidateTimer.Interval < 100.0)
+            if (_invalidateTimer.Interval < T_INTERVAL)
             {
-                _invalidateTimer.Interval = 100.0;
+                _invalidateTimer.Interval = T_INTERVAL;
                 _invalidateTimer.Elapsed += new ElapsedEventHandler(OnTimedEvent);
                 _invalidateTimer.AutoReset = true;
                 _invalidateTimer.Enabled = true;
