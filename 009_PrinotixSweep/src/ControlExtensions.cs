@@ -78,7 +78,7 @@ namespace Prinotix.Sweep
                 return;
             if (control.InvokeRequired)
             {
-                control?.Invoke((Delegate)doit);
+                control?.Invoke(doit);
             }
             else
             {
@@ -92,7 +92,7 @@ namespace Prinotix.Sweep
                 return default(T);
             if (control.IsHandleCreated && control.InvokeRequired)
             {
-                return (T)control.Invoke((Delegate)doit);
+                return (T)control.Invoke(doit);
             }
             return doit();
         }
@@ -103,7 +103,7 @@ namespace Prinotix.Sweep
                 return;
             if (control.InvokeRequired)
             {
-                control.Invoke((Delegate)doit, new object[1] { (object)arg });
+                control.Invoke(doit, new object[1] { arg });
             }
             else
             {
