@@ -11,7 +11,7 @@ namespace Prinotix.Sweep
         {
             // Takes focus for this message before base handling, when the strip can take focus and
             // doesn't have it yet.
-            if ((m.Msg == 0x0021) && CanFocus && !Focused)
+            if ((m.Msg == WinApi.User32.WM_MOUSEACTIVATE) && CanFocus && !Focused)
             {
                 Focus();
             }
