@@ -12,7 +12,7 @@ namespace Prinotix.Sweep
         {
             // For this message, the strip takes focus before base handling when it can take focus
             // and doesn't have it yet.
-            if ((m.Msg == 0x0021) && CanFocus && !Focused)
+            if ((m.Msg == WinApi.User32.WM_MOUSEACTIVATE) && CanFocus && !Focused)
             {
                 Focus();
             }
