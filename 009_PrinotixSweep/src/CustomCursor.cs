@@ -24,22 +24,22 @@ namespace Prinotix.Sweep
 		[EnvironmentPermission(SecurityAction.LinkDemand, Unrestricted = true)]
 		public static Cursor CreateCursor(Bitmap bmp, int xHotSpot, int yHotSpot)
 		{
-			var tmp = new Win32Cursor.IconInfo();
+			var iconInfo = new Win32Cursor.IconInfo();
 
 			// The HICON from GetHicon is used only as a source for its bitmaps; it and the bitmaps
-			// in tmp are freed once the cursor is made.
+			// in iconInfo are freed once the cursor is made.
 			IntPtr hicon = bmp.GetHicon();
-			Win32Cursor.GetIconInfo(hicon, ref tmp);
-			tmp.xHotspot = xHotSpot;
-			tmp.yHotspot = yHotSpot;
+			Win32Cursor.GetIconInfo(hicon, ref iconInfo);
+			iconInfo.xHotspot = xHotSpot;
+			iconInfo.yHotspot = yHotSpot;
 			// fIcon set to false makes CreateIconIndirect build a cursor, so the hot spot values
 			// apply.
-			tmp.fIcon = false;
+			iconInfo.fIcon = false;
 
-			var cursor = new Cursor(CreateIconIndirect(ref tmp));
+			var cursor = new Cursor(CreateIconIndirect(ref iconInfo));
 			Win32Cursor.DestroyIcon(hicon);
-			Win32Cursor.DeleteObject(tmp.hbmMask);
-			Win32Cursor.DeleteObject(tmp.hbmColor);
+			Win32Cursor.DeleteObject(iconInfo.hbmMask);
+			Win32Cursor.DeleteObject(iconInfo.hbmColor);
 			return cursor;
 		}
 	}
