@@ -31,9 +31,9 @@ namespace Prinotix.Sweep
                 int n = bytes.Length - i;
                 byte[] src1 = new byte[n];
                 byte[] src2 = new byte[n];
-                Array.Copy((Array)bytes, i, (Array)src1, 0, n);
-                Array.Copy((Array)seqBytes, (Array)src2, n);
-                if (src1.SequenceEqual<byte>((IEnumerable<byte>)src2))
+                Array.Copy(bytes, i, src1, 0, n);
+                Array.Copy(seqBytes, src2, n);
+                if (src1.SequenceEqual<byte>(src2))
                     return i;
             }
             return i;
