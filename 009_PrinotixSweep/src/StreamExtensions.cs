@@ -29,11 +29,11 @@ namespace Prinotix.Sweep
             for (; i< bytes.Length; i ++)
             {
                 int n = bytes.Length - i;
-                byte[] src1 = new byte[n];
-                byte[] src2 = new byte[n];
-                Array.Copy(bytes, i, src1, 0, n);
-                Array.Copy(seqBytes, src2, n);
-                if (src1.SequenceEqual<byte>(src2))
+                byte[] tail = new byte[n];
+                byte[] head = new byte[n];
+                Array.Copy(bytes, i, tail, 0, n);
+                Array.Copy(seqBytes, head, n);
+                if (tail.SequenceEqual<byte>(head))
                     return i;
             }
             return i;
