@@ -48,12 +48,12 @@ namespace Prinotix.Sweep
         private const uint OBJID_CLIENT = 0xFFFFFFFC;//-4
         public static bool GetScrollBarInfo(ScrollBar scroll, out Rectangle thumbRectangle)
         {
-            ScrollOrientation oriendtaion = scroll is VScrollBar
+            ScrollOrientation orientation = scroll is VScrollBar
                   ? ScrollOrientation.VerticalScroll
                   : ScrollOrientation.HorizontalScroll;
             // A standalone ScrollBar control is itself the bar, so it is queried as OBJID_CLIENT
             // rather than as a window scroll bar.
-            thumbRectangle = GetScrollBarInfo(scroll.Handle, oriendtaion, OBJID_CLIENT);
+            thumbRectangle = GetScrollBarInfo(scroll.Handle, orientation, OBJID_CLIENT);
             // An empty rectangle means the query failed, so false is returned.
             return !thumbRectangle.IsEmpty;
         }
