@@ -59,7 +59,7 @@ namespace Prinotix.Sweep
         }
         public static bool GetScrollBarInfo(IntPtr hWnd, ScrollOrientation scrollDirection, out Rectangle thumbRectangle)
         {
-            uint idObject = (uint)(scrollDirection == ScrollOrientation.VerticalScroll ? OBJID_VSCROLL : OBJID_HSCROLL);
+            uint idObject = scrollDirection == ScrollOrientation.VerticalScroll ? OBJID_VSCROLL : OBJID_HSCROLL;
             thumbRectangle = GetScrollBarInfo(hWnd, scrollDirection, idObject);
             return !thumbRectangle.IsEmpty;
         }
