@@ -33,29 +33,29 @@ namespace Prinotix.Sweep
 
         protected override void OnRenderSplitButtonBackground(ToolStripItemRenderEventArgs e)
         {
-            var serv = e.Item as ToolStripSplitButton;
-            if (serv != null)
+            var splitButton = e.Item as ToolStripSplitButton;
+            if (splitButton != null)
             {
                 // The base background is painted only when a background image is set. Otherwise
                 // only the splitter highlight and the arrow are drawn.
-                if (serv.BackgroundImage != null)
+                if (splitButton.BackgroundImage != null)
                 {
                     base.OnRenderSplitButtonBackground(e);
                 }
-                bool pressed = (serv.Pressed || serv.ButtonPressed || serv.Selected || serv.ButtonSelected);
-                var rec = serv.DropDownButtonBounds;
+                bool pressed = (splitButton.Pressed || splitButton.ButtonPressed || splitButton.Selected || splitButton.ButtonSelected);
+                var rec = splitButton.DropDownButtonBounds;
                 // The splitter is highlighted on hover or button press, but not while the
                 // drop-down part is pressed.
-                if (pressed && !serv.Pressed)
+                if (pressed && !splitButton.Pressed)
                 {
                     using (Brush brush = new SolidBrush(ColorTheme.GetOffsetColor(SystemColors.Control, 20)))
                     {
-                        e.Graphics.FillRectangle(brush, serv.SplitterBounds);
+                        e.Graphics.FillRectangle(brush, splitButton.SplitterBounds);
                     }
                 }
                 // The arrow is always drawn pointing down in ControlText, whatever the item's
                 // colours are.
-                DrawArrow(new ToolStripArrowRenderEventArgs(e.Graphics, serv, rec, SystemColors.ControlText, ArrowDirection.Down));
+                DrawArrow(new ToolStripArrowRenderEventArgs(e.Graphics, splitButton, rec, SystemColors.ControlText, ArrowDirection.Down));
             }
         }
     }
