@@ -158,7 +158,7 @@ namespace Prinotix.Sweep
 
             // Erase-background messages are swallowed to avoid flicker; OnPaintBackground fills
             // the area instead.
-            if (m.Msg == 0x14) return;
+            if (m.Msg == WinApi.User32.WM_ERASEBKGND) return;
 
 
             base.WndProc(ref m);
@@ -168,7 +168,7 @@ namespace Prinotix.Sweep
 
             // After the native paint, disabled text is drawn over it, since the native disabled
             // look ignores the theme colors.
-            if (m.Msg == 15)
+            if (m.Msg == WinApi.User32.WM_PAINT)
             {
                 // Checks the parent too, so a control inside a disabled container is drawn as
                 // disabled.
