@@ -122,7 +122,7 @@ namespace Prinotix.Sweep
             this.ForeColor = this.Parent.ForeColor;
         }
 
-        private void PaintBackground(Graphics graphics)
+        private void PaintPlaceholder(Graphics graphics)
         {
             StringFormat stringFormat = new StringFormat(StringFormatFlags.FitBlackBox)
             {
@@ -198,7 +198,7 @@ namespace Prinotix.Sweep
                 {
                     using (var graphics = CreateGraphics())
                     {
-                        this.PaintBackground(graphics);
+                        this.PaintPlaceholder(graphics);
                     }
                 }
             }
