@@ -167,20 +167,19 @@ public class Label : System.Windows.Forms.Label
             return;
         }
 
-        // The naming is swapped: "backColor" is passed to DrawText as the text colour and
-        // "textColor" as the background, which becomes transparent when an image is drawn.
-        Color textColor = image == null ? BackColor : Color.Transparent;
-        Color backColor;
+        // The background becomes transparent when an image is drawn.
+        Color backColor = image == null ? BackColor : Color.Transparent;
+        Color textColor;
         if (Enabled)
         {
-            backColor = ForeColor;
+            textColor = ForeColor;
         }
         else
         {
-            backColor = ColorTheme.GetDisabledColor(ForeColor, BackColor);
+            textColor = ColorTheme.GetDisabledColor(ForeColor, BackColor);
         }
 
-        TextRenderer.DrawText(e.Graphics, Text, Font, clientRectangle, backColor, textColor, GetFormatFlags());
+        TextRenderer.DrawText(e.Graphics, Text, Font, clientRectangle, textColor, backColor, GetFormatFlags());
         if (Underline == false)
         {
             return;
@@ -197,7 +196,7 @@ public class Label : System.Windows.Forms.Label
 
         if (Enabled == false)
         {
-            using Pen pn = new Pen(backColor);
+            using Pen pn = new Pen(textColor);
             e.Graphics.DrawLine(pn, p1, p2);
 
             return;
@@ -207,14 +206,14 @@ public class Label : System.Windows.Forms.Label
         // Otherwise it is drawn in the dimmed colour.
         if (clientRectangle.Contains(PointToClient(MousePosition)))
         {
-            using Pen pn = new Pen(backColor);
+            using Pen pn = new Pen(textColor);
             e.Graphics.DrawLine(pn, p1, p2);
 
             return;
         }
 
-        backColor = ColorTheme.GetDisabledColor(ForeColor, BackColor);
-        using Pen pn2 = new Pen(backColor);
+        textColor = ColorTheme.GetDisabledColor(ForeColor, BackColor);
+        using Pen pn2 = new Pen(textColor);
         e.Graphics.DrawLine(pn2, p1, p2);
     }
 
