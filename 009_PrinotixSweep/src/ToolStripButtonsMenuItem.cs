@@ -213,18 +213,18 @@ namespace Prinotix.Sweep
 
             int x = (owner?.Width ?? Width) - buttonSize.Width;
             Point offset = new Point(x - 6, (Height - buttonSize.Height) / 2);
-            Color color2;
+            Color buttonColor;
             if (Enabled)
             {
-                color2 = ForeColor;
+                buttonColor = ForeColor;
             }
             else
             {
-                color2 = ColorTheme.GetDisabledColor(ForeColor, BackColor);
+                buttonColor = ColorTheme.GetDisabledColor(ForeColor, BackColor);
             }
 
             Color borderColor = ColorTheme.GetOffsetColor(ColorTheme.GetOffsetColor(BackColor, 40), 40);
-            using (SolidBrush enabledBrush = new SolidBrush(color2))
+            using (SolidBrush enabledBrush = new SolidBrush(buttonColor))
             {
                 using (Pen borderPen = new Pen(borderColor))
                 {
