@@ -41,9 +41,9 @@ namespace Prinotix.Sweep
             EnablePan = true;
             EnableZoom = true;
 
-            MouseDown += _MouseDown;
-            MouseMove += _MouseMove;
-            MouseUp += _MouseUp;
+            MouseDown += PanZoomPictureBox_MouseDown;
+            MouseMove += PanZoomPictureBox_MouseMove;
+            MouseUp += PanZoomPictureBox_MouseUp;
         }
 
         /// <summary>
@@ -127,7 +127,7 @@ namespace Prinotix.Sweep
             }
         }
 
-        private void _MouseDown(object sender, MouseEventArgs e)
+        private void PanZoomPictureBox_MouseDown(object sender, MouseEventArgs e)
         {
             if (!EnablePan || _image == null) return;
 
@@ -154,7 +154,7 @@ namespace Prinotix.Sweep
             }
         }
 
-        private void _MouseMove(object sender, MouseEventArgs e)
+        private void PanZoomPictureBox_MouseMove(object sender, MouseEventArgs e)
         {
             if (_dragging && _image != null)
             {
@@ -184,7 +184,7 @@ namespace Prinotix.Sweep
             }
         }
 
-        private void _MouseUp(object sender, MouseEventArgs e)
+        private void PanZoomPictureBox_MouseUp(object sender, MouseEventArgs e)
         {
             if (!EnablePan || _image == null) return;
 
