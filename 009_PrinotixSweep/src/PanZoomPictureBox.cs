@@ -25,7 +25,7 @@ namespace Prinotix.Sweep
         /// Client height recorded when the handle is created; ZoomMult divides by it, so it must be
         /// set before the first wheel event.
         /// </summary>
-        private double _prevImageSize;
+        private double _initialClientHeight;
 
         private bool _dragging;
         private float _offsetX, _offsetY, _offsetPaintX, _offsetPaintY;
@@ -211,7 +211,7 @@ namespace Prinotix.Sweep
         {
             base.OnHandleCreated(e);
 
-            _prevImageSize = ClientRectangle.Height;
+            _initialClientHeight = ClientRectangle.Height;
         }
 
         protected override void OnMouseEnter(EventArgs e)
@@ -225,7 +225,7 @@ namespace Prinotix.Sweep
         {
             // Scales the step by how much the control has grown since its handle was created: a
             // control twice its starting height zooms twice as fast per notch.
-            get { return ClientRectangle.Height / _prevImageSize; }
+            get { return ClientRectangle.Height / _initialClientHeight; }
         }
 
         protected override void OnMouseWheel(MouseEventArgs e)
