@@ -165,15 +165,15 @@ namespace Prinotix.Sweep
                         this._imgRectangle.Y = e.Y - _offsetPaintY;
                         break;
                     case UpdatePanType.OnMouseMove:
-                        float xx = e.X - _offsetX;
-                        float yy = e.Y - _offsetY;
+                        float deltaX = e.X - _offsetX;
+                        float deltaY = e.Y - _offsetY;
 
                         // Resetting the anchor makes each Pan carry only the movement since the
                         // previous event, not the total drag.
                         _offsetX = e.X;
                         _offsetY = e.Y;
 
-                        Pan?.Invoke(this, new PanEventArgs(xx, yy));
+                        Pan?.Invoke(this, new PanEventArgs(deltaX, deltaY));
                         break;
                     default:
                         // Reached only if PanUpdate holds a value outside the two enum members.
