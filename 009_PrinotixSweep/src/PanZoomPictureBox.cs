@@ -273,11 +273,11 @@ namespace Prinotix.Sweep
                 {
                     var centerX = ClientRectangle.Width - _image.Width;
                     var centerY = ClientRectangle.Height - _image.Height;
-                    // Local copy that shadows the field, so painting the centered image does not
-                    // reset the drag rectangle.
-                    var _imgRectangle = new RectangleF(centerX / 2.0f, centerY / 2.0f, _image.Width, _image.Height);
+                    // A local rectangle, so painting the centered image does not reset the drag
+                    // rectangle.
+                    var centeredRectangle = new RectangleF(centerX / 2.0f, centerY / 2.0f, _image.Width, _image.Height);
 
-                    e.Graphics.DrawImage(_image, _imgRectangle);
+                    e.Graphics.DrawImage(_image, centeredRectangle);
                 }
             }
 
