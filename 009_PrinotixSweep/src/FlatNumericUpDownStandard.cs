@@ -182,7 +182,7 @@ public class FlatNumericUpDownStandard : NumericUpDown
             g.SmoothingMode = SmoothingMode.HighQuality;
             g.InterpolationMode = InterpolationMode.HighQualityBicubic;
 
-            Rectangle borderHilight = new Rectangle((int)0.0f, (int)0.0f, (int)rect.Width, (int)rect.Height);
+            Rectangle borderHilight = new Rectangle(0, 0, (int)rect.Width, (int)rect.Height);
 
             Pen borderPen;
             Color tipColor;
