@@ -79,7 +79,7 @@ namespace Prinotix.Sweep
                     case "STATIC":
                         // Static controls with the SS_ICON style are taken as the icon, and any
                         // other static as the message text; the last one seen wins.
-                        if ((child.Style & 0x3) == 0x3)
+                        if ((child.Style & NativeMethods.SS_ICON) == NativeMethods.SS_ICON)
                         {
                             this.Icon = child;
                         }
