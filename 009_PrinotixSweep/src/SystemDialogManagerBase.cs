@@ -133,25 +133,25 @@ namespace Prinotix.Sweep
                 switch (result)
                 {
                     case DialogResult.Abort:
-                        id = 3;
+                        id = NativeMethods.IDABORT;
                         break;
                     case DialogResult.Cancel:
-                        id = 2;
+                        id = NativeMethods.IDCANCEL;
                         break;
                     case DialogResult.Ignore:
-                        id = 5;
+                        id = NativeMethods.IDIGNORE;
                         break;
                     case DialogResult.No:
-                        id = 7;
+                        id = NativeMethods.IDNO;
                         break;
                     case DialogResult.OK:
-                        id = 1;
+                        id = NativeMethods.IDOK;
                         break;
                     case DialogResult.Retry:
-                        id = 4;
+                        id = NativeMethods.IDRETRY;
                         break;
                     case DialogResult.Yes:
-                        id = 6;
+                        id = NativeMethods.IDYES;
                         break;
                     default:
                         id = 0;
