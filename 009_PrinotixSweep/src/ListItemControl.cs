@@ -255,7 +255,7 @@ namespace Prinotix.Sweep
 				if (!IsValid())
 					return Rectangle.Empty;
 
-				int index = default(int);
+				int index = 0;
 
 				// The index counts visible controls with the same anchor that come before this
 				// one, which sets its slot on that side.
