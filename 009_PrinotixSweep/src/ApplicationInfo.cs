@@ -170,16 +170,16 @@ namespace Prinotix.Sweep
         {
             if (string.IsNullOrEmpty(valueSearch)) { return; }
 
-            string maybeForBuilds = string.Format(@"SOFTWARE\{0}Microsoft\Windows\CurrentVersion\Uninstall", pathPart);
-            RegistryKey rkBuuilds = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(maybeForBuilds,
+            string uninstallKeyPath = string.Format(@"SOFTWARE\{0}Microsoft\Windows\CurrentVersion\Uninstall", pathPart);
+            RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(uninstallKeyPath,
                 Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree,
                 System.Security.AccessControl.RegistryRights.ExecuteKey);
 
-            if (rkBuuilds != null)
+            if (key != null)
             {
-                foreach (string idItem in rkBuuilds.GetSubKeyNames())
+                foreach (string idItem in key.GetSubKeyNames())
                 {
-                    RegistryKey rkApp = rkBuuilds.OpenSubKey(idItem,
+                    RegistryKey rkApp = key.OpenSubKey(idItem,
                         Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree,
                         System.Security.AccessControl.RegistryRights.QueryValues);
 
@@ -207,23 +207,23 @@ namespace Prinotix.Sweep
                     }
                 }
 
-                rkBuuilds.Close();
+                key.Close();
             }
 
             // Falls back to App Paths\<name>.exe only when nothing has matched yet, including
             // matches added by the caller before this call.
             if (installPaths.Count == 0)
             {
-                string maybeForSearch = string.Format(
+                string appPathsKeyPath = string.Format(
                     @"SOFTWARE\{0}Microsoft\Windows\CurrentVersion\App Paths\{1}", pathPart, (valueSearch + ".exe"));
-                rkBuuilds = Registry.LocalMachine.OpenSubKey(maybeForSearch);
+                key = Registry.LocalMachine.OpenSubKey(appPathsKeyPath);
 
-                if (rkBuuilds == null)
+                if (key == null)
                 {
                     return;
                 }
 
-                string installLocation = (string)rkBuuilds.GetValue(null);
+                string installLocation = (string)key.GetValue(null);
 
                 if (!string.IsNullOrEmpty(installLocation))
                 {
@@ -239,7 +239,7 @@ namespace Prinotix.Sweep
                     }
                 }
 
-                rkBuuilds.Close();
+                key.Close();
             }
         }
 
@@ -255,12 +255,12 @@ namespace Prinotix.Sweep
             // Removes each literal ".exe", so "app.exe" becomes "app".
             valueSearch = Regex.Replace(valueSearch.Trim(), @"\.exe", string.Empty, RegexOptions.IgnoreCase);
 
-            string sid = string.Format(@"Applications\{0}.exe\shell\open\command", valueSearch);
-            RegistryKey rkBuuilds = Registry.ClassesRoot.OpenSubKey(sid,
+            string commandKeyPath = string.Format(@"Applications\{0}.exe\shell\open\command", valueSearch);
+            RegistryKey key = Registry.ClassesRoot.OpenSubKey(commandKeyPath,
                 RegistryKeyPermissionCheck.ReadSubTree, System.Security.AccessControl.RegistryRights.ExecuteKey);
-            if (rkBuuilds != null)
+            if (key != null)
             {
-                string value = (string)rkBuuilds.GetValue(string.Empty);
+                string value = (string)key.GetValue(string.Empty);
                 if (value != null)
                 {
                     string[] parts = value.Split(new char[]{'\"'}, StringSplitOptions.RemoveEmptyEntries);
@@ -271,7 +271,7 @@ namespace Prinotix.Sweep
                     }
                 }
 
-                rkBuuilds.Close();
+                key.Close();
             }
 
             if (installPaths.Count == 0)
