@@ -380,13 +380,13 @@ namespace Prinotix.Sweep
         /// </summary>
         public static string[] GetVrayInstallDirectories()
         {
-            IDictionary entityDict = Environment.GetEnvironmentVariables();
+            IDictionary variables = Environment.GetEnvironmentVariables();
 
             List<string> possiblePaths = new List<string>();
 
-            Regex cleanHouse = new Regex(@"vray|v-ray", RegexOptions.IgnoreCase);
+            Regex vrayPattern = new Regex(@"vray|v-ray", RegexOptions.IgnoreCase);
 
-            foreach (System.Collections.DictionaryEntry item in entityDict)
+            foreach (System.Collections.DictionaryEntry item in variables)
             {
                 if (item.Key == null || item.Value == null || !item.Key.ToString().ToLower().Contains("vray"))
                 {
@@ -397,7 +397,7 @@ namespace Prinotix.Sweep
                 // Directory.Exists and is dropped.
                 string testPath = item.Value.ToString().TrimStart(';');
 
-                if (cleanHouse.IsMatch(testPath) && !possiblePaths.Contains(testPath, StringComparer.OrdinalIgnoreCase) &&
+                if (vrayPattern.IsMatch(testPath) && !possiblePaths.Contains(testPath, StringComparer.OrdinalIgnoreCase) &&
                     !string.IsNullOrWhiteSpace(testPath) && Directory.Exists(testPath))
                 {
                     possiblePaths.Add(testPath);
