@@ -661,7 +661,7 @@ namespace Prinotix.Sweep
 			}
 
 			// WM_WINDOWPOSCHANGED
-			if (m.Msg == 0x47)
+			if (m.Msg == User32.WM_WINDOWPOSCHANGED)
 			{
 				//set itemSize
 				int tabCount = this.TabPages.Count;
