@@ -682,9 +682,9 @@ namespace Prinotix.Sweep
 											int width;
 
 											if (Alignment == TabAlignment.Left || Alignment == TabAlignment.Right)
-												width = (int)(rect.Size.Height / TabPages.Count) - 2;
+												width = rect.Size.Height / TabPages.Count - 2;
 											else
-												width = (int)(rect.Size.Width / TabPages.Count) - 2;
+												width = rect.Size.Width / TabPages.Count - 2;
 
 											if (this.itemSize.Width != width)
 											{
