@@ -621,8 +621,8 @@ namespace Prinotix.Sweep
         {
             get
             {
-                int num = HeaderBounds.Height - BorderWidth;
-                return new Size(num, num);
+                int side = HeaderBounds.Height - BorderWidth;
+                return new Size(side, side);
             }
         }
 
