@@ -975,14 +975,14 @@ namespace Prinotix.Sweep
 
                             lastSize = textSize.Width;
 
-                            Color fore = headerColor;
-                            Color back = ForeColor;
+                            Color back = headerColor;
+                            Color fore = ForeColor;
                             if (HeaderMenu.Enabled)
                             {
                                 if (menu.Contains(ptMousePos))
                                 {
-                                         fore = ColorTheme.GetOffsetColor(this.BackColor, 50);
-                                        using var b2 = new SolidBrush(fore);
+                                         back = ColorTheme.GetOffsetColor(this.BackColor, 50);
+                                        using var b2 = new SolidBrush(back);
                                         g.FillRectangle(b2, menu);
                                 }
                             }
@@ -990,10 +990,10 @@ namespace Prinotix.Sweep
                             {
                                 // A disabled menu gets no hover highlight and shows its text in a
                                 // disabled color derived from the foreground and header colors.
-                                back = ColorTheme.GetDisabledColor(ForeColor, fore);
+                                fore = ColorTheme.GetDisabledColor(ForeColor, back);
                             }
 
-                            TextRenderer.DrawText(g, item.Text, Font, menu, back, fore, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPrefix);
+                            TextRenderer.DrawText(g, item.Text, Font, menu, fore, back, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPrefix);
                         }
                     }
 
