@@ -89,7 +89,7 @@ namespace Prinotix.Sweep
         {
             // 0x21 is WM_MOUSEACTIVATE. Focus is taken on the first click, so the button gets
             // focus before the click is processed.
-            if (m.Msg == 0x21)
+            if (m.Msg == WinApi.User32.WM_MOUSEACTIVATE)
             {
                 if (CanFocus && !Focused)
                 {
