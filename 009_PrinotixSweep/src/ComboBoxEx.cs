@@ -282,7 +282,7 @@ namespace Prinotix.Sweep
             // 0x14 is WM_ERASEBKGND. It is swallowed so the native erase does not flicker over
             // owner painting. Colours are refreshed only while BackColor still equals the
             // parent's.
-            if (m.Msg == 0x14) {
+            if (m.Msg == User32.WM_ERASEBKGND) {
                 if (Parent != null && Parent.BackColor == BackColor) {
                     UpdateColor();
                 }
@@ -303,7 +303,7 @@ namespace Prinotix.Sweep
             {
                 // 0xF is WM_PAINT. The flat frame and button are drawn over the native output
                 // after the base paint.
-                case 0xf:
+                case User32.WM_PAINT:
 
                     using (Graphics gfx = CreateGraphics()) {
                         ComboboxRenderer.Paint(this, Enabled, ButtonColor, this.Text, gfx);
