@@ -321,9 +321,9 @@ namespace Prinotix.Sweep
             // of 100 the second button (nButton 1) starts at x = 105.
             int left = ((nButton == 0) ? 0 : (_buttonWidth * nButton)) + 5;
             Rectangle rc = new Rectangle(left, rcOrginal.Top, _buttonWidth, rcOrginal.Size.Height);
-            WinApi.Drawing.RECT rcMessageBox = new WinApi.Drawing.RECT(rc);
+            WinApi.Drawing.RECT rcButton = new WinApi.Drawing.RECT(rc);
 
-            NativeMethods.SetPosition(handle, rcMessageBox);
+            NativeMethods.SetPosition(handle, rcButton);
         }
 
         public string OK
