@@ -15,9 +15,9 @@ namespace Prinotix.Sweep
         {
             if (_invalidateTimer == null)
                 _invalidateTimer = new System.Timers.Timer(5.0);
-            if (_invalidateTimer.Interval < 100.0)
+            if (_invalidateTimer.Interval < T_INTERVAL)
             {
-                _invalidateTimer.Interval = 100.0;
+                _invalidateTimer.Interval = T_INTERVAL;
                 _invalidateTimer.Elapsed += new ElapsedEventHandler(OnTimedEvent);
                 _invalidateTimer.AutoReset = true;
                 _invalidateTimer.Enabled = true;
@@ -78,7 +78,7 @@ namespace Prinotix.Sweep
                 return;
             if (control.InvokeRequired)
             {
-                control?.Invoke((Delegate)doit);
+                control?.Invoke(doit);
             }
             else
             {
@@ -92,7 +92,7 @@ namespace Prinotix.Sweep
                 return default(T);
             if (control.IsHandleCreated && control.InvokeRequired)
             {
-                return (T)control.Invoke((Delegate)doit);
+                return (T)control.Invoke(doit);
             }
             return doit();
         }
@@ -103,7 +103,7 @@ namespace Prinotix.Sweep
                 return;
             if (control.InvokeRequired)
             {
-                control.Invoke((Delegate)doit, new object[1] { (object)arg });
+                control.Invoke(doit, new object[1] { arg });
             }
             else
             {
@@ -115,14 +115,14 @@ namespace Prinotix.Sweep
         {
             if (control == null || control.IsDisposed || !control.IsHandleCreated)
                 return;
-            WinApi.User32.SendMessage(control.Handle, 11, 0, 0);
+            WinApi.User32.SendMessage(control.Handle, WinApi.User32.WM_SETREDRAW, 0, 0);
         }
 
         public static void ResumeDrawing(this Control control)
         {
             if (control == null || control.IsDisposed || !control.IsHandleCreated)
                 return;
-            WinApi.User32.SendMessage(control.Handle, 11, -1, 0);
+            WinApi.User32.SendMessage(control.Handle, WinApi.User32.WM_SETREDRAW, -1, 0);
             control.Invalidate(true);
             control.Update();
         }
@@ -183,11 +183,11 @@ namespace Prinotix.Sweep
 
         public static IEnumerable<Control> All(this Control.ControlCollection controls)
         {
-            foreach (Control control1 in controls)
+            foreach (Control control in controls)
             {
-                foreach (Control control2 in control1.Controls.All())
-                    yield return control2;
-                yield return control1;
+                foreach (Control child in control.Controls.All())
+                    yield return child;
+                yield return control;
             }
         }
     }

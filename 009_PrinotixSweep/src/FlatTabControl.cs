@@ -661,7 +661,7 @@ namespace Prinotix.Sweep
 			}
 
 			// WM_WINDOWPOSCHANGED
-			if (m.Msg == 0x47)
+			if (m.Msg == User32.WM_WINDOWPOSCHANGED)
 			{
 				//set itemSize
 				int tabCount = this.TabPages.Count;
@@ -682,9 +682,9 @@ namespace Prinotix.Sweep
 											int width;
 
 											if (Alignment == TabAlignment.Left || Alignment == TabAlignment.Right)
-												width = (int)(rect.Size.Height / TabPages.Count) - 2;
+												width = rect.Size.Height / TabPages.Count - 2;
 											else
-												width = (int)(rect.Size.Width / TabPages.Count) - 2;
+												width = rect.Size.Width / TabPages.Count - 2;
 
 											if (this.itemSize.Width != width)
 											{

@@ -25,7 +25,7 @@ namespace Prinotix.Sweep
         /// Client height recorded when the handle is created; ZoomMult divides by it, so it must be
         /// set before the first wheel event.
         /// </summary>
-        private double _prevImageSize;
+        private double _initialClientHeight;
 
         private bool _dragging;
         private float _offsetX, _offsetY, _offsetPaintX, _offsetPaintY;
@@ -41,9 +41,9 @@ namespace Prinotix.Sweep
             EnablePan = true;
             EnableZoom = true;
 
-            MouseDown += _MouseDown;
-            MouseMove += _MouseMove;
-            MouseUp += _MouseUp;
+            MouseDown += PanZoomPictureBox_MouseDown;
+            MouseMove += PanZoomPictureBox_MouseMove;
+            MouseUp += PanZoomPictureBox_MouseUp;
         }
 
         /// <summary>
@@ -127,7 +127,7 @@ namespace Prinotix.Sweep
             }
         }
 
-        private void _MouseDown(object sender, MouseEventArgs e)
+        private void PanZoomPictureBox_MouseDown(object sender, MouseEventArgs e)
         {
             if (!EnablePan || _image == null) return;
 
@@ -154,7 +154,7 @@ namespace Prinotix.Sweep
             }
         }
 
-        private void _MouseMove(object sender, MouseEventArgs e)
+        private void PanZoomPictureBox_MouseMove(object sender, MouseEventArgs e)
         {
             if (_dragging && _image != null)
             {
@@ -165,15 +165,15 @@ namespace Prinotix.Sweep
                         this._imgRectangle.Y = e.Y - _offsetPaintY;
                         break;
                     case UpdatePanType.OnMouseMove:
-                        float xx = e.X - _offsetX;
-                        float yy = e.Y - _offsetY;
+                        float deltaX = e.X - _offsetX;
+                        float deltaY = e.Y - _offsetY;
 
                         // Resetting the anchor makes each Pan carry only the movement since the
                         // previous event, not the total drag.
                         _offsetX = e.X;
                         _offsetY = e.Y;
 
-                        Pan?.Invoke(this, new PanEventArgs(xx, yy));
+                        Pan?.Invoke(this, new PanEventArgs(deltaX, deltaY));
                         break;
                     default:
                         // Reached only if PanUpdate holds a value outside the two enum members.
@@ -184,7 +184,7 @@ namespace Prinotix.Sweep
             }
         }
 
-        private void _MouseUp(object sender, MouseEventArgs e)
+        private void PanZoomPictureBox_MouseUp(object sender, MouseEventArgs e)
         {
             if (!EnablePan || _image == null) return;
 
@@ -211,7 +211,7 @@ namespace Prinotix.Sweep
         {
             base.OnHandleCreated(e);
 
-            _prevImageSize = ClientRectangle.Height;
+            _initialClientHeight = ClientRectangle.Height;
         }
 
         protected override void OnMouseEnter(EventArgs e)
@@ -225,7 +225,7 @@ namespace Prinotix.Sweep
         {
             // Scales the step by how much the control has grown since its handle was created: a
             // control twice its starting height zooms twice as fast per notch.
-            get { return ClientRectangle.Height / _prevImageSize; }
+            get { return ClientRectangle.Height / _initialClientHeight; }
         }
 
         protected override void OnMouseWheel(MouseEventArgs e)
@@ -273,11 +273,11 @@ namespace Prinotix.Sweep
                 {
                     var centerX = ClientRectangle.Width - _image.Width;
                     var centerY = ClientRectangle.Height - _image.Height;
-                    // Local copy that shadows the field, so painting the centered image does not
-                    // reset the drag rectangle.
-                    var _imgRectangle = new RectangleF(centerX / 2.0f, centerY / 2.0f, _image.Width, _image.Height);
+                    // A local rectangle, so painting the centered image does not reset the drag
+                    // rectangle.
+                    var centeredRectangle = new RectangleF(centerX / 2.0f, centerY / 2.0f, _image.Width, _image.Height);
 
-                    e.Graphics.DrawImage(_image, _imgRectangle);
+                    e.Graphics.DrawImage(_image, centeredRectangle);
                 }
             }
 

@@ -79,7 +79,7 @@ namespace Prinotix.Sweep
                     case "STATIC":
                         // Static controls with the SS_ICON style are taken as the icon, and any
                         // other static as the message text; the last one seen wins.
-                        if ((child.Style & 0x3) == 0x3)
+                        if ((child.Style & NativeMethods.SS_ICON) == NativeMethods.SS_ICON)
                         {
                             this.Icon = child;
                         }
@@ -133,25 +133,25 @@ namespace Prinotix.Sweep
                 switch (result)
                 {
                     case DialogResult.Abort:
-                        id = 3;
+                        id = NativeMethods.IDABORT;
                         break;
                     case DialogResult.Cancel:
-                        id = 2;
+                        id = NativeMethods.IDCANCEL;
                         break;
                     case DialogResult.Ignore:
-                        id = 5;
+                        id = NativeMethods.IDIGNORE;
                         break;
                     case DialogResult.No:
-                        id = 7;
+                        id = NativeMethods.IDNO;
                         break;
                     case DialogResult.OK:
-                        id = 1;
+                        id = NativeMethods.IDOK;
                         break;
                     case DialogResult.Retry:
-                        id = 4;
+                        id = NativeMethods.IDRETRY;
                         break;
                     case DialogResult.Yes:
-                        id = 6;
+                        id = NativeMethods.IDYES;
                         break;
                     default:
                         id = 0;
