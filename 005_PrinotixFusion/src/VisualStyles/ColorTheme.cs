@@ -318,12 +318,12 @@ namespace Prinotix.Fusion.VisualStyles
         /// </summary>
         public static Color Mix(Color from, Color to, float percent)
         {
-            var fromShare = 1f - percent;
+            var mix = 1f - percent;
             return Color.FromArgb(
-                (int)((from.A * fromShare) + (to.A * percent)),
-                (int)((from.R * fromShare) + (to.R * percent)),
-                (int)((from.G * fromShare) + (to.G * percent)),
-                (int)((from.B * fromShare) + (to.B * percent)));
+                (int)((from.A * mix) + (to.A * percent)),
+                (int)((from.R * mix) + (to.R * percent)),
+                (int)((from.G * mix) + (to.G * percent)),
+                (int)((from.B * mix) + (to.B * percent)));
         }
     }
 }
